@@ -1,0 +1,19 @@
+namespace AndroidCtrl.ADB.Device.Input
+{
+    public interface IKeyEvent
+    {
+        #region Properties
+
+        AKey Key
+        {
+            get;
+        }
+
+        bool LongPress
+        {
+            get;
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,15 @@
+namespace AndroidCtrl.ADB.Device.Provider
+{
+    public enum ContactEmailType
+    {
+        Custom,
+
+        Home,
+
+        Work,
+
+        Other,
+
+        Mobile
+    }
+}

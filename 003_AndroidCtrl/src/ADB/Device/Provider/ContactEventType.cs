@@ -1,0 +1,13 @@
+namespace AndroidCtrl.ADB.Device.Provider
+{
+    public enum ContactEventType
+    {
+        Custom,
+
+        Anniversary,
+
+        Other,
+
+        Birthday
+    }
+}

@@ -1,0 +1,17 @@
+namespace AndroidCtrl.ADB.Device.Provider
+{
+    public enum ContactNicknameType
+    {
+        Custom,
+
+        Default,
+
+        OtherName,
+
+        MaidenName,
+
+        ShortName,
+
+        Initials
+    }
+}

@@ -1,0 +1,11 @@
+namespace AndroidCtrl.ADB.Device.Provider
+{
+    public enum ContactOrganizationType
+    {
+        Custom,
+
+        Work,
+
+        Other
+    }
+}

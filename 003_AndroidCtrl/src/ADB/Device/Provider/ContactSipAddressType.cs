@@ -1,0 +1,13 @@
+namespace AndroidCtrl.ADB.Device.Provider
+{
+    public enum ContactSipAddressType
+    {
+        Custom,
+
+        Home,
+
+        Work,
+
+        Other
+    }
+}

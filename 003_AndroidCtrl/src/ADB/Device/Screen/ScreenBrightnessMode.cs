@@ -1,0 +1,13 @@
+using System.Diagnostics.CodeAnalysis;
+
+namespace AndroidCtrl.ADB.Device.Screen
+{
+    public enum ScreenBrightnessMode
+    {
+        Auto = 1,
+
+        None = -1,
+
+        Manually = 0
+    }
+}

@@ -1,0 +1,11 @@
+using System.Diagnostics.CodeAnalysis;
+
+namespace AndroidCtrl.ADB.Device.Screen
+{
+    public enum ScreenshotFormat
+    {
+        PNG,
+
+        RAW
+    }
+}

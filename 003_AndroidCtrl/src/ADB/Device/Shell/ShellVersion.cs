@@ -1,0 +1,11 @@
+namespace AndroidCtrl.ADB.Device.Shell
+{
+    public enum ShellVersion
+    {
+        None,
+
+        V1,
+
+        V2
+    }
+}

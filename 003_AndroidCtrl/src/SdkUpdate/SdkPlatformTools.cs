@@ -1,0 +1,63 @@
+using System.Xml;
+using System.Xml.XPath;
+
+namespace AndroidCtrl.SdkUpdate;
+
+/// <summary>Updates android platform tools.</summary>
+public class SdkPlatformTools : SdkUpdater
+{
+    /// <summary>Initializes a new platform tools updater.</summary>
+    /// <param name="absoluteSdkDirectoryPath">Full path of the directory containing the platform tools.</param>
+    public SdkPlatformTools(string absoluteSdkDirectoryPath) : base(absoluteSdkDirectoryPath)
+        => CheckLocalFeature();
+
+    /// <summary>Check the desired features from the Google server repository.</summary>
+    /// <returns><see langword="true"/> if the version of features can be found; otherwise <see langword="false"/>.</returns>
+    public override bool CheckForUpdates()
+    {
+        if(GetDocument("repository2-2.xml") is { } xmlDoc)
+        {
+            try
+            {
+                XPathNavigator? nav = xmlDoc.CreateNavigator();
+                if(nav?.MoveToFollowing(XPathNodeType.Element) == true)
+                {
+                    XmlNamespaceManager nspace = new(xmlDoc.NameTable);
+#pragma warning disable CS8604 // Possible null reference argument.
+                    foreach(KeyValuePair<string, string> namespaces in nav?.GetNamespacesInScope(XmlNamespaceScope.All) ??
+                        Enumerable.Empty<KeyValuePair<string, string>>())
+                        nspace.AddNamespace(namespaces.Key, namespaces.Value);
+#pragma warning restore CS8604
+                    if(nspace.HasNamespace("sdk"))
+                    {
+                        try
+                        {
+                            if(xmlDoc.SelectSingleNode("sdk:sdk-repository/remotePackage[@path='platform-tools']", nspace) is { } packageNode)
+                            {
+                                if(packageNode.SelectSingleNode("revision", nspace) is { } revisionNode)
+                                {
+                                    UpdateVersion = new(
+                                        int.TryParse(revisionNode.SelectSingleNode("major", nspace)?.InnerText ?? string.Empty, out int major) ? major : 0,
+                                        int.TryParse(revisionNode.SelectSingleNode("minor", nspace)?.InnerText ?? string.Empty, out int minor) ? minor : 0,
+                                        int.TryParse(revisionNode.SelectSingleNode("micro", nspace)?.InnerText ?? string.Empty, out int build) ? build : 0);
+                                    if(packageNode.SelectSingleNode("archives/archive[host-os='" + System + "']", nspace) is { } archiveNode)
+                                    {
+                                        Filename = archiveNode.SelectSingleNode("complete/url", nspace)?.InnerText;
+                                        Checksum = archiveNode.SelectSingleNode("complete/checksum", nspace)?.InnerText;
+                                        return UpdateVersion > CurrentVersion;
+                                    }
+                                }
+                            }
+                        }
+                        catch(XPathException) { }
+                    }
+                }
+            }
+            catch(XmlException) { }
+        }
+        Filename = string.Empty;
+        Checksum = string.Empty;
+        UpdateVersion = new();
+        return false;
+    }
+}
