@@ -33,7 +33,7 @@ namespace AndroidCtrl
         ///     <paramref name="model" />, <paramref name="device" />, <paramref name="transportID" />,
         ///     <paramref name="ip" /> and <paramref name="port" />.<br />
         ///     If a valid <paramref name="port" /> number is provided, the connection mechanism is assumed to be
-        ///     <see cref="Transport.TCPIP" />, otherwise a <see cref="Transport.USB" /> connection is used.
+        ///     <see cref="Transport.Local" />, otherwise a <see cref="Transport.USB" /> connection is used.
         /// </summary>
         /// <param name="mode">The current device mode (e.g. <see cref="DeviceMode.ADB" />).</param>
         /// <param name="serial">The device serial number as displayed in the OS.</param>
@@ -53,7 +53,7 @@ namespace AndroidCtrl
             Product = product;
             Model = model;
             Device = device;
-            Transport = port > 0 ? Transport.TCPIP : Transport.USB;
+            Transport = port > 0 ? Transport.Local : Transport.USB;
             TransportID = transportID;
             IP = ip;
             Port = port;

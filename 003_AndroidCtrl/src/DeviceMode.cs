@@ -9,5 +9,8 @@ public enum DeviceMode {
     ADBSocket,
 
     /// <summary>Device is connected using Fastboot.</summary>
-    Fastboot
+    Fastboot,
+
+    /// <summary>The mode is not known (e.g. a device given only by its address).</summary>
+    Unknown
 }

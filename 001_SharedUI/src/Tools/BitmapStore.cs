@@ -135,16 +135,16 @@ namespace SharedUI.Tools
         }
 
         /// <summary>
-        /// Files of type None or SymlinkFile share one entry per extension: "report.final.PDF" as
-        /// None splits into three parts and yields "None|PDF". The extension is case-sensitive, so
-        /// "pdf" gets its own entry, and a name without a dot falls back to "None". Every other
+        /// Files of type File or SymlinkFile share one entry per extension: "report.final.PDF" as
+        /// File splits into three parts and yields "File|PDF". The extension is case-sensitive, so
+        /// "pdf" gets its own entry, and a name without a dot falls back to "File". Every other
         /// type maps to its type name alone, so all Directory images share one key whatever the
         /// path.
         /// </summary>
         private static string MakeKey(ElementType id, string name)
         {
             string t = id.ToString();
-            if (id == ElementType.None || id == ElementType.SymlinkFile)
+            if (id == ElementType.File || id == ElementType.SymlinkFile)
             {
                 if (!string.IsNullOrEmpty(name))
                 {

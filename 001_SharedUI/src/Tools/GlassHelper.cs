@@ -107,7 +107,7 @@ namespace SharedUI.Tools
             int result = NativeMethods.SetWindowCompositionAttribute(hwnd, ref data);
 
             System.Runtime.InteropServices.Marshal.FreeHGlobal(accentPtr);
-            if (result < 0)
+            if (result == 0)
             {
                 MessageBox.Show(Helper.GetString("error_aero_glass"), Helper.GetString("error"), MessageBoxButton.OK, MessageBoxImage.Warning);
                 return false;

@@ -18,6 +18,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using SharedUI.Tools;
 using SharedUI.Internal;
+using Hex = AndroidCtrl.Tools.Hex;
 
 namespace SharedUI.XControls
 {

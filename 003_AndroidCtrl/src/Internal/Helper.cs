@@ -79,7 +79,7 @@ namespace AndroidCtrl.Internal
         /// <summary>
         /// Removes \r from \r\n double new lines before splitting.
         /// </summary>
-        public static string? FixLine(string? line)
+        public static string? FixLine(this string? line)
         {
             // "\r\r\n" must be replaced first. The "\r\n" replacement alone would turn "a\r\r\nb"
             // into "a\r\nb" and leave a carriage return behind.

@@ -109,7 +109,7 @@ namespace AndroidCtrl.Internal
             return (uint)(b[pos + 0] << 24 | b[pos + 1] << 16 | b[pos + 2] << 8 | b[pos + 3] << 0);
         }
 
-        public static uint GetUInt32LE(this Span<byte> b, int pos)
+        public static uint GetUInt32LE(this Span<byte> b, int pos = 0)
         {
             return (uint)(b[pos + 0] << 0 | b[pos + 1] << 8 | b[pos + 2] << 16 | b[pos + 3] << 24);
         }
@@ -124,7 +124,7 @@ namespace AndroidCtrl.Internal
                    (ulong)b[pos + 4] << 24 | (ulong)b[pos + 5] << 16 | (ulong)b[pos + 6] << 8 |  (ulong)b[pos + 7] << 0;
         }
 
-        public static ulong GetUInt64LE(this Span<byte> b, int pos)
+        public static ulong GetUInt64LE(this Span<byte> b, int pos = 0)
         {
             return (ulong)b[pos + 0] << 0 | (ulong)b[pos + 1] << 8 | (ulong)b[pos + 2] << 16 | (ulong)b[pos + 3] << 24 |
                    (ulong)b[pos + 4] << 32 | (ulong)b[pos + 5] << 40 | (ulong)b[pos + 6] << 48 | (ulong)b[pos + 7] << 56;

@@ -11,7 +11,8 @@ public abstract class SdkUpdater : INotify
     private const int DMAX        = 16384; // DOWNLOAD_MAX_BUFFER_SIZE = 16384
     private const string PATH     = "/android/repository/";
     private double _progress;
-    private static readonly Uri HOST = new("https://dl.google.com");
+    /// <summary>Gets or sets the host of the sdk repository.</summary>
+    public static Uri HOST { get; set; } = new("https://dl.google.com");
     private static readonly string[] VSYS = { "linux", "macosx", "windows" };
     private bool _isDownloading;
     private string _featurePath;

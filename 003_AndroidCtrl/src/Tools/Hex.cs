@@ -70,7 +70,7 @@ namespace AndroidCtrl.Tools
         /// <returns>A byte array represented by the HEX encoded string.</returns>
         /// <exception cref="ArgumentNullException">The provided <paramref name="str" /> was null or empty.</exception>
         /// <exception cref="FormatException">The provided <paramref name="str" /> is invalid HEX data.</exception>
-        public static byte[] ToBytes(string str)
+        public static byte[] ToBytes(this string str)
         {
             if (string.IsNullOrEmpty(str))
                 throw Internal.ExFactory.ArgumentNull(nameof(str), typeof(string));

@@ -109,7 +109,7 @@ public static class ToolBox
 
     /// <summary>Converts an enum to an entity string.</summary>
     /// <param name="enum">The enum.</param>
-    public static string GetEnumString<T>(T @enum)
+    public static string GetEnumString<T>(this T @enum)
         where T : struct, Enum
         => @enum.GetName().ToLowerInvariant();
 
@@ -245,18 +245,18 @@ public static class ToolBox
     /// <remarks>Quotation is recognized when starting and ending with <c>'</c> or <c>"</c> is present.</remarks>
     /// <param name="str">Value.</param>
     /// <param name="mode"><c>1</c> for <c>'</c>; <c>2</c> for <c>"</c>.</param>
-    /// <param name="esc">whether or not to escape the original quote.</param>
+    /// <param name="noEscape">whether or not to leave the original quote unescaped.</param>
     /// <returns>Quotation is recognized when starting and ending with <c>'</c> or <c>"</c> is present.</returns>
-    public static string? Quote(string str, int mode, bool esc = false)
+    public static string? Quote(string str, int mode = 1, bool noEscape = true)
     {
         switch(str)
         {
             case { } when string.IsNullOrEmpty(str): break;
             case { } when mode == 1: // single quote
-                return "'" + (esc ? str.Replace("'", @"\'", StringComparison.Ordinal) :
+                return "'" + (!noEscape ? str.Replace("'", @"\'", StringComparison.Ordinal) :
                     str.Replace("'", "'", StringComparison.Ordinal)) + "'";
             case { } when mode == 2: // double quote
-                return esc ? "\\\"" + str.Replace("\"", "\\\\\"", StringComparison.Ordinal) + "\\\"" :
+                return !noEscape ? "\\\"" + str.Replace("\"", "\\\\\"", StringComparison.Ordinal) + "\\\"" :
                     "\"" + str.Replace("\"", "\\\"", StringComparison.Ordinal) + "\"";
         }
         return str;

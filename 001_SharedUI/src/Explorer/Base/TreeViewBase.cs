@@ -10,6 +10,9 @@ public abstract class TreeViewBase<TView, TItem> : ViewBase<TView, TItem>
 {
     public override void Refresh() => SelectedItem?.Refresh(CancellationToken.None);
 
+    public TItem SearchItem(string path, TItem item) =>
+        SearchItem(path, item, false, StringComparison.OrdinalIgnoreCase, CancellationToken.None);
+
     public TItem SearchItem(string path, TItem item, bool deepSearch, StringComparison comparisonType,
         CancellationToken cancellationToken)
     {

@@ -222,7 +222,7 @@ namespace SharedUI.Explorer.Base
 
         #endregion Commands
 
-        #region Methods (6)
+        #region Methods (8)
 
         /// <summary>
         /// Expand the <see cref="TreeView">TreeView's</see> item.
@@ -243,7 +243,17 @@ namespace SharedUI.Explorer.Base
         /// <summary>
         /// Refresh item.
         /// </summary>
+        public void Refresh() => Refresh(CancellationToken.None);
+
+        /// <summary>
+        /// Refresh item.
+        /// </summary>
         public abstract void Refresh(CancellationToken cancellationToken);
+
+        /// <summary>
+        /// Sort items.
+        /// </summary>
+        public void Sort() => Sort(CancellationToken.None);
       
         /// <summary>
         /// Sort items.

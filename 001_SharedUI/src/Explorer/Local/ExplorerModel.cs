@@ -58,14 +58,14 @@ namespace SharedUI.Explorer.Local
         {
             if (!Directory.Exists(path) && path != "Computer") { return; }
 
-            if (path == "Computer" && ListView.Mode != Shares.Explorer.ListMode.Drives)
+            if (path == "Computer" && ListView.Mode != ListMode.Drives)
             {
-                ListView.Mode = Shares.Explorer.ListMode.Drives; 
-                ListView.Layout = Shares.Explorer.ListLayout.Detail;
+                ListView.Mode = ListMode.Drives; 
+                ListView.Layout = ListLayout.Detail;
             }
-            else if (path != "Computer" && ListView.Mode != Shares.Explorer.ListMode.Filesystem)
+            else if (path != "Computer" && ListView.Mode != ListMode.Filesystem)
             {
-                ListView.Mode = Shares.Explorer.ListMode.Filesystem;
+                ListView.Mode = ListMode.Filesystem;
             }
 
             if (!string.IsNullOrEmpty(path) && CurrentPath != path)
@@ -277,7 +277,7 @@ namespace SharedUI.Explorer.Local
                              });
             }
             TreeView?.Dispose(); TreeView = new TreeView(this);                                   // TreeView
-            ListView?.Dispose(); ListView = new ListView(this) { Mode = Shares.Explorer.ListMode.Drives}; // ListView
+            ListView?.Dispose(); ListView = new ListView(this) { Mode = ListMode.Drives}; // ListView
             InfoBar = new InfoBar(ListView);                                               // InfoBar
         }
 
@@ -419,7 +419,7 @@ namespace SharedUI.Explorer.Local
             if (string.IsNullOrEmpty(sender) || sender == "local")
             {
                 if (data.Contains(dest)) { return; }
-                bool move = true;
+                bool copy = effects != DragDropEffects.Move;
                 int sIndex = 0, dIndex = 1;
                 string[] s = new string[data.Length], d = new string[data.Length + 1];
                 d[0] = dest;
@@ -433,7 +433,7 @@ namespace SharedUI.Explorer.Local
                             s[sIndex] = item; d[dIndex] = Path.Combine(dest, Path.GetFileName(item));
                             if (effects == DragDropEffects.None && Path.GetPathRoot(dest) == Path.GetPathRoot(item))
                             {
-                                move = false;
+                                copy = false;
                             }
                         }
                         else if (Directory.Exists(item))
@@ -444,13 +444,13 @@ namespace SharedUI.Explorer.Local
                             s[sIndex] = item; d[dIndex] = Path.Combine(dest, di.Name);
                             if (effects == DragDropEffects.None && Path.GetPathRoot(dest) == Path.GetPathRoot(item))
                             {
-                                move = false;
+                                copy = false;
                             }
                         }
                         sIndex++; dIndex++;
                     }
                 }
-                if (move)
+                if (copy)
                 {
                     Shell.Copy(s, d);
                 }

@@ -10,7 +10,6 @@ using System.Threading;
 using AndroidCtrl.Internal;
 using AndroidCtrl.Tools;
 using static AndroidCtrl.ProcessModels.General;
-using static AndroidCtrl.Tools.Logger;
 using static AndroidCtrl.Tools.ToolBox;
 // ReSharper disable UnusedMember.Global
 

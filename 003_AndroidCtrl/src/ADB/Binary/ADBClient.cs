@@ -167,10 +167,10 @@ public sealed class ADBClient : ADBClientBase
         }
         if (!string.IsNullOrEmpty(localPort))
         {
-            cmd = $"{cmd} {GetEnumString(localPortType)}:{localPort}";
+            cmd = $"{cmd} {ToolBox.GetEnumString(localPortType)}:{localPort}";
             if (!string.IsNullOrEmpty(remotePort))
             {
-                cmd = $"{cmd} {GetEnumString(remotePortType)}:{remotePort}";
+                cmd = $"{cmd} {ToolBox.GetEnumString(remotePortType)}:{remotePort}";
             }
         }
 
@@ -257,10 +257,10 @@ public sealed class ADBClient : ADBClientBase
         }
         if (!string.IsNullOrEmpty(remotePort))
         {
-            cmd = $"{cmd} {GetEnumString(remotePortType)}:{remotePort}";
+            cmd = $"{cmd} {ToolBox.GetEnumString(remotePortType)}:{remotePort}";
             if (!string.IsNullOrEmpty(localPort))
             {
-                cmd = $"{cmd} {GetEnumString(localPortType)}:{localPort}";
+                cmd = $"{cmd} {ToolBox.GetEnumString(localPortType)}:{localPort}";
             }
         }
 
@@ -283,7 +283,7 @@ public sealed class ADBClient : ADBClientBase
         // Timeout -1 reaches Exec and is passed on unchanged, unlike 0. After the process returns,
         // a cancelled token turns the return into an OperationCanceledException, so callers can
         // tell a cancelled wait from a finished one.
-        _ = Exec($"wait-for-{GetEnumString(transport)}-{GetEnumString(state)}", null, cancellationToken, -1);
+        _ = Exec($"wait-for-{ToolBox.GetEnumString(transport)}-{ToolBox.GetEnumString(state)}", null, cancellationToken, -1);
         cancellationToken.ThrowIfCancellationRequested();
     }
     #endregion

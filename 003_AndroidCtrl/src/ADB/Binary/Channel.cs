@@ -191,22 +191,22 @@ public sealed class Channel : IChannel
                 case ChannelMode.Host:
                     // The request goes out as one length-prefixed chunk. The reply's four bytes
                     // are read as a little-endian unsigned integer and compared with OKAY.
-                    WriteHexChunk($"host:{BuildCmd(args)}");
+                    this.WriteHexChunk($"host:{BuildCmd(args)}");
                     return Read(buffer) is 4 && buffer.GetUInt32LE(0) == OKAY;
                 case ChannelMode.HostSerial:
                     // Targets one device by its serial without switching the connection to it.
                     // DeviceID is null for a channel made without a client.
-                    WriteHexChunk($"host-serial:{DeviceID}:{BuildCmd(args)}");
+                    this.WriteHexChunk($"host-serial:{DeviceID}:{BuildCmd(args)}");
                     return Read(buffer) is 4 && buffer.GetUInt32LE(0) == OKAY;
                 case ChannelMode.Tunnel:
                     // Tunnel mode makes two requests on the same connection. First the connection
                     // is bound to the device, and only after that is accepted is the service
                     // command from args sent. If BuildCmd returns an empty string, the second
                     // WriteHexChunk throws.
-                    WriteHexChunk($"host:transport:{DeviceID}");
+                    this.WriteHexChunk($"host:transport:{DeviceID}");
                     if (Read(buffer) is 4 && buffer.GetUInt32LE(0) == OKAY)
                     {
-                        WriteHexChunk(BuildCmd(args));
+                        this.WriteHexChunk(BuildCmd(args));
                         return Read(buffer) is 4 && buffer.GetUInt32LE(0) == OKAY;
                     }
                     break;
@@ -282,16 +282,16 @@ public sealed class Channel : IChannel
         switch (mode)
         {
             case ChannelMode.Host:
-                await WriteHexChunkAsync($"host:{BuildCmd(args)}").ConfigureAwait(false);
+                await this.WriteHexChunkAsync($"host:{BuildCmd(args)}").ConfigureAwait(false);
                 return await ReadAsync(buffer).ConfigureAwait(false) is 4 && buffer.Span.GetUInt32LE(0) == OKAY;
             case ChannelMode.HostSerial:
-                await WriteHexChunkAsync($"host-serial:{DeviceID}:{BuildCmd(args)}").ConfigureAwait(false);
+                await this.WriteHexChunkAsync($"host-serial:{DeviceID}:{BuildCmd(args)}").ConfigureAwait(false);
                 return await ReadAsync(buffer).ConfigureAwait(false) is 4 && buffer.Span.GetUInt32LE(0) == OKAY;
             case ChannelMode.Tunnel:
-                await WriteHexChunkAsync($"host:transport:{DeviceID}").ConfigureAwait(false);
+                await this.WriteHexChunkAsync($"host:transport:{DeviceID}").ConfigureAwait(false);
                 if (await ReadAsync(buffer).ConfigureAwait(false) is 4 && buffer.Span.GetUInt32LE(0) == OKAY)
                 {
-                    await WriteHexChunkAsync(BuildCmd(args)).ConfigureAwait(false);
+                    await this.WriteHexChunkAsync(BuildCmd(args)).ConfigureAwait(false);
                     return await ReadAsync(buffer).ConfigureAwait(false) is 4 && buffer.Span.GetUInt32LE(0) == OKAY;
                 }
                 break;

@@ -155,7 +155,7 @@ public sealed class Monitor : IDisposable, IMonitor {
             _started?.Invoke(this, EventArgs.Empty);
             // Assigns both the local and the field: the using disposes the channel when the loop
             // exits, while the field is what IsStarted and Close inspect.
-            using (var ch = _ch = new Channel(null)) {
+            using (var ch = _ch = new Channel(null, -1)) {
                 // Open channel to ADB server
                 if (_ch.Open(ChannelMode.Host, "track-devices-l")) {
                     // Ends once the channel is no longer connected, for example after Close calls

@@ -188,7 +188,7 @@ namespace AndroidCtrl.ADB.Device
                 throw ExFactory.ArgumentNullOrEmpty(nameof(cmdStack), typeof(IEnumerable<string>));
 
             var state = _adb.LastState;
-            if ( state == DeviceState.BadState && Exists )
+            if ( state == DeviceState.Unknown && Exists )
                 state = DeviceState.Device;
 
             if ( state == DeviceState.Device ) {
@@ -225,7 +225,7 @@ namespace AndroidCtrl.ADB.Device
                 throw ExFactory.ArgumentNullOrEmpty(nameof(cmdStack), typeof(IEnumerable<string>));
 
             var state = _adb.LastState;
-            if ( state == DeviceState.BadState && Exists )
+            if ( state == DeviceState.Unknown && Exists )
                 state = DeviceState.Device;
 
             if ( state == DeviceState.Device ) {
@@ -249,7 +249,7 @@ namespace AndroidCtrl.ADB.Device
         public IShell? GetShell()
         {
             var state = _adb.LastState;
-            if ( state == DeviceState.BadState && Exists )
+            if ( state == DeviceState.Unknown && Exists )
                 state = DeviceState.Device;
 
             if ( state == DeviceState.Device )
@@ -265,7 +265,7 @@ namespace AndroidCtrl.ADB.Device
         private string CheckCmd(string cmd)
         {
             var state = _adb.LastState;
-            if ( state == DeviceState.BadState )
+            if ( state == DeviceState.Unknown )
                 state = DeviceState.Device;
 
             if ( state == DeviceState.Device && Exists )

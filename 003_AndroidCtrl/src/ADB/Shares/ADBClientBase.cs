@@ -1,7 +1,6 @@
 using AndroidCtrl.ADB.Device;
 using AndroidCtrl.ADB.Device.IO;
 using AndroidCtrl.ADB.Device.Manager;
-using AndroidCtrl.ADB.Device.Power;
 using AndroidCtrl.ADB.Device.Screen;
 using AndroidCtrl.ADB.Device.Shell;
 using AndroidCtrl.Internal;
@@ -19,6 +18,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
+using static System.FormattableString;
 
 namespace AndroidCtrl.ADB.Shares;
 
@@ -1601,7 +1601,7 @@ public abstract class ADBClientBase : INotify, IADBClient
 		using var channel = GetChannel(-1);
 		Span<byte> res = new byte[8];
 
-		return channel != null && channel.Open($"rescue-wipe:{partition}:{res.Length}".Invariant()) && channel.Read(res) == res.Length && res.GetUInt64LE() == SE_DONE;
+		return channel != null && channel.Open(Invariant($"rescue-wipe:{partition}:{res.Length}")) && channel.Read(res) == res.Length && res.GetUInt64LE() == SE_DONE;
 	}
 
 	/// <inheritdoc/>
@@ -2143,7 +2143,7 @@ public abstract class ADBClientBase : INotify, IADBClient
 		var fi = new FileInfo(localPath);
 
 		using var channel = GetChannel(-1);
-		if (channel != null && channel.Open($"{(rescue ? "rescue-install" : "sideload-host")}:{fi.Length}".Invariant() + $":{CMAX}".Invariant()))
+		if (channel != null && channel.Open(Invariant($"{(rescue ? "rescue-install" : "sideload-host")}:{fi.Length}") + Invariant($":{CMAX}")))
 		{
 			var msg = new TransferMessage(TransferMode.Sideload, ID, fi.FullName, null, TransferState.Verifying, fi.Length, 0);
 			transferEventHandler?.Invoke(ID, new FileTransferEventArgs(ID, msg));
@@ -2244,7 +2244,7 @@ public abstract class ADBClientBase : INotify, IADBClient
 		var fi = new FileInfo(localPath);
 
 		using var channel = GetChannel(-1);
-		if (channel != null && await channel.OpenAsync($"{(rescue ? "rescue-install" : "sideload-host")}:{fi.Length}".Invariant() + $":{CMAX}".Invariant()).ConfigureAwait(false))
+		if (channel != null && await channel.OpenAsync(Invariant($"{(rescue ? "rescue-install" : "sideload-host")}:{fi.Length}") + Invariant($":{CMAX}")).ConfigureAwait(false))
 		{
 			var msg = new TransferMessage(TransferMode.Sideload, ID, fi.FullName, null, TransferState.Verifying, fi.Length, 0);
 			transferEventHandler?.Invoke(ID, new FileTransferEventArgs(ID, msg));
@@ -2351,7 +2351,7 @@ public abstract class ADBClientBase : INotify, IADBClient
 		var fi = new FileInfo(localPath);
 		if (fi.Length > int.MaxValue)
 		{
-			throw ExFactory.ArgumentOutOfRange(nameof(localPath), $"The provided file is too large! Max size is {int.MaxValue}.".Invariant());
+			throw ExFactory.ArgumentOutOfRange(nameof(localPath), Invariant($"The provided file is too large! Max size is {int.MaxValue}."));
 		}
 
 		var msg = new TransferMessage(TransferMode.Sideload, ID, fi.FullName, null, TransferState.Pending, fi.Length, 0);
@@ -2361,7 +2361,7 @@ public abstract class ADBClientBase : INotify, IADBClient
 		}
 
 		using var channel = GetChannel(-1);
-		if (channel != null && channel.Open($"sideload:{(int)fi.Length}".Invariant()))
+		if (channel != null && channel.Open(Invariant($"sideload:{(int)fi.Length}")))
 		{
 			try
 			{
@@ -2449,14 +2449,14 @@ public abstract class ADBClientBase : INotify, IADBClient
 		var fi = new FileInfo(localPath);
 		if (fi.Length > int.MaxValue)
 		{
-			throw ExFactory.ArgumentOutOfRange(nameof(localPath), $"The provided file is too large! Max size is {int.MaxValue}.".Invariant());
+			throw ExFactory.ArgumentOutOfRange(nameof(localPath), Invariant($"The provided file is too large! Max size is {int.MaxValue}."));
 		}
 
 		var msg = new TransferMessage(TransferMode.Sideload, ID, fi.FullName, null, TransferState.Pending, fi.Length, 0);
 		transferEventHandler?.Invoke(ID, new FileTransferEventArgs(ID, msg));
 
 		using var channel = GetChannel(-1);
-		if (channel != null && await channel.OpenAsync($"sideload:{(int)fi.Length}".Invariant()).ConfigureAwait(false))
+		if (channel != null && await channel.OpenAsync(Invariant($"sideload:{(int)fi.Length}")).ConfigureAwait(false))
 		{
 			try
 			{
@@ -2527,7 +2527,7 @@ public abstract class ADBClientBase : INotify, IADBClient
 	public bool TcpIp(int port)
 	{
 		using var channel = GetChannel(-1);
-		if (channel != null && channel.Open($"tcpip:{port}".Invariant()))
+		if (channel != null && channel.Open(Invariant($"tcpip:{port}")))
 		{
 			Span<byte> tdata = new byte[DMAX];
 			int amount;
@@ -2564,7 +2564,7 @@ public abstract class ADBClientBase : INotify, IADBClient
 
 							if (req && bridge.Connect(address, port))
 							{
-								deviceID = $"{address}:{port}".Invariant();
+								deviceID = Invariant($"{address}:{port}");
 								return true;
 							}
 						}

@@ -24,7 +24,7 @@ namespace AndroidCtrl.ADB.Sockets
         private const uint B_MASK = 0xFFFFFFFF;
         private const uint C_MAX = 0x00000800;
         private const uint TLS_VER = 0x01000000;
-        private const int H_LEN = sizeof(Cmd) * 4;
+        private const int H_LEN = sizeof(Cmd) * 6;
         private const int T_LEN = sizeof(Cmd) * 5;
         private const int RSA_LEN = 2048;
         private const int RSA_MOD_LEN = RSA_LEN / 8;
@@ -218,7 +218,7 @@ namespace AndroidCtrl.ADB.Sockets
                                         }
                                         _open = true;
                                         _pT = new byte[_pArg1];
-                                        _soc.ReceiveTimeout = Timeout.Infinite;
+                                        _soc.ReceiveTimeout = 0;
                                         _chunkSize = _pArg1 - H_LEN;
                                         if(_pArg1 > 1024 << 4)
                                         {
@@ -411,8 +411,8 @@ namespace AndroidCtrl.ADB.Sockets
             }
 
             return _ipEndPoint is null ?
-                new DeviceInfo(DeviceMode.ADBSocket, args[0], Enum.TryParse(args[1], true, out DeviceState r) ? r : DeviceState.Unknown, args[2], args[3], args[4]) :
-                new DeviceInfo(DeviceMode.ADBSocket, args[0], Enum.TryParse(args[1], true, out DeviceState s) ? s : DeviceState.Unknown, args[2], args[3], args[4], tcpIpAddress: _ipEndPoint.Address, tcpIpPort: _ipEndPoint.Port);
+                new DeviceInfo(DeviceMode.ADBSocket, args[0], Enum.TryParse(args[1], true, out DeviceState r) ? r : DeviceState.Unknown, args[2], args[3], args[4], -1) :
+                new DeviceInfo(DeviceMode.ADBSocket, args[0], Enum.TryParse(args[1], true, out DeviceState s) ? s : DeviceState.Unknown, args[2], args[3], args[4], -1, ip: _ipEndPoint.Address, port: _ipEndPoint.Port);
         }
 
         private async Task ReaderAsync()
@@ -528,7 +528,7 @@ namespace AndroidCtrl.ADB.Sockets
 
         private int WritePacket(Cmd cmd, uint arg1, uint arg2, ReadOnlySpan<byte> buffer = default)
         {
-            if(Connected && cmd != Cmd.NULL)
+            if(Connected && cmd != Cmd.None)
             {
                 lock(syncPacket)
         {

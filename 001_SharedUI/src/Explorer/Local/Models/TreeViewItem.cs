@@ -9,7 +9,6 @@
  * start a drag of Path.
  */
 using SharedUI.Explorer.Base;
-using SharedUI.Explorer.Local.ViewModels;
 using SharedUI.Internal;
 using SharedUI.Tools;
 using SharedUI.SoldeVik;

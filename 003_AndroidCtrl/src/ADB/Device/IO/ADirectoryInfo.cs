@@ -104,7 +104,7 @@ namespace AndroidCtrl.ADB.Device.IO
                     {
                         if (!fsInfo.CopyTo(UPath.Combine(dest.FullName, fsInfo.Name), transferEventHandler, cancellationToken))
                         {
-                            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Aborted : TransferState.Error);
+                            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
                             transferEventHandler?.Invoke(Client.ID, new(Client.ID, msg));
                             return false;
                         }
@@ -117,7 +117,7 @@ namespace AndroidCtrl.ADB.Device.IO
                     }
                 }
             }
-            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Aborted : TransferState.Error);
+            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
             transferEventHandler?.Invoke(Client.ID, new(Client.ID, msg));
             return false;
         }
@@ -143,7 +143,7 @@ namespace AndroidCtrl.ADB.Device.IO
                     {
                         if (!await fsInfo.CopyToAsync(UPath.Combine(dest.FullName, fsInfo.Name), transferEventHandler, cancellationToken).ConfigureAwait(false))
                         {
-                            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Aborted : TransferState.Error);
+                            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
                             transferEventHandler?.Invoke(Client.ID, new(Client.ID, msg));
                             return false;
                         }
@@ -156,7 +156,7 @@ namespace AndroidCtrl.ADB.Device.IO
                     }
                 }
             }
-            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Aborted : TransferState.Error);
+            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
             transferEventHandler?.Invoke(Client.ID, new(Client.ID, msg));
             return false;
         }
@@ -190,7 +190,7 @@ namespace AndroidCtrl.ADB.Device.IO
                         {
                             if (!dir.CopyTo(device, new(device, UPath.Combine(destination.FullName, dir.Name)), transferEventHandler, cancellationToken))
                             {
-                                msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Aborted : TransferState.Error);
+                                msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
                                 transferEventHandler?.Invoke(Client.ID, new(Client.ID, msg));
                                 return false;
                             }
@@ -199,7 +199,7 @@ namespace AndroidCtrl.ADB.Device.IO
                         {
                             if (!file.CopyTo(device, new(device, UPath.Combine(destination.FullName, file.Name)), transferEventHandler, cancellationToken))
                             {
-                                msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Aborted : TransferState.Error);
+                                msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
                                 transferEventHandler?.Invoke(Client.ID, new(Client.ID, msg));
                                 return false;
                             }
@@ -213,7 +213,7 @@ namespace AndroidCtrl.ADB.Device.IO
                     }
                 }
             }
-            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Aborted : TransferState.Error);
+            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
             transferEventHandler?.Invoke(Client.ID, new(Client.ID, msg));
             return false;
         }
@@ -247,7 +247,7 @@ namespace AndroidCtrl.ADB.Device.IO
                         {
                             if (!await dir.CopyToAsync(device, new(device, UPath.Combine(destination.FullName, dir.Name)), transferEventHandler, cancellationToken).ConfigureAwait(false))
                             {
-                                msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Aborted : TransferState.Error);
+                                msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
                                 transferEventHandler?.Invoke(Client.ID, new(Client.ID, msg));
                                 return false;
                             }
@@ -256,7 +256,7 @@ namespace AndroidCtrl.ADB.Device.IO
                         {
                             if (!await file.CopyToAsync(device, new(device, UPath.Combine(destination.FullName, file.Name)), transferEventHandler, cancellationToken).ConfigureAwait(false))
                             {
-                                msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Aborted : TransferState.Error);
+                                msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
                                 transferEventHandler?.Invoke(Client.ID, new(Client.ID, msg));
                                 return false;
                             }
@@ -270,7 +270,7 @@ namespace AndroidCtrl.ADB.Device.IO
                     }
                 }
             }
-            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Aborted : TransferState.Error);
+            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
             transferEventHandler?.Invoke(Client.ID, new(Client.ID, msg));
             return false;
         }
@@ -561,7 +561,7 @@ namespace AndroidCtrl.ADB.Device.IO
                         else if (!string.IsNullOrEmpty(groups["SYMLINK"].Value))
                         {
                             Tuple<bool, IFileSystemCache> cache = TryParseLine(item);
-                            if (cache.Item1 && (cache.Item2.ID == FileType.Unknown || cache.Item2.ID == FileType.SymlinkFile))
+                            if (cache.Item1 && (cache.Item2.ID == FileType.File || cache.Item2.ID == FileType.SymlinkFile))
                                 yield return new(Client, cache.Item2);
                         }
                     }
@@ -610,7 +610,7 @@ namespace AndroidCtrl.ADB.Device.IO
                         else if (!string.IsNullOrEmpty(groups["SYMLINK"].Value))
                         {
                             Tuple<bool, IFileSystemCache> cache = await TryParseLineAsync(item).ConfigureAwait(false);
-                            if (cache.Item1 && (cache.Item2.ID == FileType.Unknown || cache.Item2.ID == FileType.SymlinkFile))
+                            if (cache.Item1 && (cache.Item2.ID == FileType.File || cache.Item2.ID == FileType.SymlinkFile))
                                 yield return new(Client, cache.Item2);
                         }
                     }
@@ -639,7 +639,7 @@ namespace AndroidCtrl.ADB.Device.IO
                 {
                     if (cache.Item2.ID == FileType.Directory || cache.Item2.ID == FileType.SymlinkDirectory || cache.Item2.ID == FileType.SDCard)
                         yield return new ADirectoryInfo(Client, cache.Item2);
-                    else if (cache.Item2.ID == FileType.Unknown || cache.Item2.ID == FileType.SymlinkFile)
+                    else if (cache.Item2.ID == FileType.File || cache.Item2.ID == FileType.SymlinkFile)
                         yield return new AFileInfo(Client, cache.Item2);
                 }
             }
@@ -659,7 +659,7 @@ namespace AndroidCtrl.ADB.Device.IO
                 {
                     if (cache.Item2.ID == FileType.Directory || cache.Item2.ID == FileType.SymlinkDirectory || cache.Item2.ID == FileType.SDCard)
                         yield return new ADirectoryInfo(Client, cache.Item2);
-                    else if (cache.Item2.ID == FileType.Unknown || cache.Item2.ID == FileType.SymlinkFile)
+                    else if (cache.Item2.ID == FileType.File || cache.Item2.ID == FileType.SymlinkFile)
                         yield return new AFileInfo(Client, cache.Item2);
                 }
             }
@@ -749,7 +749,7 @@ namespace AndroidCtrl.ADB.Device.IO
                         {
                             if (!fsInfo.MoveTo(UPath.Combine(dest.FullName, fsInfo.Name), transferEventHandler, cancellationToken))
                             {
-                                msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Aborted : TransferState.Error);
+                                msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
                                 transferEventHandler?.Invoke(Client.ID, new(Client.ID, msg));
                                 return false;
                             }
@@ -764,7 +764,7 @@ namespace AndroidCtrl.ADB.Device.IO
                     }
                 }
             }
-            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Aborted : TransferState.Error);
+            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
             transferEventHandler?.Invoke(Client.ID, new(Client.ID, msg));
             return false;
         }
@@ -810,7 +810,7 @@ namespace AndroidCtrl.ADB.Device.IO
                         {
                             if (!await fsInfo.MoveToAsync(UPath.Combine(dest.FullName, fsInfo.Name), transferEventHandler, cancellationToken).ConfigureAwait(false))
                             {
-                                msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Aborted : TransferState.Error);
+                                msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
                                 transferEventHandler?.Invoke(Client.ID, new(Client.ID, msg));
                                 return false;
                             }
@@ -825,7 +825,7 @@ namespace AndroidCtrl.ADB.Device.IO
                     }
                 }
             }
-            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Aborted : TransferState.Error);
+            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
             transferEventHandler?.Invoke(Client.ID, new(Client.ID, msg));
             return false;
         }
@@ -857,7 +857,7 @@ namespace AndroidCtrl.ADB.Device.IO
                         {
                             if (!dir.PullTo(new(System.IO.Path.Combine(destination.FullName, UPath.NormalizePath(dir.Name))), transferEventHandler, cancellationToken))
                             {
-                                msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Aborted : TransferState.Error);
+                                msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
                                 transferEventHandler?.Invoke(Client.ID, new(Client.ID, msg));
                                 return false;
                             }
@@ -866,7 +866,7 @@ namespace AndroidCtrl.ADB.Device.IO
                         {
                             if (!file.PullTo(new System.IO.FileInfo(System.IO.Path.Combine(destination.FullName, UPath.NormalizePath(file.Name))), transferEventHandler, cancellationToken))
                             {
-                                msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Aborted : TransferState.Error);
+                                msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
                                 transferEventHandler?.Invoke(Client.ID, new(Client.ID, msg));
                                 return false;
                             }
@@ -883,7 +883,7 @@ namespace AndroidCtrl.ADB.Device.IO
                     }
                 }
             }
-            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Aborted : TransferState.Error);
+            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
             transferEventHandler?.Invoke(Client.ID, new(Client.ID, msg));
             return false;
         }
@@ -915,7 +915,7 @@ namespace AndroidCtrl.ADB.Device.IO
                         {
                             if (!await dir.PullToAsync(new(System.IO.Path.Combine(destination.FullName, UPath.NormalizePath(dir.Name))), transferEventHandler, cancellationToken).ConfigureAwait(false))
                             {
-                                msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Aborted : TransferState.Error);
+                                msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
                                 transferEventHandler?.Invoke(Client.ID, new(Client.ID, msg));
                                 return false;
                             }
@@ -924,7 +924,7 @@ namespace AndroidCtrl.ADB.Device.IO
                         {
                             if (!await file.PullToAsync(new System.IO.FileInfo(System.IO.Path.Combine(destination.FullName, UPath.NormalizePath(file.Name))), transferEventHandler, cancellationToken).ConfigureAwait(false))
                             {
-                                msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Aborted : TransferState.Error);
+                                msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
                                 transferEventHandler?.Invoke(Client.ID, new(Client.ID, msg));
                                 return false;
                             }
@@ -941,7 +941,7 @@ namespace AndroidCtrl.ADB.Device.IO
                     }
                 }
             }
-            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Aborted : TransferState.Error);
+            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
             transferEventHandler?.Invoke(Client.ID, new(Client.ID, msg));
             return false;
         }
@@ -968,7 +968,7 @@ namespace AndroidCtrl.ADB.Device.IO
                     {
                         if (!new ADirectoryInfo(Client, UPath.Combine(FullName, dir.Name)).PushFrom(dir, transferEventHandler, cancellationToken))
                         {
-                            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Aborted : TransferState.Error);
+                            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
                             transferEventHandler?.Invoke(Client.ID, new(Client.ID, msg));
                             return false;
                         }
@@ -977,7 +977,7 @@ namespace AndroidCtrl.ADB.Device.IO
                     {
                         if (!new AFileInfo(Client, UPath.Combine(FullName, file.Name)).PushFrom(file, transferEventHandler, cancellationToken))
                         {
-                            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Aborted : TransferState.Error);
+                            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
                             transferEventHandler?.Invoke(Client.ID, new(Client.ID, msg));
                             return false;
                         }
@@ -990,7 +990,7 @@ namespace AndroidCtrl.ADB.Device.IO
                     return true;
                 }
             }
-            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Aborted : TransferState.Error);
+            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
             transferEventHandler?.Invoke(Client.ID, new(Client.ID, msg));
             return false;
         }
@@ -1017,7 +1017,7 @@ namespace AndroidCtrl.ADB.Device.IO
                     {
                         if (!await new ADirectoryInfo(Client, UPath.Combine(FullName, dir.Name)).PushFromAsync(dir, transferEventHandler, cancellationToken).ConfigureAwait(false))
                         {
-                            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Aborted : TransferState.Error);
+                            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
                             transferEventHandler?.Invoke(Client.ID, new(Client.ID, msg));
                             return false;
                         }
@@ -1026,7 +1026,7 @@ namespace AndroidCtrl.ADB.Device.IO
                     {
                         if (!await new AFileInfo(Client, UPath.Combine(FullName, file.Name)).PushFromAsync(file, transferEventHandler, cancellationToken).ConfigureAwait(false))
                         {
-                            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Aborted : TransferState.Error);
+                            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
                             transferEventHandler?.Invoke(Client.ID, new(Client.ID, msg));
                             return false;
                         }
@@ -1039,7 +1039,7 @@ namespace AndroidCtrl.ADB.Device.IO
                     return true;
                 }
             }
-            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Aborted : TransferState.Error);
+            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
             transferEventHandler?.Invoke(Client.ID, new(Client.ID, msg));
             return false;
         }

@@ -7,7 +7,6 @@
  * class, and the CopyFrom/CopyTo helpers move fixed-size chunks, can report that count to a
  * TransferMessage, and stop on cancellation.
  */
-using AndroidCtrl.ADB.IO;
 using AndroidCtrl.Internal;
 using System.IO.Compression;
 
@@ -287,7 +286,7 @@ namespace AndroidCtrl.ADB.Device.IO
 
             // The final state is recorded before the cancellation exception is thrown, so the
             // TransferMessage always shows Cancelled or Completed once the loop ends.
-            transferMessage.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Cancelled : TransferState.Completed);
+            transferMessage.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Done);
             cancellationToken.ThrowIfCancellationRequested();
         }
 
@@ -367,7 +366,7 @@ namespace AndroidCtrl.ADB.Device.IO
                 transferMessage.UpdateProgress(Position);
             }
 
-            transferMessage.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Cancelled : TransferState.Completed);
+            transferMessage.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Done);
         }
 
         public void CopyTo(Stream destination, CancellationToken cancellationToken = default)
@@ -447,7 +446,7 @@ namespace AndroidCtrl.ADB.Device.IO
                 transferMessage.UpdateProgress(Position);
             }
 
-            transferMessage.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Cancelled : TransferState.Completed);
+            transferMessage.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Done);
             cancellationToken.ThrowIfCancellationRequested();
         }
 
@@ -490,7 +489,7 @@ namespace AndroidCtrl.ADB.Device.IO
                 transferMessage.UpdateProgress(Position);
             }
 
-            transferMessage.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Cancelled : TransferState.Completed);
+            transferMessage.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Done);
         }
 
         public override void Flush()

@@ -31,7 +31,7 @@ public sealed class AMountPointInfo : IEquatable<AMountPointInfo>
     /// <summary>Constructor</summary>
     /// <exception cref="ArgumentNullOrEmptyException"/>
     /// <exception cref="ArgumentNullException"/>
-    internal AMountPointInfo(IADBClient adb, string mountPath, GroupCollection mountGroup, GroupCollection dfGroup)
+    internal AMountPointInfo(IADBClient adb, string mountPath, GroupCollection mountGroup, GroupCollection? dfGroup = null)
     {
         _adb = adb ?? throw ExFactory.ArgumentNull(nameof(adb), typeof(IADBClient));
         if (string.IsNullOrEmpty(mountPath))

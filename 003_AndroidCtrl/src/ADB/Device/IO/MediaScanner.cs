@@ -340,7 +340,7 @@ namespace AndroidCtrl.ADB.Device.IO
                 }
                 else if (!string.IsNullOrEmpty(message.DestPath))
                 {
-                    if (message.Mode == TransferMode.Clone || message.Mode == TransferMode.Move || message.Mode == TransferMode.Push)
+                    if (message.Mode == TransferMode.Copy || message.Mode == TransferMode.Move || message.Mode == TransferMode.Push)
                     {
                         ScanFile(message.DestPath, mode);
                     }
@@ -358,7 +358,7 @@ namespace AndroidCtrl.ADB.Device.IO
                 }
                 else if (!string.IsNullOrEmpty(message.DestPath))
                 {
-                    if (message.Mode == TransferMode.Clone || message.Mode == TransferMode.Move || message.Mode == TransferMode.Push)
+                    if (message.Mode == TransferMode.Copy || message.Mode == TransferMode.Move || message.Mode == TransferMode.Push)
                     {
                         await ScanFileAsync(message.DestPath, mode).ConfigureAwait(false);
                     }

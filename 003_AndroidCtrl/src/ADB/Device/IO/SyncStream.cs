@@ -121,7 +121,7 @@ public sealed class SyncStream : Stream
             _ch.Write(d[..(8 + p.Length)]);
 
             //Read the response...
-            if ((l = _ch.Read(d)) != 72 && d.GetUInt32LE(0) != Message.STA2) throw IO($"Couldn't stat {_path} on {_adb.ID}");
+            if ((l = _ch.Read(d)) != 72 && d.GetUInt32LE(0) != Message.STA2) throw ExFactory.IO($"Couldn't stat {_path} on {_adb.ID}");
          }
          else
          {
@@ -132,7 +132,7 @@ public sealed class SyncStream : Stream
             _ch.Write(d[..(8 + p.Length)]);
 
             //Read the response...
-            if ((l = _ch.Read(d)) != 16 && d.GetUInt32LE(0) != Message.STAT) throw IO($"Couldn't stat {_path} on {_adb.ID}");
+            if ((l = _ch.Read(d)) != 16 && d.GetUInt32LE(0) != Message.STAT) throw ExFactory.IO($"Couldn't stat {_path} on {_adb.ID}");
          }
 
          // The second request depends on the access mode. The stat reply length l is kept so that
@@ -145,7 +145,7 @@ public sealed class SyncStream : Stream
             // Length comes from the stat reply, so callers know the file size before reading any
             // data.
             var stat = new Stat(d[..l]);
-            Length = stat.Size;
+            Length = (long)stat.Size;
 
             // A version-2 receive appends an options block after the path: the RCV2 id again, then
             // the compression type, for 16 + path bytes in all. Without that feature the plain
@@ -203,7 +203,7 @@ public sealed class SyncStream : Stream
             }
          }
       }
-      else throw IO($"The {typeof(IChannel)} on {_adb.ID} for {_path} couldn't be opened!");
+      else throw ExFactory.IO($"The {typeof(IChannel)} on {_adb.ID} for {_path} couldn't be opened!");
    }
 
    /// <summary>
@@ -308,7 +308,7 @@ public sealed class SyncStream : Stream
          Write(buf[..i]);
          transferMessage.UpdateProgress(Position);
       }
-      transferMessage.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Success);
+      transferMessage.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Done);
       cancellationToken.ThrowIfCancellationRequested();
    }
 
@@ -348,7 +348,7 @@ public sealed class SyncStream : Stream
          await WriteAsync(buf[..i], cancellationToken).ConfigureAwait(false);
          transferMessage.UpdateProgress(Position);
       }
-      transferMessage.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Success);
+      transferMessage.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Done);
    }
 
    public void CopyTo(Stream destination, CancellationToken cancellationToken = default) => CopyTo(destination, MaxChunkLength, cancellationToken);
@@ -388,7 +388,7 @@ public sealed class SyncStream : Stream
          destination.Write(buf[..i]);
          transferMessage.UpdateProgress(Position);
       }
-      transferMessage.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Success);
+      transferMessage.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Done);
       cancellationToken.ThrowIfCancellationRequested();
    }
 
@@ -412,7 +412,7 @@ public sealed class SyncStream : Stream
          await destination.WriteAsync(buf[..i], cancellationToken).ConfigureAwait(false);
          transferMessage.UpdateProgress(Position);
       }
-      transferMessage.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Success);
+      transferMessage.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Done);
    }
 
    /// <summary>
@@ -466,7 +466,7 @@ public sealed class SyncStream : Stream
                      var n = _d.Span.GetInt32LE(4);
                      // A negative or oversized announced length throws before any body byte is
                      // read.
-                     if (n < 0 || n > MaxChunkLength) throw IO($"The {typeof(IChannel)} on {_adb!.ID} for {_path} sent an invalid chunk length ({n}).");
+                     if (n < 0 || n > MaxChunkLength) throw ExFactory.IO($"The {typeof(IChannel)} on {_adb!.ID} for {_path} sent an invalid chunk length ({n}).");
                      if ((_l = n) > _d.Length) _d = new byte[_l];
 
                      // One channel read may return only part of the body, so reading repeats until
@@ -544,7 +544,7 @@ public sealed class SyncStream : Stream
                   if ((_c = _d.Span.GetUInt32LE(0)) == Message.DATA)
                   {
                      var n = _d.Span.GetInt32LE(4);
-                     if (n < 0 || n > MaxChunkLength) throw IO($"The {typeof(IChannel)} on {_adb!.ID} for {_path} sent an invalid chunk length ({n}).");
+                     if (n < 0 || n > MaxChunkLength) throw ExFactory.IO($"The {typeof(IChannel)} on {_adb!.ID} for {_path} sent an invalid chunk length ({n}).");
                      if ((_l = n) > _d.Length) _d = new byte[_l];
 
                      // The body-read loop is written as one statement. It stops when the chunk is

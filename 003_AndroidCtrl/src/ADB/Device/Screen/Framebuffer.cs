@@ -23,7 +23,7 @@ namespace AndroidCtrl.ADB.Device.Screen
   /// Obtain access to the device's display.
   /// <para>Framebuffer Service: Send raw framebuffer images to local clients in RGB_565 format. (Android 8.0+)</para>
   /// </summary>
-  public sealed partial class Framebuffer : INotifyPropertyChanged, IFramebuffer, INotify, IDisposable
+  public sealed partial class Framebuffer : INotify, INotifyPropertyChanged, IFramebuffer, IDisposable
   {
     private const string FB_C = "/sys/class/graphics/fb0/";
     /// <summary>

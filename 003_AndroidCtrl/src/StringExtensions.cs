@@ -1,0 +1,19 @@
+namespace AndroidCtrl;
+
+/// <summary>Extensions on <see cref="string"/> for command lines.</summary>
+internal static class StringExtensions
+{
+    /// <summary>
+    /// Wraps one argument in double quotes for a shell or process command line; <c>\ " $ `</c> are escaped so
+    /// the value is read literally.
+    /// </summary>
+    /// <param name="str">The argument.</param>
+    /// <param name="rmLB">Whether line breaks are removed.</param>
+    public static string Quote(this string str, bool rmLB = true)
+    {
+        str ??= string.Empty;
+        if (rmLB) str = str.Replace("\r", string.Empty, StringComparison.Ordinal).Replace("\n", string.Empty, StringComparison.Ordinal);
+        return "\"" + str.Replace("\\", "\\\\", StringComparison.Ordinal).Replace("\"", "\\\"", StringComparison.Ordinal)
+                         .Replace("$", "\\$", StringComparison.Ordinal).Replace("`", "\\`", StringComparison.Ordinal) + "\"";
+    }
+}

@@ -1,0 +1,188 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using AndroidCtrl;
+using AndroidCtrl.ADB;
+using BinaryADB = AndroidCtrl.ADB.Binary.ADB;
+using SocketsADB = AndroidCtrl.ADB.Sockets.ADB;
+
+namespace AndroidCtrl.Tests
+{
+    /// <summary>Jobs 1-12: bridges, the adb server, device list and monitor, connections and host services.</summary>
+    [Collection("device")]
+    public sealed class DeviceBridgeTests(DeviceFixture f)
+    {
+        [Fact]
+        public void FindDevice_ChoosesTheBridgeOfTheDevice()
+        {
+            var device = ADBridge.FindDevice(f.Modern.Serial)!;
+            using var bridge = ADBridge.CreateFrom(device)!;
+            Assert.Equal(BridgeMode.Binary, bridge.BridgeMode);
+            Assert.Equal(f.Modern.Serial, bridge.Instance(device).ID);
+
+            Assert.True(bridge.Switch(BridgeMode.Socket));
+            var socketDevice = bridge.Devices().Single(d => d.Serial == f.Modern.Serial);
+            Assert.Equal(BridgeMode.Socket, ADBridge.GetBridgeModeOf(bridge.Instance(socketDevice)));
+            Assert.Null(ADBridge.FindDevice("127.0.0.2:1"));
+        }
+
+        [Fact]
+        public void IntegrityVersionCheck_PassesAndVersionsAreRead()
+        {
+            Assert.True(BinaryADB.IntegrityVersionCheck());
+            Assert.Equal(new Version(1, 0, 41), BinaryADB.Version);
+            Assert.Equal(0x29u, f.Client(BridgeMode.Binary, f.Modern).Version);
+        }
+
+        [Fact]
+        public void StartStop_RunsAndEndsAServerOfItsOwn()
+        {
+            int port = DeviceFixture.FreePort(IPAddress.Loopback);
+            try
+            {
+                BinaryADB.ServerPort = port;
+                Assert.Contains("daemon started successfully", string.Join("\n", BinaryADB.Start(port)));
+                Assert.True(BinaryADB.IsProcessOwner);
+                BinaryADB.Stop();
+                Assert.False(BinaryADB.IsProcessOwner);
+                Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", port).Dispose());
+            }
+            finally
+            {
+                f.Adb($"-P {port} kill-server");
+                BinaryADB.ServerPort = f.ServerPort;
+            }
+        }
+
+        [Theory]
+        [InlineData(BridgeMode.Binary)]
+        [InlineData(BridgeMode.Socket)]
+        public void Devices_ListsBothStandIns(BridgeMode mode)
+        {
+            using var bridge = new ADBridge(mode);
+            var modern = bridge.Devices().Single(d => d.Serial == f.Modern.Serial);
+            Assert.Equal(DeviceState.Device, modern.State);
+            Assert.Equal("modern", modern.Product);
+            Assert.Equal(f.Modern.Port, modern.Port);
+            Assert.Contains(bridge.Devices(), d => d.Serial == f.Legacy.Serial && d.Product == "legacy");
+        }
+
+        [Theory]
+        [InlineData(BridgeMode.Binary)]
+        [InlineData(BridgeMode.Socket)]
+        public void Monitor_RaisesAddedAndRemoved(BridgeMode mode)
+        {
+            var extra = f.StartDevice($"monitor-{mode}", DeviceFixture.ModernFeatures);
+            using var bridge = new ADBridge(mode);
+            var added = new List<string>();
+            var removed = new List<string>();
+            bridge.Monitor.Added += (s, e) => { lock (added) added.AddRange(e.Devices.Select(d => d.Serial)); };
+            bridge.Monitor.Removed += (s, e) => { lock (removed) removed.AddRange(e.Devices.Select(d => d.Serial)); };
+            bridge.Monitor.Start();
+
+            Assert.True(bridge.Connect(extra.Address, extra.Port));
+            DeviceFixture.WaitUntil(() => { lock (added) return added.Contains(extra.Serial); });
+            Assert.True(bridge.Disconnect(extra.Address, extra.Port));
+            DeviceFixture.WaitUntil(() => { lock (removed) return removed.Contains(extra.Serial); });
+        }
+
+        [Theory]
+        [InlineData(BridgeMode.Binary)]
+        [InlineData(BridgeMode.Socket)]
+        public void DisconnectAll_ThenConnect_BringsTheDevicesBack(BridgeMode mode)
+        {
+            using var bridge = new ADBridge(mode);
+            Assert.True(bridge.Disconnect());
+            Assert.DoesNotContain(bridge.Devices(), d => d.Serial == f.Modern.Serial || d.Serial == f.Legacy.Serial);
+
+            Assert.True(bridge.Connect(f.Modern.Address, f.Modern.Port));
+            Assert.True(bridge.Connect(f.Legacy.Address, f.Legacy.Port));
+            DeviceFixture.WaitUntil(() => bridge.Devices().Count(d => d.State == DeviceState.Device && (d.Serial == f.Modern.Serial || d.Serial == f.Legacy.Serial)) == 2);
+        }
+
+        [Fact]
+        public void Keygen_WritesAKeyPair_AndPairIsRefusedByThisServer()
+        {
+            string key = Path.Combine(f.Dir, "keygen", "adbkey");
+            Directory.CreateDirectory(Path.GetDirectoryName(key)!);
+            Assert.True(BinaryADB.Keygen(key));
+            Assert.StartsWith("-----BEGIN PRIVATE KEY-----", File.ReadAllText(key));
+            Assert.False(BinaryADB.Pair(f.Modern.Address, f.Modern.Port, "123456"));
+        }
+
+        [Fact]
+        public void HostFeatures_AreTheServers()
+        {
+            Assert.Contains("shell_v2", BinaryADB.Features);
+            Assert.Contains("shell_v2", SocketsADB.Features);
+        }
+
+        [Theory]
+        [InlineData(BridgeMode.Binary)]
+        [InlineData(BridgeMode.Socket)]
+        public void DeviceFeatures_AreTheBanners(BridgeMode mode)
+        {
+            Assert.Equal(DeviceFixture.ModernFeatures.Split(','), f.Client(mode, f.Modern).Features);
+            Assert.Equal(DeviceFixture.LegacyFeatures.Split(','), f.Client(mode, f.Legacy).Features);
+        }
+
+        [Fact]
+        public void StateSerialTransport_AreReadFromTheServer()
+        {
+            var client = f.Client(BridgeMode.Binary, f.Modern);
+            Assert.Equal(DeviceState.Device, client.GetState());
+            Assert.Equal(f.Modern.Serial, client.GetSerial());
+            Assert.Equal("unknown", client.GetDevPath());
+            Assert.Equal(Transport.Local, client.GetTransport());
+        }
+
+        [Theory]
+        [InlineData(BridgeMode.Binary)]
+        [InlineData(BridgeMode.Socket)]
+        public void WaitForDevice_ReturnsForAConnectedDevice(BridgeMode mode)
+        {
+            using var cts = new CancellationTokenSource(15000);
+            f.Client(mode, f.Modern).WaitForDevice(cts.Token);
+            Assert.False(cts.IsCancellationRequested);
+        }
+
+        [Fact]
+        public void Reconnect_KicksTheDeviceAndTheServerConnectsItAgain()
+        {
+            Assert.True(f.Client(BridgeMode.Binary, f.Modern).Reconnect(AndroidCtrl.ADB.Reconnect.Device));
+            DeviceFixture.WaitUntil(() => f.Adb("devices").Contains($"{f.Modern.Serial}\tdevice"));
+        }
+
+        [Fact]
+        public async Task ForwardAndReverse_CarryBytesBothWays()
+        {
+            var client = f.Client(BridgeMode.Binary, f.Modern);
+
+            // forward: a port of this machine reaches a port of the device's network.
+            int local = DeviceFixture.FreePort(IPAddress.Loopback), remote = DeviceFixture.FreePort(IPAddress.Loopback);
+            client.Forward(FRPortType.TCP, local.ToString(), FRPortType.TCP, remote.ToString());
+            Assert.Equal("forward", await Echo(IPAddress.Loopback, remote, IPAddress.Loopback, local, "forward"));
+
+            // reverse: a port of the device reaches a port of this machine.
+            int deviceSide = DeviceFixture.FreePort(IPAddress.Parse(f.Modern.Address)), hostSide = DeviceFixture.FreePort(IPAddress.Loopback);
+            client.Reverse(FRPortType.TCP, deviceSide.ToString(), FRPortType.TCP, hostSide.ToString());
+            Assert.Equal("reverse", await Echo(IPAddress.Loopback, hostSide, IPAddress.Parse(f.Modern.Address), deviceSide, "reverse"));
+            client.Reverse("--remove-all");
+            Assert.Throws<SocketException>(() => new TcpClient(f.Modern.Address, deviceSide).Dispose());
+        }
+
+        /// <summary>Listens on one end, sends text into the other and returns what arrived.</summary>
+        private static async Task<string> Echo(IPAddress listenIP, int listenPort, IPAddress sendIP, int sendPort, string text)
+        {
+            using var listener = new TcpListener(listenIP, listenPort);
+            listener.Start();
+            using var sender = new TcpClient();
+            await sender.ConnectAsync(sendIP, sendPort);
+            await sender.GetStream().WriteAsync(Encoding.ASCII.GetBytes(text));
+            using var received = await listener.AcceptTcpClientAsync().WaitAsync(TimeSpan.FromSeconds(15));
+            var buffer = new byte[64];
+            int n = await received.GetStream().ReadAsync(buffer).AsTask().WaitAsync(TimeSpan.FromSeconds(15));
+            return Encoding.ASCII.GetString(buffer, 0, n);
+        }
+    }
+}

@@ -1,0 +1,81 @@
+using System.Text;
+using AndroidCtrl.ADB;
+
+namespace AndroidCtrl.Tests
+{
+    /// <summary>Jobs 13-15: shell commands, the interactive shell and su, on shell v2 (modern) and v1 (legacy) devices.</summary>
+    [Collection("device")]
+    public sealed class DeviceShellTests(DeviceFixture f)
+    {
+        public static TheoryData<BridgeMode, bool> Bridges => new()
+        {
+            { BridgeMode.Binary, true }, { BridgeMode.Binary, false }, { BridgeMode.Socket, true }, { BridgeMode.Socket, false },
+        };
+
+        private IADBClient Client(BridgeMode mode, bool modern) => f.Client(mode, modern ? f.Modern : f.Legacy);
+
+        [Theory]
+        [MemberData(nameof(Bridges))]
+        public void ShellCmd_ReturnsOutputAndExitCode(BridgeMode mode, bool modern)
+        {
+            var client = Client(mode, modern);
+            Assert.Equal(["uid=2000(shell) gid=2000(shell) groups=2000(shell)", "42"], client.ShellCmd("id; echo $((6*7))"));
+            Assert.Equal(3, client.ShellCmdHRes("ls /; exit 3"));
+            Assert.Equal(0, client.ShellCmdHRes("true"));
+            Assert.False(client.IsRoot);
+        }
+
+        [Theory]
+        [MemberData(nameof(Bridges))]
+        public void ShellCmdStack_RunsTheCommandsInOneShell(BridgeMode mode, bool modern)
+        {
+            var output = Client(mode, modern).ShellCmdStack(["cd /data/local/tmp", "echo stack > stack.txt", "cat stack.txt", "pwd"]);
+            Assert.Contains("stack", output);
+            Assert.Contains("/data/local/tmp", output);
+        }
+
+        [Theory]
+        [MemberData(nameof(Bridges))]
+        public void InteractiveShell_AnswersAtItsPrompt(BridgeMode mode, bool modern)
+        {
+            using var shell = Client(mode, modern).GetShell()!;
+            var output = new StringBuilder();
+            shell.OutputEventHandler += (s, e) => { lock (output) output.Append(e.Data); };
+            Assert.True(shell.Start());
+            shell.WriteLine("echo $((6*7))");
+            DeviceFixture.WaitUntil(() => { lock (output) return output.ToString().Contains("42"); });
+            shell.WriteLine("exit");
+            DeviceFixture.WaitUntil(() => shell.HasExited);
+        }
+
+        [Theory]
+        [MemberData(nameof(Bridges))]
+        public void Su_RunsCommandsAsRoot(BridgeMode mode, bool modern)
+        {
+            var su = Client(mode, modern).Device.Su;
+            Assert.True(su.Exists);
+            Assert.StartsWith("BusyBox", su.Version);
+            Assert.Equal("0", su.ShellCmd("id -u").Last());
+            // /data is not writable for the shell user.
+            Assert.Equal(0, su.ShellCmdHRes($"touch /data/su-{mode}"));
+            Assert.True(File.Exists((modern ? f.Modern : f.Legacy).Local($"/data/su-{mode}")));
+        }
+
+        [Theory]
+        [InlineData(BridgeMode.Binary)]
+        [InlineData(BridgeMode.Socket)]
+        public void ShellCmd_WithAnEmptyCommand_Throws(BridgeMode mode)
+        {
+            Assert.ThrowsAny<ArgumentException>(() => f.Client(mode, f.Modern).ShellCmd(""));
+        }
+
+        [Theory]
+        [InlineData(BridgeMode.Binary)]
+        [InlineData(BridgeMode.Socket)]
+        public void UnknownService_IsRefused(BridgeMode mode)
+        {
+            using var channel = f.Client(mode, f.Modern).GetChannel(-1)!;
+            Assert.False(channel.Open("no-such-service:"));
+        }
+    }
+}
