@@ -1,0 +1,144 @@
+/*
+ * Stands in for the outside AndroidCtrlUI library. Shows a device's contacts: AndroidCtrl's Contacts
+ * provider reads the contacts database (sqlite3 as root) on a worker thread; each contact is listed
+ * with name, phone numbers, e-mail addresses and organisation. Export writes them as a vCard file.
+ */
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using System.Windows.Input;
+using AndroidCtrl;
+using AndroidCtrl.ADB;
+using AndroidCtrlUI.Internal;
+using Microsoft.Win32;
+using SharedUI.Base;
+using SharedUI.SoldeVik;
+using Res = AndroidCtrlUI.Properties.Resources;
+using Provider = AndroidCtrl.ADB.Device.Provider;
+
+namespace AndroidCtrlUI.Contacts
+{
+    public sealed class ContactsModel : INotify, IDisposable
+    {
+        private bool _isBusy;
+        private string _status;
+        private ICommand _iRefresh;
+        private ICommand _iExport;
+
+        private readonly IADBClient _client;
+
+        public ContactsModel(IDeviceInfo device)
+        {
+            Device = device;
+            _client = Clients.Get(device);
+            IRefresh.Execute(null);
+        }
+
+        public IDeviceInfo Device { get; }
+
+        public ObservableCollection<ContactItem> Contacts { get; } = new();
+
+        public bool IsBusy
+        {
+            get => _isBusy;
+            private set { if (_isBusy != value) { _isBusy = value; OnPropertyChanged(); } }
+        }
+
+        public string Status
+        {
+            get => _status;
+            private set { if (_status != value) { _status = value; OnPropertyChanged(); } }
+        }
+
+        /// <summary>Reads the contacts from the device.</summary>
+        public ICommand IRefresh => _iRefresh ??= new UICommandSemiAsync(async p =>
+        {
+            IsBusy = true;
+            List<ContactItem> list = await Task.Run(() =>
+            {
+                Provider.Contacts contacts = _client.Device.Provider.Contacts;
+                if (!contacts.LoadData())
+                    return null;
+
+                return contacts.GetContactIDs().Select(id => new ContactItem(
+                    id,
+                    contacts.GetName(id)?.DisplayName,
+                    contacts.GetPhoneNumbers(id).Select(x => x.Phone).ToList(),
+                    contacts.GetEmails(id).Select(x => x.Email).ToList(),
+                    contacts.GetOrganization(id)?.Organization)).ToList();
+            }).ConfigureAwait(true);
+
+            Contacts.Clear();
+            if (list == null)
+            {
+                Status = Res.GetString("contacts_load_fail");
+            }
+            else
+            {
+                foreach (ContactItem item in list)
+                    Contacts.Add(item);
+                Status = Res.GetString("contacts_count", list.Count);
+            }
+            IsBusy = false;
+        }, p => !IsBusy);
+
+        /// <summary>Saves the contacts to a vCard (.vcf) file.</summary>
+        public ICommand IExport => _iExport ??= new UICommand(p =>
+        {
+            var dialog = new SaveFileDialog { Filter = "vCard (*.vcf)|*.vcf", FileName = $"contacts_{Device.Serial}.vcf" };
+            if (dialog.ShowDialog() != true)
+                return;
+
+            var vcf = new StringBuilder();
+            foreach (ContactItem c in Contacts)
+            {
+                vcf.Append("BEGIN:VCARD\r\nVERSION:3.0\r\n");
+                vcf.Append("FN:").Append(c.Name).Append("\r\n");
+                foreach (string phone in c.Phones)
+                    vcf.Append("TEL:").Append(phone).Append("\r\n");
+                foreach (string mail in c.Emails)
+                    vcf.Append("EMAIL:").Append(mail).Append("\r\n");
+                if (!string.IsNullOrEmpty(c.Organization))
+                    vcf.Append("ORG:").Append(c.Organization).Append("\r\n");
+                vcf.Append("END:VCARD\r\n");
+            }
+            File.WriteAllText(dialog.FileName, vcf.ToString(), new UTF8Encoding(false));
+            Status = Res.GetString("contacts_exported", dialog.FileName);
+        }, p => !IsBusy && Contacts.Count > 0);
+
+        public void Dispose() => Contacts.Clear();
+    }
+
+    /// <summary>One contact.</summary>
+    public sealed class ContactItem
+    {
+        internal ContactItem(long id, string name, IList<string> phones, IList<string> emails, string organization)
+        {
+            ID = id;
+            Name = name;
+            Phones = phones;
+            Emails = emails;
+            Organization = organization;
+        }
+
+        public long ID { get; }
+
+        public string Name { get; }
+
+        public IList<string> Phones { get; }
+
+        public IList<string> Emails { get; }
+
+        public string Organization { get; }
+
+        /// <summary>Gets the phone numbers as one line.</summary>
+        public string PhonesText => string.Join(", ", Phones);
+
+        /// <summary>Gets the e-mail addresses as one line.</summary>
+        public string EmailsText => string.Join(", ", Emails);
+    }
+}
