@@ -81,7 +81,7 @@ namespace ADBOverlay {
             // The key names the drag source. The handler acts only when the dropped data has the
             // registered type, so a DeviceInfo opens the Android copy window and any other payload
             // is ignored.
-            _ = LocalExplorer!.RegisterCopyHandler("android", typeof(DeviceInfo),
+            LocalExplorer!.RegisterCopyHandler("android", typeof(DeviceInfo),
                 (view, data, sender, receiver, dest, dropList, moveElements) => {
                     if (data is DeviceInfo info) {
                         new View.Android.Actions.CopyWindow(info, sender, receiver, dest, dropList, moveElements, true, null).Show();
@@ -90,7 +90,7 @@ namespace ADBOverlay {
             );
             // For FTP the payload is a string fingerprint, which is passed on to the FTP copy
             // window.
-            _ = LocalExplorer!.RegisterCopyHandler("ftp", typeof(string),
+            LocalExplorer!.RegisterCopyHandler("ftp", typeof(string),
                 (view, data, sender, receiver, dest, dropList, moveElements) => {
                     if (data is string fingerprint) {
                         new View.FTP.Actions.CopyWindow(fingerprint, sender, receiver, dest, dropList, moveElements, null).Show();

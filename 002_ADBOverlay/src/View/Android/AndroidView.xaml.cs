@@ -111,7 +111,7 @@ namespace ADBOverlay.View.Android
                 },
                 WindowEdit = (view, fileInfo, openAs) =>
                 {
-                    new Actions.EditWindow(fileInfo, openAs).Show();
+                    new Actions.EditWindow(fileInfo, openAs, null).Show();
                 },
                 WindowProperties = (view, item, refreshPath) =>
                 {

@@ -138,7 +138,7 @@ namespace ADBOverlay.View.FTP
                 Explorer?.Dispose();
                 _serverManager?.Close();
                 _serverManager = null;
-                System.Threading.Tasks.Task.Delay(200);
+                System.Threading.Tasks.Task.Delay(200).Wait();
                 FtpManager.Destroy();
             }
         }

@@ -1,4 +1,5 @@
 using System.Windows;
+using ADBOverlay.Internal;
 using FtpCtrl.Config;
 using FtpCtrlUI;
 using FtpCtrlUI.Explorer;
@@ -30,7 +31,7 @@ namespace ADBOverlay.View.FTP
                         {
                             if (update != null)
                             {
-                                update.Host = "updates.example";
+                                update.Host = Settings.Instance.Get("main", "update-host") ?? "updates.example";
                                 update.Username = "ADB-Overlay";
                                 update.Password?.Dispose();
                                 update.Password = FtpCtrl.Tools.ToolBox.SecureStringConverter("YOUR_PASSWORD");

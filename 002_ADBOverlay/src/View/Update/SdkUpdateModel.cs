@@ -9,15 +9,20 @@ using System;
 using System.ComponentModel;
 using System.Globalization;
 using System.IO;
+using System.IO.Compression;
+using System.Net;
 using System.Security;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Shell;
 using AndroidCtrl;
+using AndroidCtrl.Fastboot;
 using AndroidCtrl.SdkUpdate;
 using SharedUI.SoldeVik;
 using ADBOverlay.Internal;
+using ADB = AndroidCtrl.ADB.Binary.ADB;
 
 namespace ADBOverlay.View.Update {
     /// <summary>
@@ -38,10 +43,15 @@ namespace ADBOverlay.View.Update {
         private ICommand? _iOpenLink;
 
         public SdkUpdateModel(string absoluteSdkDirectoryPath) : base(absoluteSdkDirectoryPath)
-        {}
+        {
+            // The setting main/sdk-update-host, when it holds an absolute URI, replaces the repository host.
+            if (Uri.TryCreate(Settings.Instance.Get("main", "sdk-update-host"), UriKind.Absolute, out Uri? host)) {
+                HOST = host;
+            }
+        }
 
         public System.Windows.Shell.TaskbarItemInfo TaskbarInfo { get; } = new System.Windows.Shell.TaskbarItemInfo {
-            ProgressState = System.Windows.Shell.TaskbarItemProgressState.None, ProgressValue = 0.0
+            ProgressState = global::System.Windows.Shell.TaskbarItemProgressState.None, ProgressValue = 0.0
         };
 
         /// <summary>
@@ -121,7 +131,7 @@ namespace ADBOverlay.View.Update {
                     Settings.Instance.Set("main", "last-sdk-update-check", DateTime.Now.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
                     // After ConfigureAwait(false) the code may continue on a pool thread, so the
                     // window is created through the dispatcher on the UI thread.
-                    if (await System.Threading.Tasks.Task.Run(CheckForUpdates).ConfigureAwait(false)) {
+                    if (await global::System.Threading.Tasks.Task.Run(CheckForUpdates).ConfigureAwait(false)) {
                         _canUpdate = true;
                         Application.Current?.Dispatcher.Invoke(() => {
                             _window = new SdkUpdateWindow(this);
@@ -154,6 +164,53 @@ namespace ADBOverlay.View.Update {
         public ICommand IOpenLink => _iOpenLink ??= new UICommand((object? p) => {
             AndroidCtrl.ProcessModels.General.OpenInBrowser("https://developer.android.com/studio/releases/platform-tools");
         });
+
+        /// <summary>
+        /// Downloads the archive into the cache (SdkUpdater checks its SHA-1), stops adb and the
+        /// fastboot monitor, which hold the files, unpacks the archive's platform-tools folder into
+        /// the parent of FeaturePath and starts what ran before again. False on failure or cancel.
+        /// </summary>
+        private async Task<bool> DownloadUpdate(CancellationToken cancellationToken)
+        {
+            bool ok = false;
+            PropertyChanged += ProgressEventHandler;
+            TaskbarInfo.Dispatcher.Invoke(SetTaskbarState);
+            try {
+                if (await DownloadAsync(Settings.Instance.Cache, cancellationToken).ConfigureAwait(false)) {
+                    string archive = Path.Combine(Settings.Instance.Cache, Filename!);
+                    bool adbStarted = ADB.IsStarted;
+                    bool fastbootMonitor = Fastboot.Monitor.IsStarted;
+                    if (fastbootMonitor) {
+                        _ = Fastboot.Monitor.Close();
+                    }
+                    ADB.Stop();
+                    try {
+                        ZipFile.ExtractToDirectory(archive, Directory.GetParent(Path.GetFullPath(FeaturePath))!.FullName, true);
+                        File.Delete(archive);
+                    }
+                    finally {
+                        if (adbStarted) {
+                            _ = ADB.Start();
+                        }
+                        if (ADB.IsStarted && !ADB.Monitor.IsStarted) {
+                            _ = ADB.Monitor.Start();
+                        }
+                        if (fastbootMonitor) {
+                            _ = Fastboot.Monitor.Start();
+                        }
+                    }
+                    ok = CheckLocalFeature();
+                }
+            }
+            catch (Exception e) when (e is WebException or IOException or InvalidDataException or UnauthorizedAccessException) {
+                _ = MessageBox.Show(e.Message, Helper.GetString("error"), MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+            finally {
+                PropertyChanged -= ProgressEventHandler;
+                TaskbarInfo.Dispatcher.Invoke(ResetTaskbarState);
+            }
+            return ok;
+        }
 
         private void ProgressEventHandler(object? sender, PropertyChangedEventArgs e)
         {

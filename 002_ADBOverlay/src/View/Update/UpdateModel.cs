@@ -34,7 +34,7 @@ namespace ADBOverlay.View.Update
         /// <summary>
         /// host du serveur de mise à jour
         /// </summary>
-        private readonly string HOST = "updates.example";
+        private readonly string HOST = Settings.Instance.Get("main", "update-host") ?? "updates.example";
 
         /// <summary>
         /// Canal de mise à jour
@@ -274,7 +274,7 @@ namespace ADBOverlay.View.Update
                 _cts?.Cancel();
             }
         },
-            () => IsDownloading));
+            p => IsDownloading));
 
         /// <summary>
         /// Action lancée lors de la vérification de mise à jour
