@@ -20,7 +20,7 @@ namespace AndroidCtrl.Fastboot
         private static readonly string _defaultFilename = "fastboot" + (PlatformDetector.IsWin32 ? ".exe" : string.Empty);
         private static readonly ConcurrentDictionary<string, FastbootClient> _instances = new ConcurrentDictionary<string, FastbootClient>();
         private static string? _path;
-        private static Monitor? _monitor;
+        private static ADB.Sockets.Monitor? _monitor;
         private static readonly object syncInstance = new object();
         private static readonly object syncMonitor = new object();
         private static readonly object syncPath = new object();
@@ -39,7 +39,7 @@ namespace AndroidCtrl.Fastboot
         {
             get
             {
-                lock (syncMonitor) { return _monitor ??= new Monitor(); }
+                lock (syncMonitor) { return _monitor ??= new ADB.Sockets.Monitor(MonitorMode.Fastboot, DeviceMode.Fastboot, Devices, Update); }
             }
         }
 

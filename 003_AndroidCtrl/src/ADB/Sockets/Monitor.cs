@@ -48,8 +48,24 @@ namespace AndroidCtrl.ADB.Sockets
 		/// <inheritdoc />
 		public int Interval { get; set; } = 2000;
 
+		readonly MonitorMode _mode = MonitorMode.Socket;
+		readonly DeviceMode _deviceMode = DeviceMode.ADBSocket;
+		readonly Func<IEnumerable<IDeviceInfo>> _devices = ADB.Devices;
+		readonly Action<IDeviceInfo> _update = ADB.Update;
+
 		internal Monitor()
 		{
+		}
+
+		/// <summary>
+		/// A monitor that polls another device list (the fastboot one) in the same way.
+		/// </summary>
+		internal Monitor(MonitorMode mode, DeviceMode deviceMode, Func<IEnumerable<IDeviceInfo>> devices, Action<IDeviceInfo> update)
+		{
+			_mode = mode;
+			_deviceMode = deviceMode;
+			_devices = devices;
+			_update = update;
 		}
 
 		~Monitor() => Dispose(false);
@@ -77,7 +93,7 @@ namespace AndroidCtrl.ADB.Sockets
 		public bool IsStarted => _monitorTask?.Status == TaskStatus.Running && !_exit;
 
 		/// <inheritdoc />
-		public MonitorMode Mode => MonitorMode.Socket;
+		public MonitorMode Mode => _mode;
 
 		/// <inheritdoc />
 		public void ForceScan() => ForceScan(false);
@@ -128,7 +144,7 @@ namespace AndroidCtrl.ADB.Sockets
 						// Discards a pending signal, since the scan about to run satisfies it.
 						_wait.Reset();
 
-						tmp = ADB.Devices().ToArray();
+						tmp = _devices().ToArray();
 
 						lock (syncCheck)
 						{
@@ -139,12 +155,12 @@ namespace AndroidCtrl.ADB.Sockets
 								if (!_check.ContainsKey(tmp[x].Serial))
 								{
 									added.Add(tmp[x]);
-									ADB.Update(tmp[x]);
+									_update(tmp[x]);
 								}
 								else if (_check[tmp[x].Serial].State != tmp[x].State)
 								{
 									changed.Add(tmp[x]);
-									ADB.Update(tmp[x]);
+									_update(tmp[x]);
 								}
 							}
 
@@ -165,12 +181,12 @@ namespace AndroidCtrl.ADB.Sockets
 								{
 									// Devices missing from the new list are reported as a copy of
 									// their last info with state Offline.
-									di = new DeviceInfo(DeviceMode.ADBSocket, kvp.Value.Serial, DeviceState.Offline,
+									di = new DeviceInfo(_deviceMode, kvp.Value.Serial, DeviceState.Offline,
 										kvp.Value.Product, kvp.Value.Model, kvp.Value.Device, kvp.Value.TransportID,
 										kvp.Value.IP, kvp.Value.Port);
 
 									removed.Add(di);
-									ADB.Update(di);
+									_update(di);
 								}
 							}
 
