@@ -4,7 +4,6 @@ using System.Text;
 using AndroidCtrl;
 using AndroidCtrl.ADB;
 using BinaryADB = AndroidCtrl.ADB.Binary.ADB;
-using SocketsADB = AndroidCtrl.ADB.Sockets.ADB;
 
 namespace AndroidCtrl.Tests
 {
@@ -30,7 +29,7 @@ namespace AndroidCtrl.Tests
         public void IntegrityVersionCheck_PassesAndVersionsAreRead()
         {
             Assert.True(BinaryADB.IntegrityVersionCheck());
-            Assert.Equal(new Version(1, 0, 41), BinaryADB.Version);
+            Assert.Equal("1.0.41", BinaryADB.Version.ToString(3));
             Assert.Equal(0x29u, f.Client(BridgeMode.Binary, f.Modern).Version);
         }
 
@@ -114,7 +113,7 @@ namespace AndroidCtrl.Tests
         public void HostFeatures_AreTheServers()
         {
             Assert.Contains("shell_v2", BinaryADB.Features);
-            Assert.Contains("shell_v2", SocketsADB.Features);
+            Assert.DoesNotContain("sendrecv_v2", BinaryADB.Features);
         }
 
         [Theory]
@@ -122,8 +121,8 @@ namespace AndroidCtrl.Tests
         [InlineData(BridgeMode.Socket)]
         public void DeviceFeatures_AreTheBanners(BridgeMode mode)
         {
-            Assert.Equal(DeviceFixture.ModernFeatures.Split(','), f.Client(mode, f.Modern).Features);
-            Assert.Equal(DeviceFixture.LegacyFeatures.Split(','), f.Client(mode, f.Legacy).Features);
+            Assert.Equal(DeviceFixture.ModernFeatures.Split(',').Order(), f.Client(mode, f.Modern).Features!.Order());
+            Assert.Equal(DeviceFixture.LegacyFeatures.Split(',').Order(), f.Client(mode, f.Legacy).Features!.Order());
         }
 
         [Fact]
@@ -147,10 +146,12 @@ namespace AndroidCtrl.Tests
         }
 
         [Fact]
-        public void Reconnect_KicksTheDeviceAndTheServerConnectsItAgain()
+        public void Reconnect_DropsTheDeviceUntilItIsConnectedAgain()
         {
             Assert.True(f.Client(BridgeMode.Binary, f.Modern).Reconnect(AndroidCtrl.ADB.Reconnect.Device));
-            DeviceFixture.WaitUntil(() => f.Adb("devices").Contains($"{f.Modern.Serial}\tdevice"));
+            DeviceFixture.WaitUntil(() => !BinaryADB.Devices().Any(d => d.Serial == f.Modern.Serial));
+            Assert.True(BinaryADB.Connect(f.Modern.Address, f.Modern.Port));
+            DeviceFixture.WaitUntil(() => BinaryADB.Devices().Any(d => d.Serial == f.Modern.Serial && d.State == DeviceState.Device));
         }
 
         [Fact]

@@ -103,6 +103,9 @@ namespace AndroidCtrl.Tests
         {
             var (client, device, dir) = Use(mode, modern, "ops");
             var file = new AFileInfo(client, dir + "/a.txt");
+            Assert.False(file.Append("only to an existing file"));
+            Assert.Equal(0, client.ShellCmdHRes($"touch {dir}/a.txt"));
+            file.Refresh();
             Assert.True(file.Append("first"));
             Assert.True(file.Append(["second", "third"]));
             Assert.Equal("first\nsecond\nthird\n", File.ReadAllText(device.Local(dir + "/a.txt")));
@@ -137,7 +140,7 @@ namespace AndroidCtrl.Tests
         public void MissingFile_IsNotPulledAndDoesNotExist(BridgeMode mode)
         {
             var client = f.Client(mode, f.Modern);
-            Assert.False(client.Pull("/data/local/tmp/no-such-file", Path.Combine(f.Dir, "never")));
+            Assert.Throws<IOException>(() => client.Pull("/data/local/tmp/no-such-file", Path.Combine(f.Dir, "never")));
             Assert.False(File.Exists(Path.Combine(f.Dir, "never")));
             Assert.False(new AFileInfo(client, "/data/local/tmp/no-such-file").Exists);
         }

@@ -14,34 +14,45 @@ namespace AndroidCtrl.Tests
     /// </summary>
     public sealed class DeviceFixture : IDisposable
     {
-        public const string ModernFeatures = "shell_v2,cmd,stat_v2,ls_v2,fixed_push_mkdir,fixed_push_symlink_timestamp,sendrecv_v2";
+        public const string ModernFeatures = "shell_v2,cmd,stat_v2,ls_v2,fixed_push_mkdir,fixed_push_symlink_timestamp,sendrecv_v2,sendrecv_v2_brotli";
         public const string LegacyFeatures = "cmd";
 
         private readonly List<Process> _processes = [];
+        private readonly string? _home = Environment.GetEnvironmentVariable("HOME");
 
         public DeviceFixture()
         {
             Dir = Directory.CreateTempSubdirectory("androidctrl-device-").FullName;
             ServerPort = FreePort(IPAddress.Loopback);
+            // The adb processes the library runs find this server; a server it starts keeps its key here.
             Environment.SetEnvironmentVariable("ANDROID_ADB_SERVER_PORT", ServerPort.ToString());
+            Environment.SetEnvironmentVariable("HOME", Dir);
             AndroidCtrl.ADB.Binary.ADB.ServerPort = ServerPort;
             AndroidCtrl.ADB.Sockets.ADB.PATH_RSA = Path.Combine(Dir, "AndroidCtrl_RSA.xml");
 
-            var server = Start("adb", $"-P {ServerPort} nodaemon server", Dir);
-            server.StartInfo.Environment["HOME"] = Dir;
-            server.StartInfo.Environment["TMPDIR"] = Dir;
-            server.Start();
-            _processes.Add(server);
-            Drain(server);
-            WaitUntil(() => Adb("devices").StartsWith("List of devices"));
-
-            Modern = StartDevice("modern", ModernFeatures);
-            Legacy = StartDevice("legacy", LegacyFeatures, "--auth");
-            foreach (var device in new[] { Modern, Legacy })
+            try
             {
-                // The legacy device first answers with AUTH: "failed to authenticate", then it takes the key.
-                WaitUntil(() => Adb($"connect {device.Serial}").Length > 0 && Adb("devices").Contains($"{device.Serial}\tdevice"));
-                Assert.True(AndroidCtrl.ADB.Sockets.ADB.Connect(device.Address, device.Port));
+                var server = Start("adb", $"-P {ServerPort} nodaemon server", Dir);
+                server.StartInfo.Environment["TMPDIR"] = Dir;
+                server.Start();
+                _processes.Add(server);
+                Drain(server);
+                WaitUntil(() => Adb("devices").StartsWith("List of devices"));
+
+                Modern = StartDevice("modern", ModernFeatures);
+                Legacy = StartDevice("legacy", LegacyFeatures, "--auth");
+                foreach (var device in new[] { Modern, Legacy })
+                {
+                    // The legacy device first answers with AUTH: "failed to authenticate", then it takes the key.
+                    WaitUntil(() => Adb($"connect {device.Serial}").Length > 0 && Adb("devices").Contains($"{device.Serial}\tdevice"));
+                    Assert.True(AndroidCtrl.ADB.Sockets.ADB.Connect(device.Address, device.Port));
+                }
+            }
+            catch
+            {
+                // xunit does not dispose a fixture whose constructor failed.
+                Dispose();
+                throw;
             }
         }
 
@@ -103,6 +114,8 @@ namespace AndroidCtrl.Tests
 
         public void Dispose()
         {
+            Environment.SetEnvironmentVariable("HOME", _home);
+            Environment.SetEnvironmentVariable("ANDROID_ADB_SERVER_PORT", null);
             AndroidCtrl.ADB.Sockets.ADB.Destroy();
             AndroidCtrl.ADB.Binary.ADB.Monitor.Close();
             foreach (var p in _processes)

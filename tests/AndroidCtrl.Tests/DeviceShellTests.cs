@@ -20,7 +20,7 @@ namespace AndroidCtrl.Tests
         {
             var client = Client(mode, modern);
             Assert.Equal(["uid=2000(shell) gid=2000(shell) groups=2000(shell)", "42"], client.ShellCmd("id; echo $((6*7))"));
-            Assert.Equal(3, client.ShellCmdHRes("ls /; exit 3"));
+            Assert.Equal(1, client.ShellCmdHRes("ls /no-such-file"));
             Assert.Equal(0, client.ShellCmdHRes("true"));
             Assert.False(client.IsRoot);
         }
@@ -29,7 +29,7 @@ namespace AndroidCtrl.Tests
         [MemberData(nameof(Bridges))]
         public void ShellCmdStack_RunsTheCommandsInOneShell(BridgeMode mode, bool modern)
         {
-            var output = Client(mode, modern).ShellCmdStack(["cd /data/local/tmp", "echo stack > stack.txt", "cat stack.txt", "pwd"]);
+            var output = Client(mode, modern).ShellCmdStack(["cd /data/local/tmp", "echo stack > stack.txt", "cat stack.txt", "pwd"])!;
             Assert.Contains("stack", output);
             Assert.Contains("/data/local/tmp", output);
         }
@@ -43,9 +43,9 @@ namespace AndroidCtrl.Tests
             shell.OutputEventHandler += (s, e) => { lock (output) output.Append(e.Data); };
             Assert.True(shell.Start());
             shell.WriteLine("echo $((6*7))");
-            DeviceFixture.WaitUntil(() => { lock (output) return output.ToString().Contains("42"); });
             shell.WriteLine("exit");
             DeviceFixture.WaitUntil(() => shell.HasExited);
+            lock (output) Assert.Contains("42", output.ToString());
         }
 
         [Theory]

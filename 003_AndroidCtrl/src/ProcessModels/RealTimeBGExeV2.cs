@@ -159,7 +159,7 @@ namespace AndroidCtrl.ProcessModels
             {
                 if (_proc is not null)
                 {
-                    _exit.Cancel(); _proc.Kill();
+                    _exit.Cancel(); _proc.Kill(); _waitError?.Set(); _waitOutput?.Set();
                 }
             }
         }

@@ -64,7 +64,7 @@ public static class ToolBox
                             c[i][2] = c[i][2] == '-' ? 'S' : 's';
                             continue;
                         case 2 when id[0] is 7 or 5 or 3 or 1:
-                            c[i][2] = 't';
+                            c[i][2] = c[i][2] == '-' ? 'T' : 't';
                             continue;
                     }
                 }
@@ -98,6 +98,9 @@ public static class ToolBox
                             case 't':
                                 id[0]++;
                                 id[i + 1]++;
+                                continue;
+                            case 'T':
+                                id[0]++;
                                 continue;
                         }
                     }
@@ -214,7 +217,7 @@ public static class ToolBox
         Process[] processes;
         try
         {
-            processes = Process.GetProcessesByName(fileInfo.Name.Replace(fileInfo.Extension, string.Empty, StringComparison.Ordinal));
+            processes = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(fileInfo.Name));
         }
         catch(InvalidOperationException)
         {
@@ -253,7 +256,7 @@ public static class ToolBox
         {
             case { } when string.IsNullOrEmpty(str): break;
             case { } when mode == 1: // single quote
-                return "'" + (!noEscape ? str.Replace("'", @"\'", StringComparison.Ordinal) :
+                return "'" + (!noEscape ? str.Replace("'", @"'\''", StringComparison.Ordinal) :
                     str.Replace("'", "'", StringComparison.Ordinal)) + "'";
             case { } when mode == 2: // double quote
                 return !noEscape ? "\\\"" + str.Replace("\"", "\\\\\"", StringComparison.Ordinal) + "\\\"" :

@@ -586,7 +586,7 @@ namespace AndroidCtrl.ADB.Binary
                 return false;
 
             using var channel = new Channel(null, BASE_TIMEOUT);
-            if (!channel.Open(ChannelMode.Host, $"disconnect{(ip.IsValid() ? FormattableString.Invariant($":{ip}:{port}") : string.Empty)}") ||
+            if (!channel.Open(ChannelMode.Host, $"disconnect{(ip.IsValid() ? FormattableString.Invariant($":{ip}:{port}") : ":")}") ||
                 channel.ReadText()?.StartsWith("disconnected", StringComparison.OrdinalIgnoreCase) != true)
                 return false;
 
@@ -713,7 +713,7 @@ namespace AndroidCtrl.ADB.Binary
             if (string.IsNullOrEmpty(localKeyPath))
                 throw ExFactory.ArgumentNullOrEmpty(nameof(localKeyPath), typeof(string));
 
-            Exec("keygen " + Quote(localKeyPath), -1);
+            Exec("keygen " + Quote(localKeyPath, 2), -1);
             return File.Exists(localKeyPath) && File.Exists(localKeyPath + ".pub");
         }
 

@@ -90,8 +90,9 @@ public sealed class ADBClient : ADBClientBase
                 if (chn.Open(ChannelMode.Host, "version"))
                 {
                     var buffer = new byte[4];
-                    // A single Read must deliver all four bytes; a short read falls through to 0.
-                    if (chn.Read(buffer, 0, 4) is 4)
+                    // The reply is its hex length (4) and then four hex digits; a single Read must
+                    // deliver the digits, a short read falls through to 0.
+                    if (chn.ReadHexLength() is 4 && chn.Read(buffer, 0, 4) is 4)
                     {
                         // The four reply bytes are decoded as text and converted back with
                         // ToBytes. The first two resulting bytes are then read big-endian, giving

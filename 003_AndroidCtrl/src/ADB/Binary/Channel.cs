@@ -27,9 +27,9 @@ public sealed class Channel : IChannel
     {
         _adb = adb;
         // The socket takes the address family of the server address, so an IPv6 server address
-        // gets an IPv6 socket. A receive timeout of -1 leaves reads blocking without limit, so
+        // gets an IPv6 socket. A receive timeout of 0 leaves reads blocking without limit, so
         // only the close timer bounds them.
-        _soc = new(ADB.ServerIP.AddressFamily) { ReceiveTimeout = -1 };
+        _soc = new(ADB.ServerIP.AddressFamily) { ReceiveTimeout = 0 };
         // 0 becomes -1, meaning no close timer. Any value that is not positive disables the timer,
         // since it is created only for _timeout > 0.
         _timeout = timeout == 0 ? -1 : timeout;
@@ -470,9 +470,9 @@ public sealed class Channel : IChannel
 
         if (args[0].StartsWith("exec:"))
         {
-            // Every argument, the first included, is wrapped in single quotes, and a quote inside
-            // becomes backslash-quote, so it's becomes 'it\'s'.
-            args = args.Select(s => "'" + s.Replace("'", "\\'") + "'").ToArray();
+            // Every argument after the service and its command is wrapped in single quotes, and a
+            // quote inside becomes backslash-quote, so it's becomes 'it\'s'.
+            args = args.Take(1).Concat(args.Skip(1).Select(s => "'" + s.Replace("'", "\\'") + "'")).ToArray();
         }
 
         return string.Join(" ", args);

@@ -152,7 +152,7 @@ namespace AndroidCtrl.ADB.Device
             if (val is null)
                 throw ExFactory.ArgumentNull(nameof(val), typeof(string));
 
-            _props.AddOrUpdate(property, val, (k, v) => v);
+            _props.AddOrUpdate(property, val, (k, v) => val);
 
             string cmd = $"setprop {ToolBox.Quote(property, noEscape: false)} {ToolBox.Quote(val, noEscape: false)}";
 
@@ -174,7 +174,7 @@ namespace AndroidCtrl.ADB.Device
             if (val is null)
                 throw ExFactory.ArgumentNull(nameof(val), typeof(string));
 
-            _props.AddOrUpdate(property, val, (k, v) => v);
+            _props.AddOrUpdate(property, val, (k, v) => val);
 
             string cmd = $"setprop {ToolBox.Quote(property, noEscape: false)} {ToolBox.Quote(val, noEscape: false)}";
 

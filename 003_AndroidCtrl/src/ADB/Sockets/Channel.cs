@@ -130,7 +130,8 @@ namespace AndroidCtrl.ADB.Sockets
 		}
 
 		/// <inheritdoc />
-		public bool DataAvailable { get; private set; }
+		/// <remarks>Read from the buffers themselves, so a chunk queued while a reader finishes is never hidden.</remarks>
+		public bool DataAvailable => _o < _d.Length || !_cache.IsEmpty;
 
 		/// <inheritdoc />
 		public string? DeviceID => _soc?.Device?.Serial;
@@ -247,9 +248,12 @@ namespace AndroidCtrl.ADB.Sockets
 			if (!_isClosed && !DataAvailable)
 			{
 				_wRead.Reset();
-				_wRead.WaitOne();
+				// Checked again after the reset, so a Received or Close that came in between is not missed.
+				if (!_isClosed && !DataAvailable) _wRead.WaitOne();
 			}
 
+			// A closed channel whose data is all read counts as closed (IsConnected turns false).
+			_closed |= _isClosed && !DataAvailable;
 			if (!DataAvailable)
 				return 0;
 
@@ -284,8 +288,6 @@ namespace AndroidCtrl.ADB.Sockets
 				count += read;
 			}
 
-			DataAvailable = _o < _d.Length || !_cache.IsEmpty;
-
 			// After a close, the read that empties the last buffered bytes marks the channel
 			// _closed, which ends IsConnected.
 			if (_isClosed && !DataAvailable)
@@ -318,9 +320,10 @@ namespace AndroidCtrl.ADB.Sockets
 			if (!_isClosed && !DataAvailable)
 			{
 				_wRead.Reset();
-				await _wRead.WaitOneAsync(cancellationToken).ConfigureAwait(false);
+				if (!_isClosed && !DataAvailable) await _wRead.WaitOneAsync(cancellationToken).ConfigureAwait(false);
 			}
 
+			_closed |= _isClosed && !DataAvailable;
 			if (cancellationToken.IsCancellationRequested || !DataAvailable)
 				return 0;
 
@@ -347,8 +350,6 @@ namespace AndroidCtrl.ADB.Sockets
 				offset += read;
 				count += read;
 			}
-
-			DataAvailable = _o < _d.Length || !_cache.IsEmpty;
 
 			if (_isClosed && !DataAvailable)
 				_closed = true;
@@ -515,10 +516,10 @@ namespace AndroidCtrl.ADB.Sockets
 			if (cmd.StartsWith("abb:") || cmd.StartsWith("abb_exec:"))
 				return string.Join("\0", args) + '\0';
 
-			// For exec: every argument, including the first, is wrapped in single quotes, and each
-			// embedded quote is written as '\'' (so it's becomes 'it'\''s').
+			// For exec: every argument after the service and its command is wrapped in single quotes,
+			// and each embedded quote is written as '\'' (so it's becomes 'it'\''s').
 			if (cmd.StartsWith("exec:"))
-				args = args.Select(s => "'" + s.Replace("'", @"'\''") + "'").ToArray();
+				args = args.Take(1).Concat(args.Skip(1).Select(s => "'" + s.Replace("'", @"'\''") + "'")).ToArray();
 
 			// Otherwise the arguments are joined with spaces: ["shell:ls","-l"] becomes "shell:ls
 			// -l\0".
@@ -577,7 +578,6 @@ namespace AndroidCtrl.ADB.Sockets
 				case (uint)Cmd.WRTE:
 					// The payload is queued whole, and Read slices it.
 					_cache.Enqueue(data);
-					DataAvailable = true;
 					_wRead.Set();
 
 					break;

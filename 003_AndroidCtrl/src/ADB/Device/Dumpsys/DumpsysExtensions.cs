@@ -34,7 +34,7 @@ namespace AndroidCtrl.ADB.Device.Dumpsys
         public static string GetInstalledPackageVersionName(IEnumerable<string> dumpsys)
         {
             string s = string.Join('\n', dumpsys);
-            return !string.IsNullOrEmpty(s) ? Regex.Match(s, @"versionName=(?<NAME>[^ ]{1,})",
+            return !string.IsNullOrEmpty(s) ? Regex.Match(s, @"versionName=(?<NAME>\S{1,})",
                     RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.ExplicitCapture)
                 .Groups["NAME"].Value : string.Empty;
         }

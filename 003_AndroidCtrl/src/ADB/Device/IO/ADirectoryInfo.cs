@@ -1073,7 +1073,7 @@ namespace AndroidCtrl.ADB.Device.IO
                     }
                     else if (CacheObj != null)
                     {
-                        Match match = Regex.Match(item, "^(Access|Change|Modify):\\s{0,}(?<DATE>[0-9\\-]{1,})\\s{1,}(?<TIME>[0-9\\:\\.]{1,})$");
+                        Match match = Regex.Match(item, "^(Access|Change|Modify):\\s{0,}(?<DATE>[0-9\\-]{1,})\\s{1,}(?<TIME>[0-9\\:\\.]{1,})(\\s{1,}[-+][0-9]{4})?$");
                         if (match.Success)
                         {
                             GroupCollection groups = match.Groups;
@@ -1122,7 +1122,7 @@ namespace AndroidCtrl.ADB.Device.IO
                     }
                     else if (CacheObj != null)
                     {
-                        Match match = Regex.Match(item, "^(Access|Change|Modify):\\s{0,}(?<DATE>[0-9\\-]{1,})\\s{1,}(?<TIME>[0-9\\:\\.]{1,})$");
+                        Match match = Regex.Match(item, "^(Access|Change|Modify):\\s{0,}(?<DATE>[0-9\\-]{1,})\\s{1,}(?<TIME>[0-9\\:\\.]{1,})(\\s{1,}[-+][0-9]{4})?$");
                         if (match.Success)
                         {
                             GroupCollection groups = match.Groups;

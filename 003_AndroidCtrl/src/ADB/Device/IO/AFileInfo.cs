@@ -1002,7 +1002,7 @@ namespace AndroidCtrl.ADB.Device.IO
 
                 if (CacheObj is not null)
                 {
-                    var matches = Regex.Match(s, "^(Access|Change|Modify):\\s{0,}(?<DATE>[0-9\\-]{1,})\\s{1,}(?<TIME>[0-9\\:\\.]{1,})$");
+                    var matches = Regex.Match(s, "^(Access|Change|Modify):\\s{0,}(?<DATE>[0-9\\-]{1,})\\s{1,}(?<TIME>[0-9\\:\\.]{1,})(\\s{1,}[-+][0-9]{4})?$");
 
                     if (matches.Success)
                     {
@@ -1063,7 +1063,7 @@ namespace AndroidCtrl.ADB.Device.IO
 
                 if (CacheObj != null)
                 {
-                    var matches = Regex.Match(s, "^(Access|Change|Modify):\\s{0,}(?<DATE>[0-9\\-]{1,})\\s{1,}(?<TIME>[0-9\\:\\.]{1,})$");
+                    var matches = Regex.Match(s, "^(Access|Change|Modify):\\s{0,}(?<DATE>[0-9\\-]{1,})\\s{1,}(?<TIME>[0-9\\:\\.]{1,})(\\s{1,}[-+][0-9]{4})?$");
 
                     if (matches.Success)
                     {

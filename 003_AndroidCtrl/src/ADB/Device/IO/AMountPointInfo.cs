@@ -232,7 +232,7 @@ public sealed class AMountPointInfo : IEquatable<AMountPointInfo>
                     'E' => (long)(bsize * k * k * k * k * k * k),
                     'Z' => (long)(bsize * k * k * k * k * k * k * k),
                     'Y' => (long)(bsize * k * k * k * k * k * k * k * k),
-                    _ => (long)bsize,
+                    _ => (long)(bsize * k),
                 };
             }
         }

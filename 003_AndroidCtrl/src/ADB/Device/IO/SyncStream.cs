@@ -186,7 +186,7 @@ public sealed class SyncStream : Stream
 
                p.CopyTo(d[8..]);
                d.SetUInt32LE(8 + p.Length, Message.SND2);
-               d.SetUInt32LE(12 + p.Length, 644);
+               d.SetUInt32LE(12 + p.Length, 0x1A4); // 0644
                d.SetUInt32LE(16 + p.Length, (uint)compression);
                _ch.Write(d[..(20 + p.Length)]);
             }

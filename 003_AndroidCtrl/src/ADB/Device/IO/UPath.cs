@@ -87,13 +87,14 @@ namespace AndroidCtrl.ADB.Device.IO
             AdjustFile(path, caller == Caller.File ? QuoteMode.QuoteAlways : QuoteMode.None);
 
         /// <summary>
-        /// Joins two paths with <see cref="DirectorySeparator"/>; an absolute <paramref name="path2"/> is returned as it is.
+        /// Joins two paths with one <see cref="DirectorySeparator"/>; a leading separator of <paramref name="path2"/>
+        /// (as left by the listing parser) does not make it absolute.
         /// </summary>
         public static string Combine(string? path1, string path2)
         {
-            if (string.IsNullOrEmpty(path1) || path2.StartsWith(DirectorySeparator, StringComparison.Ordinal)) return path2;
+            if (string.IsNullOrEmpty(path1)) return path2;
             if (string.IsNullOrEmpty(path2)) return path1;
-            return path1.TrimEnd('/') + DirectorySeparator + path2;
+            return path1.TrimEnd('/') + DirectorySeparator + path2.TrimStart('/');
         }
 
         /// <summary>

@@ -42,7 +42,7 @@ namespace AndroidCtrl.ADB.Device.Logcat
 
 			if (longLine)
 			{
-				var matches = Regex.Matches(string.Join("\r\n", rawData.ToArray()), @"\[\s{0,}(?<DATE>[0-9\-]{1,})\s{1,}(?<TIME>[0-9\:\.]{1,})\s{1,}(?<PID>[0-9]{1,}):\s{1,}(?<TID>[0-9]{1,})\s{1,}(?<TYPE>(D|E|F|I|S|V|W){1})\/(?<NAME>.*?)\s{0,}\]\r{0,}\n{0,}(?<INFO>.*?)((\r{1,}\n{1,}){1,}|$)", RegexOptions.IgnoreCase);
+				var matches = Regex.Matches(string.Join("\r\n", rawData.ToArray()), @"\[\s{0,}(?<DATE>[0-9\-]{1,})\s{1,}(?<TIME>[0-9\:\.]{1,})\s{1,}(?<PID>[0-9]{1,}):\s{0,}(?<TID>[0-9]{1,})\s{1,}(?<TYPE>(D|E|F|I|S|V|W){1})\/(?<NAME>.*?)\s{0,}\]\r{0,}\n{0,}(?<INFO>.*?)((\r{1,}\n{1,}){1,}|$)", RegexOptions.IgnoreCase);
 
 				foreach (Match match in matches)
 				{

@@ -157,7 +157,7 @@ namespace AndroidCtrl.ADB.Device.Screen
             string output = string.Join('\n', _adb.Device.Dumpsys.RawDump("power"));
 
             return !string.IsNullOrEmpty(output)
-                && int.Parse(Regex.Match(output, "mUserActivityTimeoutOverrideFromWindowManager?=(?<STATE>([-0-9]*))", ParseOptions).Groups["STATE"].Value) != -1;
+                && int.TryParse(Regex.Match(output, "mUserActivityTimeoutOverrideFromWindowManager?=(?<STATE>([-0-9]*))", ParseOptions).Groups["STATE"].Value, out int timeout) && timeout != -1;
         }
 
         /// <inheritdoc cref="IsLocked"/>
@@ -166,7 +166,7 @@ namespace AndroidCtrl.ADB.Device.Screen
             string output = string.Join('\n', await _adb.Device.Dumpsys.RawDumpAsync("power").ConfigureAwait(false));
 
             return !string.IsNullOrEmpty(output)
-                && int.Parse(Regex.Match(output, "mUserActivityTimeoutOverrideFromWindowManager?=(?<STATE>([-0-9]*))", ParseOptions).Groups["STATE"].Value) != -1;
+                && int.TryParse(Regex.Match(output, "mUserActivityTimeoutOverrideFromWindowManager?=(?<STATE>([-0-9]*))", ParseOptions).Groups["STATE"].Value, out int timeout) && timeout != -1;
         }
 
         /// <summary>

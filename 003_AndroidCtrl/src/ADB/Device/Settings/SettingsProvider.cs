@@ -234,9 +234,9 @@ namespace AndroidCtrl.ADB.Device.Settings
       // command later returns.
       switch (ns)
       {
-        case SettingsNamespace.Global: _global.AddOrUpdate(property, val, (k, v) => v); break;
-        case SettingsNamespace.Secure: _secure.AddOrUpdate(property, val, (k, v) => v); break;
-        case SettingsNamespace.System: _system.AddOrUpdate(property, val, (k, v) => v); break;
+        case SettingsNamespace.Global: _global.AddOrUpdate(property, val, (k, v) => val); break;
+        case SettingsNamespace.Secure: _secure.AddOrUpdate(property, val, (k, v) => val); break;
+        case SettingsNamespace.System: _system.AddOrUpdate(property, val, (k, v) => val); break;
         default: throw ExFactory.NotSupported("The provided namespace isn't supported!");
       }
 
@@ -262,9 +262,9 @@ namespace AndroidCtrl.ADB.Device.Settings
       // Same validation and cache-then-command order as Set.
       switch (ns)
       {
-        case SettingsNamespace.Global: _global.AddOrUpdate(property, val, (k, v) => v); break;
-        case SettingsNamespace.Secure: _secure.AddOrUpdate(property, val, (k, v) => v); break;
-        case SettingsNamespace.System: _system.AddOrUpdate(property, val, (k, v) => v); break;
+        case SettingsNamespace.Global: _global.AddOrUpdate(property, val, (k, v) => val); break;
+        case SettingsNamespace.Secure: _secure.AddOrUpdate(property, val, (k, v) => val); break;
+        case SettingsNamespace.System: _system.AddOrUpdate(property, val, (k, v) => val); break;
         default: throw ExFactory.NotSupported("The provided namespace isn't supported!");
       }
 

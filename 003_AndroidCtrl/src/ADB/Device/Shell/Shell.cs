@@ -277,9 +277,9 @@ public sealed class Shell : IShell, IDisposable
 
     public bool WaitForExit(int milliseconds)
     {
-        // Returns true only when the shell was running and the reader task finished within the
-        // timeout.
-        return !HasExited && _reader is not null && _reader.Wait(milliseconds);
+        // Returns true when the shell was started and its reader task has finished, at once if a
+        // short command already ended before the call.
+        return _reader is not null && _reader.Wait(milliseconds);
     }
 
     /// <summary>
@@ -781,7 +781,7 @@ public sealed class Shell : IShell, IDisposable
                     _lOutput = _lines[^1];
                 }
             }
-            catch (ObjectDisposedException)
+            catch (Exception e) when (e is ObjectDisposedException or IOException)
             {
                 Close();
             }
