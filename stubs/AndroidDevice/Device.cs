@@ -10,11 +10,12 @@ namespace AndroidDevice
     /// with Debian's mksh as /system/bin/sh, toybox for the tools and busybox behind su. Every
     /// command runs there in a chroot as the shell user (uid 2000), never on this machine's root.
     /// </summary>
-    internal sealed class Device
+    internal sealed partial class Device
     {
         private const string SETUP = """
             set -e
             cd "$1"
+            trap "sh '$2/system/etc/standin-setup.sh' '$2' '$3' || exit 1" EXIT
             mkdir -p system/bin system/xbin system/etc dev etc data/local/tmp data/misc/adb storage/emulated/0 cache mnt
             ln -sfn /storage/emulated/0 sdcard
             cp -f "$(readlink -f /bin/mksh-static)" system/bin/sh
@@ -59,13 +60,16 @@ namespace AndroidDevice
             Address = address;
             Auth = options.ContainsKey("auth");
             string Opt(string key, string value) => options.TryGetValue(key, out var v) ? v : value;
-            Banner = $"{Opt("state", "device")}::ro.product.name={Opt("product", "standin")};ro.product.model={Opt("model", "Stand-in")};"
+            State = Opt("state", "device");
+            _identity = $"ro.product.name={Opt("product", "standin")};ro.product.model={Opt("model", "Stand-in")};"
                 + $"ro.product.device={Opt("device", "standin")};features={Opt("features", "shell_v2,cmd,stat_v2,ls_v2,fixed_push_mkdir,sendrecv_v2")}";
         }
 
+        private readonly string _identity;
+
         public IPAddress Address { get; }
         public bool Auth { get; }
-        public string Banner { get; }
+        public string Banner => $"{State}::{_identity}";
         public string Root { get; }
 
         private string AdbKeysPath => Path.Combine(Root, "data/misc/adb/adb_keys");
@@ -74,7 +78,7 @@ namespace AndroidDevice
         public void Prepare()
         {
             Directory.CreateDirectory(Root);
-            var psi = new ProcessStartInfo("/bin/sh") { ArgumentList = { "-c", SETUP, "sh", Root }, RedirectStandardError = true };
+            var psi = new ProcessStartInfo("/bin/sh") { ArgumentList = { "-c", SETUP, "sh", Root, AppContext.BaseDirectory, Banner }, RedirectStandardError = true };
             using var p = Process.Start(psi)!;
             string error = p.StandardError.ReadToEnd();
             p.WaitForExit();
@@ -93,9 +97,9 @@ namespace AndroidDevice
         /// null, else 'sh -c cmd'. With pty the shell gets a terminal (util-linux script), whose
         /// output holds stdout and stderr; mergeStderr sends stderr to stdout without one.
         /// </summary>
-        public Process Start(string? cmd, bool pty = false, bool mergeStderr = false, string term = "dumb", params string[] cmdArgs)
+        public Process Start(string? cmd, bool pty = false, bool mergeStderr = false, string term = "dumb", bool root = false, params string[] cmdArgs)
         {
-            var args = new List<string> { "--userspec=2000:2000", Root, "/system/bin/sh" };
+            var args = new List<string> { AdbdRoot || root ? "--userspec=0:0" : "--userspec=2000:2000", Root, "/system/bin/sh" };
             if (cmd is not null) args.AddRange(["-c", mergeStderr ? "exec 2>&1\n" + cmd : cmd, "sh", .. cmdArgs]);
             var psi = new ProcessStartInfo(pty ? "/usr/bin/script" : "/usr/sbin/chroot")
             {

@@ -4,7 +4,8 @@
 //   AndroidDevice ADDRESS PORT ROOT [--features=a,b,c] [--auth] [--state=device]
 //                 [--product=NAME] [--model=NAME] [--device=NAME]
 //
-// PORT 0 takes a free port; the first line printed is "listening on ADDRESS:PORT".
+// PORT 0 takes a free port; the first line printed is "listening on ADDRESS:PORT". --state=bootloader starts
+// the device in its bootloader: the port then answers fastboot over TCP (fastboot -s tcp:ADDRESS:PORT).
 using System.Net;
 using System.Net.Sockets;
 using AndroidDevice;
@@ -19,13 +20,11 @@ var options = args.Skip(3).Where(a => a.StartsWith("--")).Select(a => a[2..].Spl
 var address = IPAddress.Parse(args[0]);
 var device = new Device(args[2], address, options);
 device.Prepare();
+device.PrepareStorage();
+await device.Boot();
 
 var listener = new TcpListener(address, int.Parse(args[1]));
 listener.Start();
 Console.WriteLine($"listening on {listener.LocalEndpoint}");
-while (true)
-{
-    var client = await listener.AcceptTcpClientAsync();
-    client.NoDelay = true;
-    _ = new AdbConnection(device, client).RunAsync();
-}
+await device.AcceptAll(listener);
+return 0;

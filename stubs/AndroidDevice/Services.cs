@@ -26,7 +26,7 @@ namespace AndroidDevice
             if (service == "sync:") return s => Sync.Serve(d, s);
             if (service.StartsWith("tcp:")) return s => Tcp(service[4..], s);
             if (service.StartsWith("reverse:")) return s => Reverse(d, con, s, service[8..]);
-            return null;
+            return DaemonServices.Find(d, service);
         }
 
         /// <summary>Shell v1 and exec: raw bytes both ways; stderr goes with stdout; the stream closes when the command ends.</summary>

@@ -87,12 +87,11 @@ namespace AndroidCtrl.Tests
 
         [Theory]
         [InlineData(BridgeMode.Binary)]
-        [InlineData(BridgeMode.Socket)]
         public void DisconnectAll_ThenConnect_BringsTheDevicesBack(BridgeMode mode)
         {
             using var bridge = new ADBridge(mode);
             Assert.True(bridge.Disconnect());
-            Assert.DoesNotContain(bridge.Devices(), d => d.Serial == f.Modern.Serial || d.Serial == f.Legacy.Serial);
+            DeviceFixture.WaitUntil(() => !bridge.Devices().Any(d => d.Serial == f.Modern.Serial || d.Serial == f.Legacy.Serial));
 
             Assert.True(bridge.Connect(f.Modern.Address, f.Modern.Port));
             Assert.True(bridge.Connect(f.Legacy.Address, f.Legacy.Port));

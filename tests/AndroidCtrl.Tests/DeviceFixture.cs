@@ -14,7 +14,7 @@ namespace AndroidCtrl.Tests
     /// </summary>
     public sealed class DeviceFixture : IDisposable
     {
-        public const string ModernFeatures = "shell_v2,cmd,stat_v2,ls_v2,fixed_push_mkdir,fixed_push_symlink_timestamp,sendrecv_v2,sendrecv_v2_brotli";
+        public const string ModernFeatures = "shell_v2,cmd,abb_exec,apex,stat_v2,ls_v2,fixed_push_mkdir,fixed_push_symlink_timestamp,sendrecv_v2,sendrecv_v2_brotli";
         public const string LegacyFeatures = "cmd";
 
         private readonly List<Process> _processes = [];

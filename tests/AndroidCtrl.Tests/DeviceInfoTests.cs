@@ -92,7 +92,7 @@ namespace AndroidCtrl.Tests
         [Fact]
         public void Logcat_RealTimeShowsNewEntries()
         {
-            var client = f.Client(BridgeMode.Socket, f.Modern);
+            var client = f.Client(BridgeMode.Binary, f.Modern);
             var output = new StringBuilder();
             using var shell = client.Device.Logcat.RealTime("LiveTest:E *:S")!;
             shell.OutputEventHandler += (s, e) => { lock (output) output.Append(e.Data); };

@@ -1344,7 +1344,7 @@ public abstract class ADBClientBase : INotify, IADBClient
 			int amount;
 			while (!cancellationToken.IsCancellationRequested && (amount = channel.Read(buffer, 0, DMAX)) > 0)
 			{
-				res += channel.OutputEncoding.GetString(buffer, 0, amount);
+				res += track ? channel.OutputEncoding.GetString(buffer, 4, amount - 4) : channel.OutputEncoding.GetString(buffer, 0, amount);
 				var lines = Helper.FixLine(res).Split('\n');
 				for (int i = 0; i < lines.Length - 1; i++)
 				{

@@ -2,6 +2,7 @@
 # system/ beside this file) and the Debian programs they use, then boots the framework (init.standin.sh).
 # Device.cs SETUP runs it in the device root: $1 = the folder holding system/, $2 = the device's banner.
 set -e
+[ -d system/bin ] && [ "$(pwd -P)" != / ]
 cp -rf --remove-destination "$1/system/." system/
 chmod 755 system/bin/* system/etc/*.sh
 # BusyBox installed as on a rooted device: its applets in /system/xbin, after toybox's in /system/bin.
