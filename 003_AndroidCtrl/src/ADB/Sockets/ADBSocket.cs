@@ -160,6 +160,8 @@ namespace AndroidCtrl.ADB.Sockets
             {
                 lock(syncDisConnect)
                 {
+                    // The reader of the last connection must be gone, or its Disconnect ends this one.
+                    _reader?.ContinueWith(static t => { }).Wait();
                     try
                     {
                         _soc = new TcpClient(_ipEndPoint.AddressFamily)
@@ -268,7 +270,6 @@ namespace AndroidCtrl.ADB.Sockets
                     }
                     _open = false;
                     Device = null;
-                    _reader = null;
                     _stream.Dispose();
                     _soc.Dispose();
                     _cts.Dispose();
