@@ -98,8 +98,16 @@ namespace AndroidCtrlUI.Apk
                 if (!IsRunning || _disposed)
                     break;
                 item.Status = Res.GetString("general_running");
-                item.Installed = await Task.Run(() => _client.Install(item.Path, args)).ConfigureAwait(true);
-                item.Status = Res.GetString(item.Installed == true ? "apk_installed" : "apk_install_fail");
+                try
+                {
+                    item.Installed = await Task.Run(() => _client.Install(item.Path, args)).ConfigureAwait(true);
+                    item.Status = Res.GetString(item.Installed == true ? "apk_installed" : "apk_install_fail");
+                }
+                catch (Exception ex) when (ex is IOException or ArgumentException or NotSupportedException)
+                {
+                    item.Installed = false;
+                    item.Status = $"{Res.GetString("apk_install_fail")}: {ex.Message}";
+                }
             }
             IsRunning = false;
         }, p => !IsRunning && Items.Count > 0);

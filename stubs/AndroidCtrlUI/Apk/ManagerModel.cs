@@ -93,19 +93,26 @@ namespace AndroidCtrlUI.Apk
         public ICommand IRefresh => _iRefresh ??= new UICommandSemiAsync(async p =>
         {
             IsBusy = true;
-            List<PackageItem> list = await Task.Run(() =>
+            try
             {
-                PackageManager pm = _client.Device.Manager.PackageManager;
-                var disabled = new HashSet<string>(pm.ListPackages(PackageListArgs.Disabled).Select(x => x.Name));
-                return pm.ListPackages(PackageListArgs.Installer)
-                    .Select(x => new PackageItem(x, disabled.Contains(x.Name)))
-                    .OrderBy(x => x.Name, StringComparer.OrdinalIgnoreCase).ToList();
-            }).ConfigureAwait(true);
+                List<PackageItem> list = await Task.Run(() =>
+                {
+                    PackageManager pm = _client.Device.Manager.PackageManager;
+                    var disabled = new HashSet<string>(pm.ListPackages(PackageListArgs.Disabled).Select(x => x.Name));
+                    return pm.ListPackages(PackageListArgs.Installer)
+                        .Select(x => new PackageItem(x, disabled.Contains(x.Name)))
+                        .OrderBy(x => x.Name, StringComparer.OrdinalIgnoreCase).ToList();
+                }).ConfigureAwait(true);
 
-            Packages.Clear();
-            foreach (PackageItem item in list)
-                Packages.Add(item);
-            Status = Res.GetString("apk_packages", list.Count);
+                Packages.Clear();
+                foreach (PackageItem item in list)
+                    Packages.Add(item);
+                Status = Res.GetString("apk_packages", list.Count);
+            }
+            catch (Exception ex) when (ex is IOException or InvalidOperationException)
+            {
+                Status = $"{Res.GetString("general_failed")}: {ex.Message}";
+            }
             IsBusy = false;
         }, p => !IsBusy);
 
@@ -118,7 +125,7 @@ namespace AndroidCtrlUI.Apk
             p => !IsBusy && SelectedItem?.IsDisabled == true);
 
         public ICommand IDisable => _iDisable ??= new UICommandSemiAsync(
-            p => RunAsync(item => _client.Device.Manager.PackageManager.Disable(item.Name), "apk_disabled", item => item.IsDisabled = true),
+            p => RunAsync(item => _client.Device.Manager.PackageManager.DisableUser(item.Name), "apk_disabled", item => item.IsDisabled = true),
             p => !IsBusy && SelectedItem?.IsDisabled == false);
 
         /// <summary>Saves the APK file(s) of the selected package into a chosen PC folder.</summary>

@@ -3,13 +3,15 @@
  * AndroidCtrl's monitors report (adb server, adb socket and fastboot, each switched on by a flag).
  * Monitor events arrive on worker threads and are handed to the thread that created the model, where
  * tabs are added, updated and removed and the tray icon tells about it. The host's window hooks,
- * integrations and copy handlers are kept here and reach every device explorer.
+ * integrations and copy handlers are kept here and reach every device explorer. A device is reached
+ * straight over TCP by connecting its address (host[:port]) through the adb socket bridge.
  */
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Input;
 using AndroidCtrl;
 using AndroidCtrlUI.Internal;
@@ -27,6 +29,7 @@ namespace AndroidCtrlUI.Explorer
         private DeviceItem _selectedDevice;
         private ICommand _iRemoteDesktop;
         private ICommand _iShell;
+        private ICommand _iConnect;
 
         private readonly SynchronizationContext _context;
         private readonly List<IMonitor> _monitors = new();
@@ -86,6 +89,24 @@ namespace AndroidCtrlUI.Explorer
         public ICommand IShell => _iShell ??= new UICommand(
             p => Integrations.ShellWindow?.Invoke(SelectedDevice.Device),
             p => Integrations.Shell && IsADBDevice(SelectedDevice?.Device));
+
+        /// <summary>Gets or sets the address (host or host:port) of a device to connect over TCP.</summary>
+        public string ConnectAddress { get; set; }
+
+        /// <summary>Connects the device at <see cref="ConnectAddress"/> through the adb socket bridge, whose monitor adds its tab.</summary>
+        public ICommand IConnect => _iConnect ??= new UICommandSemiAsync(async p =>
+        {
+            string address = ConnectAddress.Trim();
+            int colon = address.LastIndexOf(':');
+            int port = colon < 0 ? 5555 : int.TryParse(address[(colon + 1)..], out int n) ? n : 0;
+            bool ok = await Task.Run(() =>
+            {
+                try { return AndroidCtrl.ADB.Sockets.ADB.Connect(colon < 0 ? address : address[..colon], port); }
+                catch (Exception e) when (e is ArgumentException or System.Net.Sockets.SocketException) { return false; }
+            }).ConfigureAwait(true);
+            if (!ok)
+                TrayNotify.Instance.Notify(Res.GetString("explorer_connect_fail"), address);
+        }, p => !string.IsNullOrWhiteSpace(ConnectAddress));
 
         /// <summary>
         /// Registers a copy handler on every device explorer, present and future (see

@@ -1,7 +1,7 @@
 /*
  * Stands in for the outside AndroidCtrlUI library. Sideloads an OTA zip from the PC to a device in
  * sideload (recovery) mode through AndroidCtrl's Sideload (or the rescue install when constructed so);
- * the transfer's progress is shown and can be cancelled.
+ * a booted device is first rebooted into that mode. The transfer's progress is shown and can be cancelled.
  */
 using System;
 using System.Windows.Input;
@@ -48,7 +48,16 @@ namespace AndroidCtrlUI.Sideload
         }, p => !IsRunning);
 
         public ICommand IStart => _iStart ??= new UICommandSemiAsync(
-            p => RunAsync(token => _client.Sideload(File, _rescue, OnTransfer, token)),
+            p => RunAsync(token =>
+            {
+                if (_client.GetState() == DeviceState.Device)
+                {
+                    if (!_client.Reboot(_rescue ? BootMode.Rescue : BootMode.Sideload))
+                        return false;
+                    _client.WaitFor(Device.Transport, _rescue ? DeviceState.Rescue : DeviceState.Sideload, token);
+                }
+                return _client.Sideload(File, _rescue, OnTransfer, token);
+            }),
             p => !IsRunning && System.IO.File.Exists(File));
     }
 }

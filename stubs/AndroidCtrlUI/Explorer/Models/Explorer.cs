@@ -131,8 +131,8 @@ namespace AndroidCtrlUI.Explorer.Models
                 AddressBar = new AddressBar(NavigateTo, NavigateToParent, CurrentPath,
                     new[]
                     {
-                        new AddressBarSpecialFolderItem(DEVICE, DEVICE, null),
                         new AddressBarSpecialFolderItem(UPath.DirectorySeparator, UPath.DirectorySeparator, null),
+                        new AddressBarSpecialFolderItem(DEVICE, DEVICE, null),
                         new AddressBarSpecialFolderItem("sdcard", "/sdcard/", null),
                     });
             }

@@ -3,7 +3,7 @@
  * delete, tar, sideload): runs one job on a worker thread with a cancellation token, lists every
  * AndroidCtrl transfer message the job reports (their state and progress update in place), has
  * finished media files scanned on the device that holds them, and tells the host through onClose
- * when the job is over.
+ * when the job is over (without onClose, it closes the window that shows the model).
  */
 using System;
 using System.Collections.Generic;
@@ -11,6 +11,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Windows;
 using System.Windows.Input;
 using AndroidCtrl.ADB;
 using AndroidCtrl.ADB.Device.IO;
@@ -60,7 +61,7 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
             if (IsRunning)
                 _cts.Cancel();
             else
-                _onClose?.Invoke(this, EventArgs.Empty);
+                Close();
         });
 
         protected SynchronizationContext Context { get; }
@@ -82,7 +83,7 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
             {
                 ok = await Task.Run(() => job(_cts.Token)).ConfigureAwait(true);
             }
-            catch (Exception ex) when (ex is System.IO.IOException or UnauthorizedAccessException or InvalidOperationException or ArgumentException)
+            catch (Exception ex) when (ex is System.IO.IOException or UnauthorizedAccessException or InvalidOperationException or ArgumentException or NotSupportedException or OperationCanceledException)
             {
                 ok = false;
                 error = ex.Message;
@@ -94,7 +95,15 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
                 : error == null ? Res.GetString("general_failed") : $"{Res.GetString("general_failed")}: {error}";
 
             if (ok)
-                _onClose?.Invoke(this, EventArgs.Empty);
+                Close();
+        }
+
+        private void Close()
+        {
+            if (_onClose != null)
+                _onClose(this, EventArgs.Empty);
+            else
+                Application.Current?.Windows.OfType<Window>().FirstOrDefault(w => w.DataContext == this)?.Close();
         }
 
         /// <summary>Transfer handler given to AndroidCtrl: lists new messages and scans finished media files.</summary>

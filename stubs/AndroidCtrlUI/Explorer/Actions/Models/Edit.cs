@@ -5,6 +5,7 @@
  * back to the device and reloaded into the editor. The temp file is removed on dispose.
  */
 using System;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
@@ -71,7 +72,7 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
         /// <summary>Writes the text to the local file and pushes it to the device.</summary>
         public ICommand ISave => _iSave ??= new UICommandSemiAsync(async p =>
         {
-            string text = Text ?? string.Empty;
+            string text = (Text ?? string.Empty).Replace("\r\n", "\n", StringComparison.Ordinal);
             await RunAsync(() =>
             {
                 // The editor's own write is no change of the external program.
@@ -140,7 +141,14 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
                 });
                 _watcher.EnableRaisingEvents = true;
             }
-            Process.Start(new ProcessStartInfo(_local) { UseShellExecute = true, Verb = "openas" });
+            try
+            {
+                Process.Start(new ProcessStartInfo(_local) { UseShellExecute = true, Verb = "openas" });
+            }
+            catch (Win32Exception ex)
+            {
+                Status = ex.Message;
+            }
         }
     }
 }

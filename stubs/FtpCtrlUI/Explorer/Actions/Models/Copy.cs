@@ -3,7 +3,8 @@
  * direction sender -> receiver: "ftp" -> "local" downloads, "local" -> "ftp" uploads, "ftp" -> "ftp"
  * copies (through a local temporary file) or moves (rename) on the same server, and "ftp" -> the id
  * of another connection copies between two servers. Folders are copied with all they hold. Each file
- * transfer shows in Transfers; failures are listed at the end, then onClose is raised.
+ * transfer shows in Transfers; failures are listed at the end, then onClose is raised (without onClose,
+ * the window that shows the model is closed).
  */
 using System;
 using System.Collections.Generic;
@@ -102,7 +103,10 @@ namespace FtpCtrlUI.Explorer.Actions.Models
             IsRunning = false;
             if (failed.Count > 0)
                 Application.Current?.Dispatcher.Invoke(() => UIHelper.ShowError(UIHelper.GetString("error_copy") + "\n" + string.Join("\n", failed)));
-            _onClose?.Invoke(this, EventArgs.Empty);
+            if (_onClose != null)
+                _onClose(this, EventArgs.Empty);
+            else
+                Application.Current?.Dispatcher.Invoke(() => Application.Current.Windows.OfType<Window>().FirstOrDefault(w => w.DataContext == this)?.Close());
         }
 
         private async Task<bool> CopyItemAsync(IFtpClient client, IFtpClient target, bool fromServer, bool toLocal, string dest, string item)
