@@ -3,7 +3,9 @@
  * through FluentFTP with progress; a copy between two paths or servers goes through a local
  * temporary file (download, then upload).
  */
+using System;
 using System.IO;
+using System.IO.Pipelines;
 using System.Threading;
 using System.Threading.Tasks;
 using FluentFTP;
@@ -25,17 +27,29 @@ namespace FtpCtrl.IO
         public long Length => Item?.Size ?? 0;
 
         /// <summary>
-        /// Reads the whole file and returns a reader over it.
+        /// Returns a reader over the file; it reads the data as the download brings it in, so its reads wait on the server.
         /// </summary>
-        /// <exception cref="FileNotFoundException">The file could not be read.</exception>
+        /// <remarks>A read throws <see cref="IOException"/> (<see cref="FileNotFoundException"/>) when the file could not be read.</remarks>
         public StreamReader OpenText()
         {
-            byte[] data = Client.Run((f, ct) => f.DownloadBytes(RemotePath, ct));
-            if (data == null)
+            var pipe = new Pipe();
+            _ = Task.Run(async () =>
             {
-                throw new FileNotFoundException("The remote file could not be read.", FullName);
-            }
-            return new StreamReader(new MemoryStream(data));
+                Exception error = null;
+                try
+                {
+                    if (!await Client.RunAsync((f, ct) => f.DownloadStream(pipe.Writer.AsStream(true), RemotePath, token: ct), CancellationToken.None).ConfigureAwait(false))
+                    {
+                        error = new FileNotFoundException("The remote file could not be read.", FullName);
+                    }
+                }
+                catch (Exception e)
+                {
+                    error = new FileNotFoundException("The remote file could not be read.", FullName, e);
+                }
+                await pipe.Writer.CompleteAsync(error).ConfigureAwait(false);
+            });
+            return new StreamReader(pipe.Reader.AsStream());
         }
 
         /// <summary>

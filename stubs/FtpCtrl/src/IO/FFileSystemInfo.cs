@@ -78,8 +78,17 @@ namespace FtpCtrl.IO
                     _item = FullName == "/" ? null : Client.Run(async (f, ct) =>
                     {
                         string parent = GetParent(FullName);
-                        FtpListItem item = (await f.GetListing(parent, FtpListOption.AllFiles, ct).ConfigureAwait(false))
-                            .FirstOrDefault(i => i.Name == Name && IsMatch(i));
+                        FtpListItem item;
+                        try
+                        {
+                            item = (await f.GetListing(parent, FtpListOption.AllFiles, ct).ConfigureAwait(false))
+                                .FirstOrDefault(i => i.Name == Name && IsMatch(i));
+                        }
+                        catch (FtpCommandException)
+                        {
+                            // The server refuses to list a missing parent folder: the entry is missing too.
+                            return null;
+                        }
                         // Machine listings (MLSD) often lack the permissions; the server's LIST output has them.
                         if (item != null && item.Chmod == 0)
                         {
