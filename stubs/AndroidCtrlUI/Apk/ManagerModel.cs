@@ -1,8 +1,7 @@
 /*
  * Stands in for the outside AndroidCtrlUI library. Manages the packages of a device through
  * AndroidCtrl's PackageManager: lists them (with path, installer and whether disabled), filters them
- * by name, uninstalls (optionally keeping data), enables and disables the selected package, and
- * saves its APK files to a folder on the PC.
+ * by name, uninstalls (optionally keeping data), enables and disables the selected package.
  */
 using System;
 using System.Collections.Generic;
@@ -15,10 +14,8 @@ using System.Windows.Data;
 using System.Windows.Input;
 using AndroidCtrl;
 using AndroidCtrl.ADB;
-using AndroidCtrl.ADB.Device.IO;
 using AndroidCtrl.ADB.Device.Manager;
 using AndroidCtrlUI.Internal;
-using Microsoft.Win32;
 using SharedUI.Base;
 using SharedUI.SoldeVik;
 using Res = AndroidCtrlUI.Properties.Resources;
@@ -35,7 +32,6 @@ namespace AndroidCtrlUI.Apk
         private ICommand _iUninstall;
         private ICommand _iEnable;
         private ICommand _iDisable;
-        private ICommand _iBackup;
 
         private readonly IADBClient _client;
 
@@ -127,22 +123,6 @@ namespace AndroidCtrlUI.Apk
         public ICommand IDisable => _iDisable ??= new UICommandSemiAsync(
             p => RunAsync(item => _client.Device.Manager.PackageManager.DisableUser(item.Name), "apk_disabled", item => item.IsDisabled = true),
             p => !IsBusy && SelectedItem?.IsDisabled == false);
-
-        /// <summary>Saves the APK file(s) of the selected package into a chosen PC folder.</summary>
-        public ICommand IBackup => _iBackup ??= new UICommandSemiAsync(p =>
-        {
-            var dialog = new OpenFolderDialog();
-            if (dialog.ShowDialog() != true)
-                return Task.CompletedTask;
-
-            string folder = dialog.FolderName;
-            return RunAsync(item =>
-            {
-                List<AFileInfo> files = _client.Device.Manager.PackageManager.Path(item.Name).ToList();
-                return files.Count > 0 && files.All(f =>
-                    f.PullTo(new FileInfo(Path.Combine(folder, files.Count == 1 ? item.Name + ".apk" : UPath.NormalizePath(f.Name)))));
-            }, "apk_saved", null);
-        }, p => !IsBusy && SelectedItem != null);
 
         public void Dispose() => Packages.Clear();
 

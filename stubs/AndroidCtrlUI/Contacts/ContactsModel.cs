@@ -1,20 +1,17 @@
 /*
  * Stands in for the outside AndroidCtrlUI library. Shows a device's contacts: AndroidCtrl's Contacts
  * provider reads the contacts database (sqlite3 as root) on a worker thread; each contact is listed
- * with name, phone numbers, e-mail addresses and organisation. Export writes them as a vCard file.
+ * with name, phone numbers, e-mail addresses and organisation.
  */
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.IO;
 using System.Linq;
-using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using AndroidCtrl;
 using AndroidCtrl.ADB;
 using AndroidCtrlUI.Internal;
-using Microsoft.Win32;
 using SharedUI.Base;
 using SharedUI.SoldeVik;
 using Res = AndroidCtrlUI.Properties.Resources;
@@ -27,7 +24,6 @@ namespace AndroidCtrlUI.Contacts
         private bool _isBusy;
         private string _status;
         private ICommand _iRefresh;
-        private ICommand _iExport;
 
         private readonly IADBClient _client;
 
@@ -85,30 +81,6 @@ namespace AndroidCtrlUI.Contacts
             }
             IsBusy = false;
         }, p => !IsBusy);
-
-        /// <summary>Saves the contacts to a vCard (.vcf) file.</summary>
-        public ICommand IExport => _iExport ??= new UICommand(p =>
-        {
-            var dialog = new SaveFileDialog { Filter = "vCard (*.vcf)|*.vcf", FileName = $"contacts_{Device.Serial}.vcf" };
-            if (dialog.ShowDialog() != true)
-                return;
-
-            var vcf = new StringBuilder();
-            foreach (ContactItem c in Contacts)
-            {
-                vcf.Append("BEGIN:VCARD\r\nVERSION:3.0\r\n");
-                vcf.Append("FN:").Append(c.Name).Append("\r\n");
-                foreach (string phone in c.Phones)
-                    vcf.Append("TEL:").Append(phone).Append("\r\n");
-                foreach (string mail in c.Emails)
-                    vcf.Append("EMAIL:").Append(mail).Append("\r\n");
-                if (!string.IsNullOrEmpty(c.Organization))
-                    vcf.Append("ORG:").Append(c.Organization).Append("\r\n");
-                vcf.Append("END:VCARD\r\n");
-            }
-            File.WriteAllText(dialog.FileName, vcf.ToString(), new UTF8Encoding(false));
-            Status = Res.GetString("contacts_exported", dialog.FileName);
-        }, p => !IsBusy && Contacts.Count > 0);
 
         public void Dispose() => Contacts.Clear();
     }

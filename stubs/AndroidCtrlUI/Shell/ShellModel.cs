@@ -1,8 +1,7 @@
 /*
  * Stands in for the outside AndroidCtrlUI library. An interactive shell on a device: AndroidCtrl's
  * IShell runs "sh" on the device, its output and errors are appended to Output, the input line is
- * written to it on Execute, Ctrl+C interrupts the running command, and Restart opens a new shell once
- * the old one has ended.
+ * written to it on Execute.
  */
 using System;
 using System.Text;
@@ -24,8 +23,6 @@ namespace AndroidCtrlUI.Shell
         private string _input;
         private IShell _shell;
         private ICommand _iExecute;
-        private ICommand _iInterrupt;
-        private ICommand _iRestart;
         private ICommand _iOnKeyDown;
 
         private readonly IADBClient _client;
@@ -61,11 +58,6 @@ namespace AndroidCtrlUI.Shell
             Input = string.Empty;
         }, p => IsRunning);
 
-        /// <summary>Sends Ctrl+C to the running command.</summary>
-        public ICommand IInterrupt => _iInterrupt ??= new UICommand(p => _shell.Write(new byte[] { 3 }, 0, 1), p => IsRunning);
-
-        public ICommand IRestart => _iRestart ??= new UICommand(p => Open(), p => !IsRunning);
-
         /// <summary>Enter in the input line executes it.</summary>
         public ICommand IOnKeyDown => _iOnKeyDown ??= new UICommand<KeyEventArgs>(p =>
         {
@@ -86,7 +78,6 @@ namespace AndroidCtrlUI.Shell
 
         private void Open()
         {
-            Close();
             _shell = _client?.GetShell();
             if (_shell == null)
             {

@@ -1,16 +1,13 @@
 /*
  * Stand-in for the outside FtpCtrl library: the stored server list. Groups and servers live in
  * "<library>.json" in the per-user folder "<application>" under the application data folder (the
- * program keeps its own settings next to it). Passwords are stored encrypted with AES-GCM under a
- * random key kept in "<library>.key" beside the list, readable by the user only.
+ * program keeps its own settings next to it). Passwords are stored in the list as plain text.
  */
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Security;
-using System.Security.Cryptography;
-using System.Text;
 using System.Text.Json;
 using FtpCtrl.Tools;
 
@@ -24,17 +21,12 @@ namespace FtpCtrl.Config
         private readonly object _sync = new object();
         private readonly string _folder;
         private readonly string _path;
-        private readonly string _keyPath;
-        private readonly byte[] _context;
         private readonly Store _store;
-        private byte[] _key;
 
         private ConfigManager(string application, string library)
         {
             _folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), application);
             _path = Path.Combine(_folder, library + ".json");
-            _keyPath = Path.Combine(_folder, library + ".key");
-            _context = Encoding.UTF8.GetBytes(application + "/" + library);
             try
             {
                 _store = File.Exists(_path) ? JsonSerializer.Deserialize<Store>(File.ReadAllText(_path)) : null;
@@ -149,7 +141,7 @@ namespace FtpCtrl.Config
                     s.Name = server.Name;
                     s.Host = server.Host;
                     s.Username = server.Username;
-                    s.Password = Protect(server.Password);
+                    s.Password = ToolBox.SecureStringConverter(server.Password);
                     s.KeepAlive = server.KeepAlive;
                 }
             }
@@ -199,72 +191,9 @@ namespace FtpCtrl.Config
         {
             Host = s.Host,
             Username = s.Username,
-            Password = Unprotect(s.Password),
+            Password = ToolBox.SecureStringConverter(s.Password),
             KeepAlive = s.KeepAlive
         };
-
-        private byte[] Key
-        {
-            get
-            {
-                if (_key == null)
-                {
-                    if (File.Exists(_keyPath))
-                    {
-                        _key = File.ReadAllBytes(_keyPath);
-                    }
-                    else
-                    {
-                        _key = RandomNumberGenerator.GetBytes(32);
-                        Directory.CreateDirectory(_folder);
-                        File.WriteAllBytes(_keyPath, _key);
-                        if (!OperatingSystem.IsWindows())
-                        {
-                            File.SetUnixFileMode(_keyPath, UnixFileMode.UserRead | UnixFileMode.UserWrite);
-                        }
-                    }
-                }
-                return _key;
-            }
-        }
-
-        private string Protect(SecureString password)
-        {
-            if (password == null || password.Length == 0)
-            {
-                return null;
-            }
-            byte[] plain = Encoding.UTF8.GetBytes(ToolBox.SecureStringConverter(password));
-            byte[] data = new byte[12 + 16 + plain.Length];
-            RandomNumberGenerator.Fill(data.AsSpan(0, 12));
-            using (var aes = new AesGcm(Key, 16))
-            {
-                aes.Encrypt(data.AsSpan(0, 12), plain, data.AsSpan(28), data.AsSpan(12, 16), _context);
-            }
-            return Convert.ToBase64String(data);
-        }
-
-        private SecureString Unprotect(string stored)
-        {
-            if (string.IsNullOrEmpty(stored))
-            {
-                return new SecureString();
-            }
-            try
-            {
-                byte[] data = Convert.FromBase64String(stored);
-                byte[] plain = new byte[data.Length - 28];
-                using (var aes = new AesGcm(Key, 16))
-                {
-                    aes.Decrypt(data.AsSpan(0, 12), data.AsSpan(28), data.AsSpan(12, 16), plain, _context);
-                }
-                return ToolBox.SecureStringConverter(Encoding.UTF8.GetString(plain));
-            }
-            catch (Exception e) when (e is CryptographicException || e is FormatException || e is OverflowException)
-            {
-                return new SecureString();
-            }
-        }
 
         private sealed class Store
         {
