@@ -75,7 +75,7 @@ namespace ADBOverlay.View.FTP
                     string oldLoc = explorerView.CurrentPath;
                     foreach (string p in dropList)
                     {
-                        if (!string.IsNullOrEmpty(p))
+                        if (path == explorerView.ID && !string.IsNullOrEmpty(p))
                         {
                             string[] u = p.Split('/');
                             if (p == dest + u[u.Length - 1]

@@ -114,7 +114,8 @@ namespace SharedUI.Explorer.Local.Models
 					{
 						FilesCount = files;
 						FoldersCount = folders;
-						Sort(cts.Token);
+						// Sorted on the UI thread, as the file watcher's sorts are, so neither holds the sort lock while waiting on the other.
+						SynchronizationContext.Send(x => Sort(cts.Token), null);
 						callback?.Invoke(cts.Token);
 						SynchronizationContext.Send(x =>
 						{
