@@ -4,6 +4,7 @@
  * a booted device is first rebooted into that mode. The transfer's progress is shown and can be cancelled.
  */
 using System;
+using System.Linq;
 using System.Windows.Input;
 using AndroidCtrl;
 using AndroidCtrl.ADB;
@@ -55,6 +56,8 @@ namespace AndroidCtrlUI.Sideload
                     if (!_client.Reboot(_rescue ? BootMode.Rescue : BootMode.Sideload))
                         return false;
                     _client.WaitFor(Device.Transport, _rescue ? DeviceState.Rescue : DeviceState.Sideload, token);
+                    // The client takes the new state from the server's device list, as the monitor would hand it on later.
+                    AndroidCtrl.ADB.Binary.ADB.Update(AndroidCtrl.ADB.Binary.ADB.Devices().FirstOrDefault(d => d.Serial == Device.Serial));
                 }
                 return _client.Sideload(File, _rescue, OnTransfer, token);
             }),
