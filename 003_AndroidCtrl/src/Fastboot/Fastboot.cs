@@ -134,21 +134,6 @@ namespace AndroidCtrl.Fastboot
         }
 
         /// <summary>
-        /// Gets the <see cref="FastbootClient" /> instance of <paramref name="device" /> or creates a new one.
-        /// </summary>
-        /// <param name="device">The <see cref="IDeviceInfo" /> instance.</param>
-        public static IFastbootClient? Instance(IDeviceInfo? device)
-        {
-            if (string.IsNullOrEmpty(device?.Serial))
-                return null;
-
-            lock (syncInstance)
-            {
-                return _instances.GetOrAdd(device!.Serial, d => new FastbootClient(d, device.State));
-            }
-        }
-
-        /// <summary>
         /// Hands the state of <paramref name="device" /> on to its <see cref="FastbootClient" />, if there is one.
         /// </summary>
         internal static void Update(IDeviceInfo? device)

@@ -419,7 +419,7 @@ namespace SharedUI.Explorer.Local
             if (string.IsNullOrEmpty(sender) || sender == "local")
             {
                 if (data.Contains(dest)) { return; }
-                bool copy = effects != DragDropEffects.Move;
+                bool move = effects != DragDropEffects.Move;
                 int sIndex = 0, dIndex = 1;
                 string[] s = new string[data.Length], d = new string[data.Length + 1];
                 d[0] = dest;
@@ -433,7 +433,7 @@ namespace SharedUI.Explorer.Local
                             s[sIndex] = item; d[dIndex] = Path.Combine(dest, Path.GetFileName(item));
                             if (effects == DragDropEffects.None && Path.GetPathRoot(dest) == Path.GetPathRoot(item))
                             {
-                                copy = false;
+                                move = false;
                             }
                         }
                         else if (Directory.Exists(item))
@@ -444,13 +444,13 @@ namespace SharedUI.Explorer.Local
                             s[sIndex] = item; d[dIndex] = Path.Combine(dest, di.Name);
                             if (effects == DragDropEffects.None && Path.GetPathRoot(dest) == Path.GetPathRoot(item))
                             {
-                                copy = false;
+                                move = false;
                             }
                         }
                         sIndex++; dIndex++;
                     }
                 }
-                if (copy)
+                if (move)
                 {
                     Shell.Copy(s, d);
                 }

@@ -1,19 +1,16 @@
 namespace AndroidCtrl.ADB.Device
 {
     /// <summary>
-    /// Builds OpenRecoveryScript command files for the recovery.
+    /// An empty part of <see cref="Device"/>: it has no members.
     /// </summary>
     public sealed class OpenRecoveryScript
     {
-        private readonly IADBClient _adb;
-
         /// <summary>
         /// Initializes a new instance of the <see cref="OpenRecoveryScript"/> class.
         /// </summary>
-        /// <param name="adb">A class, which manages the device.</param>
+        /// <param name="adb">The client of the device; it is not kept.</param>
         internal OpenRecoveryScript(IADBClient adb)
         {
-            _adb = adb;
         }
     }
 }

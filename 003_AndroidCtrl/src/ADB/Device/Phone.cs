@@ -1,19 +1,16 @@
 namespace AndroidCtrl.ADB.Device
 {
     /// <summary>
-    /// Telephony actions of the device.
+    /// An empty part of <see cref="Device"/>: it has no members.
     /// </summary>
     public sealed class Phone
     {
-        private readonly IADBClient _adb;
-
         /// <summary>
         /// Initializes a new instance of the <see cref="Phone"/> class.
         /// </summary>
-        /// <param name="adb">A class, which manages the device.</param>
+        /// <param name="adb">The client of the device; it is not kept.</param>
         internal Phone(IADBClient adb)
         {
-            _adb = adb;
         }
     }
 }

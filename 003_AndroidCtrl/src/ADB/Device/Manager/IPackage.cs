@@ -4,7 +4,7 @@ namespace AndroidCtrl.ADB.Device.Manager
     {
         #region Properties
 
-        string? Installer
+        string Installer
         {
             get;
         }

@@ -1,18 +1,15 @@
 namespace AndroidCtrl.ADB.Device.Provider;
 
 /// <summary>
-/// Provides access to the telephony provider's data (SMS, MMS, calls).
+/// An empty part of <see cref="Provider"/>: it has no members.
 /// </summary>
 public sealed class Telephony
 {
-    private readonly IADBClient _adb;
-
     /// <summary>
     /// Initializes a new instance of the <see cref="Telephony"/> class.
     /// </summary>
-    /// <param name="adb">A class, which manages the device.</param>
+    /// <param name="adb">The client of the device; it is not kept.</param>
     internal Telephony(IADBClient adb)
     {
-        _adb = adb;
     }
 }

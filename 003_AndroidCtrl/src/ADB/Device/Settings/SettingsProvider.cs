@@ -230,8 +230,8 @@ namespace AndroidCtrl.ADB.Device.Settings
       if (string.IsNullOrEmpty(property)) throw ExFactory.ArgumentNullOrEmpty(nameof(property), typeof(string));
       if (val == null) throw ExFactory.ArgumentNull(nameof(val), typeof(string));
 
-      // A property not yet cached is added with val before the command runs, whatever result the
-      // command later returns.
+      // The property is cached with val, added or replaced, before the command runs, whatever
+      // result the command later returns.
       switch (ns)
       {
         case SettingsNamespace.Global: _global.AddOrUpdate(property, val, (k, v) => val); break;
