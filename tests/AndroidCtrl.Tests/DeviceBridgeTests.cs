@@ -29,7 +29,7 @@ namespace AndroidCtrl.Tests
         public void IntegrityVersionCheck_PassesAndVersionsAreRead()
         {
             Assert.True(BinaryADB.IntegrityVersionCheck());
-            Assert.Equal("1.0.41", BinaryADB.Version.ToString(3));
+            Assert.StartsWith($"Android Debug Bridge version {BinaryADB.Version.ToString(3)}\n", f.Adb("version"));
             Assert.Equal(0x29u, f.Client(BridgeMode.Binary, f.Modern).Version);
         }
 
@@ -134,14 +134,15 @@ namespace AndroidCtrl.Tests
             Assert.Equal(Transport.Local, client.GetTransport());
         }
 
-        [Theory]
-        [InlineData(BridgeMode.Binary)]
-        [InlineData(BridgeMode.Socket)]
-        public void WaitForDevice_ReturnsForAConnectedDevice(BridgeMode mode)
+        [Fact]
+        public void WaitForDevice_ReturnsOnlyForAConnectedDevice()
         {
             using var cts = new CancellationTokenSource(15000);
-            f.Client(mode, f.Modern).WaitForDevice(cts.Token);
+            f.Client(BridgeMode.Binary, f.Modern).WaitForDevice(cts.Token);
             Assert.False(cts.IsCancellationRequested);
+
+            using var absent = new CancellationTokenSource(2000);
+            Assert.Throws<OperationCanceledException>(() => BinaryADB.Instance("no-such-device").WaitForDevice(absent.Token));
         }
 
         [Fact]

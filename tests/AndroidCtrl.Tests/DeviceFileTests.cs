@@ -90,11 +90,11 @@ namespace AndroidCtrl.Tests
         public void DirectoryCreateAndDelete_ChangeTheDevice(BridgeMode mode, bool modern)
         {
             var (client, device, dir) = Use(mode, modern, "mkdir");
-            var folder = new ADirectoryInfo(client, dir + "/a/b");
+            var folder = new ADirectoryInfo(client, dir + "/it's \"a\" $HOME/b");
             Assert.True(folder.Create(true));
-            Assert.True(Directory.Exists(device.Local(dir + "/a/b")));
-            Assert.True(new ADirectoryInfo(client, dir + "/a").Delete(true));
-            Assert.False(Directory.Exists(device.Local(dir + "/a")));
+            Assert.True(Directory.Exists(device.Local(dir + "/it's \"a\" $HOME/b")));
+            Assert.True(new ADirectoryInfo(client, dir + "/it's \"a\" $HOME").Delete(true));
+            Assert.Equal([], Directory.GetFileSystemEntries(device.Local(dir)));
         }
 
         [Theory]

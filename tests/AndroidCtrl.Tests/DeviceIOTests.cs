@@ -83,7 +83,7 @@ namespace AndroidCtrl.Tests
             var client = f.Client(BridgeMode.Binary, f.Legacy);
             var busybox = client.Device.BusyBox;
             Assert.True(busybox.Exists);
-            Assert.Equal("v1.35.0", busybox.Version);
+            Assert.StartsWith($"BusyBox {busybox.Version} (", LocalProcessTests.Shell("busybox"));
             Assert.Contains("find", busybox.Tools());
             var data = RandomNumberGenerator.GetBytes(1000);
             File.WriteAllBytes(Path.Combine(f.Dir, "hash.bin"), data);

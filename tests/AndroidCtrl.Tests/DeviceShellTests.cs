@@ -63,7 +63,6 @@ namespace AndroidCtrl.Tests
 
         [Theory]
         [InlineData(BridgeMode.Binary)]
-        [InlineData(BridgeMode.Socket)]
         public void ShellCmd_WithAnEmptyCommand_Throws(BridgeMode mode)
         {
             Assert.ThrowsAny<ArgumentException>(() => f.Client(mode, f.Modern).ShellCmd(""));

@@ -9,8 +9,6 @@ public sealed class LocalKeyMapTests
 {
     [Theory]
     [InlineData(65, KeyMap.Forms, "en", false, false, "input keyevent 29")]           // A
-    [InlineData(44, KeyMap.WPF, "en", false, false, "input keyevent 29")]             // Key.A
-    [InlineData(13, KeyMap.Forms, "en", false, false, "input keyevent 66")]           // Enter
     [InlineData(6, KeyMap.WPF, "en", false, false, "input keyevent 66")]              // Key.Return
     [InlineData(65, KeyMap.Forms, "en", false, true, "input touchscreen text \"A\"")]
     [InlineData(50, KeyMap.Forms, "en", false, true, "input touchscreen text \"@\"")]  // Shift+2

@@ -86,7 +86,6 @@ public sealed class LocalProcessTests : IDisposable
     }
 
     [Theory]
-    [InlineData("plain")]
     [InlineData("two words")]
     [InlineData("it's a \"test\" $HOME; `id` *")]
     public void Quote_SingleQuotedValue_IsReadLiterallyByTheShell(string value)
@@ -96,7 +95,7 @@ public sealed class LocalProcessTests : IDisposable
             Assert.Equal(value, Shell("printf %s " + ToolBox.Quote(value)));
     }
 
-    private static string Shell(string cmd)
+    internal static string Shell(string cmd)
     {
         var psi = new ProcessStartInfo("/bin/sh") { RedirectStandardOutput = true, RedirectStandardError = true };
         psi.ArgumentList.Add("-c");

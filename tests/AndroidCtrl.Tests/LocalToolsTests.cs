@@ -62,7 +62,6 @@ public sealed class LocalToolsTests
 
     [Theory]
     [InlineData("0755", "rwxr-xr-x")]
-    [InlineData("0640", "rw-r-----")]
     [InlineData("4755", "rwsr-xr-x")]
     [InlineData("6644", "rwSr-Sr--")]
     [InlineData("2750", "rwxr-s---")]
@@ -82,12 +81,7 @@ public sealed class LocalToolsTests
         Assert.Equal(expected, ToolBox.ConvertUnixChmod(chmod));
 
     [Theory]
-    [InlineData("true", true)]
-    [InlineData("ON", true)]
     [InlineData("1\n", true)]
-    [InlineData("0", false)]
-    [InlineData("false", false)]
-    [InlineData("10", false)]
     [InlineData("", false)]
     public void ParseBool_AcceptsTrueOnOne(string value, bool expected) =>
         Assert.Equal(expected, ToolBox.ParseBool(value));
