@@ -28,7 +28,7 @@ public sealed class Channel : IChannel
         _adb = adb;
         // The socket takes the address family of the server address, so an IPv6 server address
         // gets an IPv6 socket. A receive timeout of 0 leaves reads blocking without limit, so
-        // only the close timer bounds them.
+        // only the close timer bounds them; TcpClient hands -1 on to the socket, which Linux refuses.
         _soc = new(ADB.ServerIP.AddressFamily) { ReceiveTimeout = 0 };
         // 0 becomes -1, meaning no close timer. Any value that is not positive disables the timer,
         // since it is created only for _timeout > 0.
