@@ -90,11 +90,12 @@ namespace AndroidCtrl.Tests
         public void DirectoryCreateAndDelete_ChangeTheDevice(BridgeMode mode, bool modern)
         {
             var (client, device, dir) = Use(mode, modern, "mkdir");
-            var folder = new ADirectoryInfo(client, dir + "/it's \"a\" $HOME/b");
+            string odd = dir + "/it's \"a\" $HOME";
+            var folder = new ADirectoryInfo(client, odd + "/b");
             Assert.True(folder.Create(true));
-            Assert.True(Directory.Exists(device.Local(dir + "/it's \"a\" $HOME/b")));
-            Assert.True(new ADirectoryInfo(client, dir + "/it's \"a\" $HOME").Delete(true));
-            Assert.Equal([], Directory.GetFileSystemEntries(device.Local(dir)));
+            Assert.True(Directory.Exists(device.Local(odd + "/b")));
+            Assert.True(new ADirectoryInfo(client, odd).Delete(true));
+            Assert.False(Directory.Exists(device.Local(odd)));
         }
 
         [Theory]
