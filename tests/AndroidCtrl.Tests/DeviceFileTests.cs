@@ -90,11 +90,12 @@ namespace AndroidCtrl.Tests
         public void DirectoryCreateAndDelete_ChangeTheDevice(BridgeMode mode, bool modern)
         {
             var (client, device, dir) = Use(mode, modern, "mkdir");
-            var folder = new ADirectoryInfo(client, dir + "/a/b");
+            string odd = dir + "/it's \"a\" $HOME";
+            var folder = new ADirectoryInfo(client, odd + "/b");
             Assert.True(folder.Create(true));
-            Assert.True(Directory.Exists(device.Local(dir + "/a/b")));
-            Assert.True(new ADirectoryInfo(client, dir + "/a").Delete(true));
-            Assert.False(Directory.Exists(device.Local(dir + "/a")));
+            Assert.True(Directory.Exists(device.Local(odd + "/b")));
+            Assert.True(new ADirectoryInfo(client, odd).Delete(true));
+            Assert.False(Directory.Exists(device.Local(odd)));
         }
 
         [Theory]
