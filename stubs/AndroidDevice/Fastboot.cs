@@ -74,18 +74,13 @@ namespace AndroidDevice
         {
             var vars = new Dictionary<string, string>
             {
-                ["version"] = "0.4",
                 ["product"] = Regex.Match(d.Banner, "ro.product.device=([^;]*)").Groups[1].Value,
                 ["serialno"] = await d.GetProp("ro.serialno"),
-                ["secure"] = "yes",
+                ["secure"] = d.DevInfo("unlocked") == "1" ? "no" : "yes",
                 ["unlocked"] = d.DevInfo("unlocked") == "1" ? "yes" : "no",
                 ["max-download-size"] = $"0x{MAX_DOWNLOAD:x}",
                 ["is-userspace"] = d.State == "fastboot" ? "yes" : "no",
             };
-            foreach (var (name, prop) in new[] { ("version-bootloader", "ro.bootloader"), ("version-baseband", "ro.baseband") })
-            {
-                if (await d.GetProp(prop) is { Length: > 0 } v) vars[name] = v;
-            }
             foreach (var (p, (size, type)) in Device.PARTITIONS)
             {
                 vars[$"partition-size:{p}"] = $"0x{size:x}";

@@ -151,7 +151,7 @@ namespace AndroidCtrl.Tests
         public void BugReport_TextAndZip()
         {
             var client = f.Client(BridgeMode.Binary, f.Modern);
-            Assert.Contains("Build: modern-userdebug 10 QQ3A.200805.001 eng.standin test-keys", client.BugReport());
+            Assert.Contains("Build: modern-userdebug 10 STANDIN.200101.001 eng.standin test-keys", client.BugReport());
             Assert.Contains("OK:/sdcard/bugreport.zip", client.BugReport("/sdcard/bugreport.zip"));
             using var zip = ZipFile.OpenRead(f.Modern.Local("/storage/emulated/0/bugreport.zip"));
             using var entry = new StreamReader(zip.GetEntry("main_entry.txt")!.Open());

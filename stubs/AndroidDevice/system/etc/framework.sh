@@ -44,14 +44,13 @@ alog() {
 	print -r -- "$(date '+%m-%d %H:%M:%S.%N' | cut -c1-18)	$$	$$	$1	$2	$3" >> $LOG
 }
 
-# sql DB STATEMENT... : runs SQL on a database; sq VALUE quotes a value for it.
+# sql DB STATEMENT [VALUE...]: runs SQL on a database, the values bound as text to its parameters ?1, ?2...
 sql() {
-	db=$1
-	shift
-	$SQLITE -batch "$db" "$@"
-}
-sq() {
-	print -r -- "'${1//\'/\'\'}'"
+	db=$1 s=$2 i=0
+	shift 2
+	set -A p
+	for v; do v="'${v//\'/\'\'}'"; v=${v//\\/\\\\}; p+=(-cmd ".parameter set ?$((++i)) \"${v//\"/\\\"}\""); done
+	$SQLITE -batch "${p[@]}" "$db" "$s"
 }
 
 # axml: reads Android's binary XML (e.g. AndroidManifest.xml of an APK) from stdin; prints its start elements.
@@ -77,9 +76,9 @@ settings_db() {
 		print "CREATE TABLE $t (_id INTEGER PRIMARY KEY AUTOINCREMENT, name TEXT UNIQUE ON CONFLICT REPLACE, value TEXT);"
 	done)
 	INSERT INTO global (name, value) VALUES ('adb_enabled', '1'), ('airplane_mode_on', '0'), ('default_install_location', '0'),
-		('development_settings_enabled', '1'), ('device_name', $(sq "$(prop ro.product.model)")), ('stay_on_while_plugged_in', '0');
-	INSERT INTO secure (name, value) VALUES ('android_id', $(sq "$(prop ro.serialno)")), ('location_mode', '3'),
+		('development_settings_enabled', '1'), ('device_name', ?1), ('stay_on_while_plugged_in', '0');
+	INSERT INTO secure (name, value) VALUES ('android_id', ?2), ('location_mode', '3'),
 		('default_input_method', 'com.android.inputmethod.latin/.LatinIME');
 	INSERT INTO system (name, value) VALUES ('screen_brightness', '102'), ('screen_brightness_mode', '0'), ('user_rotation', '0'),
-		('accelerometer_rotation', '1'), ('screen_off_timeout', '60000'), ('font_scale', '1.0');"
+		('accelerometer_rotation', '1'), ('screen_off_timeout', '60000'), ('font_scale', '1.0');" "$(prop ro.product.model)" "$(prop ro.serialno)"
 }

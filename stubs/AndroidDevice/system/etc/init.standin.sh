@@ -13,8 +13,8 @@ serial=$(print -r -- "$name $device" | md5sum | cut -c1-12 | busybox tr a-f A-F)
 
 [ -f /system/build.prop ] || cat > /system/build.prop <<EOT
 # begin build properties
-ro.build.id=QQ3A.200805.001
-ro.build.display.id=$name-userdebug 10 QQ3A.200805.001 eng.standin test-keys
+ro.build.id=STANDIN.200101.001
+ro.build.display.id=$name-userdebug 10 STANDIN.200101.001 eng.standin test-keys
 ro.build.version.incremental=eng.standin
 ro.build.version.sdk=29
 ro.build.version.release=10
@@ -28,8 +28,8 @@ ro.build.tags=test-keys
 ro.build.flavor=$name-userdebug
 ro.build.product=$device
 ro.build.characteristics=default
-ro.build.description=$name-userdebug 10 QQ3A.200805.001 eng.standin test-keys
-ro.build.fingerprint=standin/$name/$device:10/QQ3A.200805.001/eng.standin:userdebug/test-keys
+ro.build.description=$name-userdebug 10 STANDIN.200101.001 eng.standin test-keys
+ro.build.fingerprint=standin/$name/$device:10/STANDIN.200101.001/eng.standin:userdebug/test-keys
 ro.product.name=$name
 ro.product.model=$model
 ro.product.device=$device
