@@ -265,7 +265,7 @@ namespace AndroidDevice
             {
                 var (_, ps, _) = await d.RunAsync("exec ps");
                 string pids = string.Concat(ps.Split('\n').Skip(1).Select(l => l.Split(' ', StringSplitOptions.RemoveEmptyEntries))
-                    .Where(f => f.Length == 9 && (f[8] == "system_server" || f[8].Contains('.') && !f[8].Contains('/'))).Select(f => f[1] + "\n"));
+                    .Where(f => f.Length == 3 && (f[2] == "system_server" || f[2].Contains('.') && !f[2].Contains('/'))).Select(f => f[1] + "\n"));
                 if (!track)
                 {
                     await Write(s, pids);

@@ -158,11 +158,10 @@ namespace AndroidDevice
 
         /// <summary>
         /// oem backdoor info (the lock state and the written partitions), get KEY (a lock state
-        /// value, or a partition's size and SHA-256), end (leaves the bootloader).
+        /// value), end (leaves the bootloader).
         /// </summary>
         private async Task<bool> Backdoor(string[] args)
         {
-            string Partition(string p) => $"{p}: {new FileInfo(d.PartitionPath(p)).Length} bytes, sha256 {Convert.ToHexString(SHA256.HashData(File.ReadAllBytes(d.PartitionPath(p)))).ToLowerInvariant()}";
             switch (args)
             {
                 case ["info"]:
@@ -172,10 +171,6 @@ namespace AndroidDevice
                     return true;
                 case ["get", var key] when d.DevInfoLines().Any(l => l.StartsWith(key + "=")):
                     await Reply($"INFO{key}: {d.DevInfo(key)}");
-                    await Reply("OKAY");
-                    return true;
-                case ["get", var key] when Device.PARTITIONS.ContainsKey(key) && File.Exists(d.PartitionPath(key)):
-                    await Reply($"INFO{Partition(key)}");
                     await Reply("OKAY");
                     return true;
                 case ["end"]:
