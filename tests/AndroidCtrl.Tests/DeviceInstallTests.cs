@@ -12,7 +12,7 @@ namespace AndroidCtrl.Tests
     {
         private string Apk(string package, string? split = null) =>
             TestApk.Make(Path.Combine(f.Dir, $"{package}-{split}-{Guid.NewGuid():N}.apk"),
-                ("manifest", split is null ? [("package", package), ("versionCode", 1)] : [("package", package), ("versionCode", 1), ("split", split)]));
+                $"manifest\tpackage={package}\tversionCode=1{(split is null ? "" : $"\tsplit={split}")}");
 
         private IADBClient Client(bool modern) => f.Client(BridgeMode.Binary, modern ? f.Modern : f.Legacy);
 

@@ -1,5 +1,5 @@
+using System.Diagnostics;
 using System.IO.Compression;
-using System.Text;
 using AndroidCtrl.ADB;
 using AndroidCtrl.ADB.Device.Dumpsys;
 using AndroidCtrl.ADB.Device.Manager;
@@ -7,64 +7,19 @@ using AndroidCtrl.ADB.Device.Manager;
 namespace AndroidCtrl.Tests
 {
     /// <summary>
-    /// A small APK: a zip whose AndroidManifest.xml is Android's binary XML (UTF-16 string pool) holding the
-    /// given elements (the first the manifest, the others its children; int values are typed integers).
+    /// A small APK: a zip whose AndroidManifest.xml the stand-in's mkaxml.awk writes from the given elements
+    /// (NAME, then TAB-separated attribute=value; the first the manifest, the others its children).
     /// </summary>
     internal static class TestApk
     {
-        public static string Make(string path, params (string Element, (string Name, object Value)[] Attributes)[] elements)
+        public static string Make(string path, params string[] elements)
         {
-            var strings = new List<string>();
-            int Id(string s)
-            {
-                if (!strings.Contains(s)) strings.Add(s);
-                return strings.IndexOf(s);
-            }
-            var nodes = new BinaryWriter(new MemoryStream());
-            void Start(int line, (string Element, (string Name, object Value)[] Attributes) e)
-            {
-                nodes.Write((ushort)0x102); nodes.Write((ushort)16); nodes.Write(36 + 20 * e.Attributes.Length); nodes.Write(line); nodes.Write(-1);
-                nodes.Write(-1); nodes.Write(Id(e.Element)); nodes.Write((ushort)20); nodes.Write((ushort)20); nodes.Write((ushort)e.Attributes.Length); nodes.Write(0); nodes.Write((ushort)0);
-                foreach (var (name, value) in e.Attributes)
-                {
-                    nodes.Write(-1); nodes.Write(Id(name));
-                    int s = value is string text ? Id(text) : -1;
-                    nodes.Write(s); nodes.Write((ushort)8); nodes.Write((byte)0); nodes.Write((byte)(s < 0 ? 0x10 : 0x03)); nodes.Write(s < 0 ? (int)value : s);
-                }
-            }
-            void End(int line, string element)
-            {
-                nodes.Write((ushort)0x103); nodes.Write((ushort)16); nodes.Write(24); nodes.Write(line); nodes.Write(-1); nodes.Write(-1); nodes.Write(Id(element));
-            }
-            Start(1, elements[0]);
-            for (int i = 1; i < elements.Length; ++i)
-            {
-                Start(i + 1, elements[i]);
-                End(i + 1, elements[i].Element);
-            }
-            End(1, elements[0].Element);
-
-            var data = new MemoryStream();
-            var offsets = new List<int>();
-            foreach (var s in strings)
-            {
-                offsets.Add((int)data.Length);
-                data.Write(BitConverter.GetBytes((ushort)s.Length));
-                data.Write(Encoding.Unicode.GetBytes(s + "\0"));
-            }
-            while (data.Length % 4 != 0) data.WriteByte(0);
-            int pool = 28 + 4 * strings.Count + (int)data.Length;
-
+            using var awk = Process.Start(new ProcessStartInfo("busybox", ["awk", "-f", Path.Combine(AppContext.BaseDirectory, "system/etc/mkaxml.awk")])
+                { RedirectStandardInput = true, RedirectStandardOutput = true })!;
+            awk.StandardInput.Write(string.Join('\n', elements) + "\n");
+            awk.StandardInput.Close();
             using var zip = ZipFile.Open(path, ZipArchiveMode.Create);
-            using (var xml = new BinaryWriter(zip.CreateEntry("AndroidManifest.xml").Open()))
-            {
-                xml.Write((ushort)3); xml.Write((ushort)8); xml.Write(8 + pool + (int)nodes.BaseStream.Length);
-                xml.Write((ushort)1); xml.Write((ushort)28); xml.Write(pool); xml.Write(strings.Count); xml.Write(0); xml.Write(0); xml.Write(28 + 4 * strings.Count); xml.Write(0);
-                offsets.ForEach(xml.Write);
-                xml.Write(data.ToArray());
-                xml.Write(((MemoryStream)nodes.BaseStream).ToArray());
-            }
-            using (var dex = zip.CreateEntry("classes.dex").Open()) dex.Write("dex\n035\0"u8);
+            using (var xml = zip.CreateEntry("AndroidManifest.xml").Open()) awk.StandardOutput.BaseStream.CopyTo(xml);
             return path;
         }
     }
@@ -77,8 +32,7 @@ namespace AndroidCtrl.Tests
         private PackageManager Push(IADBClient client, string package, int versionCode)
         {
             string apk = TestApk.Make(Path.Combine(f.Dir, $"sample-{Guid.NewGuid():N}.apk"),
-                ("manifest", [("package", package), ("versionCode", versionCode), ("versionName", $"1.{versionCode}")]),
-                ("instrumentation", [("name", ".Runner"), ("targetPackage", package)]));
+                $"manifest\tpackage={package}\tversionCode={versionCode}\tversionName=1.{versionCode}", $"instrumentation\tname=.Runner\ttargetPackage={package}");
             Assert.True(client.Push(apk, "/data/local/tmp/sample.apk"));
             return client.Device.Manager.PackageManager;
         }

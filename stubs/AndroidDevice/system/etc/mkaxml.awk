@@ -1,4 +1,4 @@
-# Stand-in for an Android device: writes Android's binary XML, as the manifest of the system packages' APKs.
+# Stand-in for an Android device: writes Android's binary XML, as the manifest of an APK (system packages, tests).
 # Input lines NAME<TAB>attribute=value<TAB>...: the first is the root element, the others its children.
 # Values of digits only are written as integers, the others as strings (UTF-8 string pool).
 function w16(v) { out[m++] = v % 256; out[m++] = int(v / 256) % 256 }
