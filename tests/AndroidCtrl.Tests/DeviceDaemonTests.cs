@@ -150,6 +150,8 @@ namespace AndroidCtrl.Tests
         {
             var d = f.Start("download");
             Assert.True(d.Back(BridgeMode.Binary).Reboot(BootMode.Download));
+            // Once adbd is down, a new connection waits for the boot; in download mode nothing answers it.
+            DeviceFixture.WaitUntil(() => !f.Adb("devices").Contains($"{d.Serial}\tdevice"));
             Assert.False(ADB.Sockets.ADB.Connect(IPAddress.Parse(d.Address), d.Port));
         }
 
