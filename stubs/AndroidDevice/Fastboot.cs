@@ -74,18 +74,13 @@ namespace AndroidDevice
         {
             var vars = new Dictionary<string, string>
             {
-                ["version"] = "0.4",
                 ["product"] = Regex.Match(d.Banner, "ro.product.device=([^;]*)").Groups[1].Value,
                 ["serialno"] = await d.GetProp("ro.serialno"),
-                ["secure"] = "yes",
+                ["secure"] = d.DevInfo("unlocked") == "1" ? "no" : "yes",
                 ["unlocked"] = d.DevInfo("unlocked") == "1" ? "yes" : "no",
                 ["max-download-size"] = $"0x{MAX_DOWNLOAD:x}",
                 ["is-userspace"] = d.State == "fastboot" ? "yes" : "no",
             };
-            foreach (var (name, prop) in new[] { ("version-bootloader", "ro.bootloader"), ("version-baseband", "ro.baseband") })
-            {
-                if (await d.GetProp(prop) is { Length: > 0 } v) vars[name] = v;
-            }
             foreach (var (p, (size, type)) in Device.PARTITIONS)
             {
                 vars[$"partition-size:{p}"] = $"0x{size:x}";
@@ -163,11 +158,10 @@ namespace AndroidDevice
 
         /// <summary>
         /// oem backdoor info (the lock state and the written partitions), get KEY (a lock state
-        /// value, or a partition's size and SHA-256), end (leaves the bootloader).
+        /// value), end (leaves the bootloader).
         /// </summary>
         private async Task<bool> Backdoor(string[] args)
         {
-            string Partition(string p) => $"{p}: {new FileInfo(d.PartitionPath(p)).Length} bytes, sha256 {Convert.ToHexString(SHA256.HashData(File.ReadAllBytes(d.PartitionPath(p)))).ToLowerInvariant()}";
             switch (args)
             {
                 case ["info"]:
@@ -177,10 +171,6 @@ namespace AndroidDevice
                     return true;
                 case ["get", var key] when d.DevInfoLines().Any(l => l.StartsWith(key + "=")):
                     await Reply($"INFO{key}: {d.DevInfo(key)}");
-                    await Reply("OKAY");
-                    return true;
-                case ["get", var key] when Device.PARTITIONS.ContainsKey(key) && File.Exists(d.PartitionPath(key)):
-                    await Reply($"INFO{Partition(key)}");
                     await Reply("OKAY");
                     return true;
                 case ["end"]:
