@@ -71,12 +71,12 @@ namespace AndroidCtrl.Tests
         public void FileInfoAndListing_ReadTheDevicesFiles(BridgeMode mode, bool modern)
         {
             var (client, _, dir) = Use(mode, modern, "list");
-            Assert.Equal(0, client.ShellCmdHRes($"mkdir {dir}/sub && echo hello > {dir}/a.txt && touch -d @1700000000 {dir}/a.txt"));
+            Assert.Equal(0, client.ShellCmdHRes($"mkdir {dir}/sub && ln -s sub {dir}/lnkdir && echo hello > {dir}/a.txt && touch -d @1700000000 {dir}/a.txt"));
 
             var folder = new ADirectoryInfo(client, dir);
             Assert.True(folder.Exists);
             Assert.Equal(["a.txt"], folder.GetFiles().Select(x => x.Name));
-            Assert.Equal(["sub"], folder.GetDirectories().Select(x => x.Name));
+            Assert.Equal(["lnkdir", "sub"], folder.GetDirectories().Select(x => x.Name));
 
             var file = new AFileInfo(client, dir + "/a.txt");
             Assert.True(file.Exists);
@@ -106,9 +106,9 @@ namespace AndroidCtrl.Tests
             Assert.False(file.Append("only to an existing file"));
             Assert.Equal(0, client.ShellCmdHRes($"touch {dir}/a.txt"));
             file.Refresh();
-            Assert.True(file.Append("first"));
-            Assert.True(file.Append(["second", "third"]));
-            Assert.Equal("first\nsecond\nthird\n", File.ReadAllText(device.Local(dir + "/a.txt")));
+            Assert.True(file.Append("it's"));
+            Assert.True(file.Append(["second's", "third"]));
+            Assert.Equal("it's\nsecond's\nthird\n", File.ReadAllText(device.Local(dir + "/a.txt")));
 
             Assert.True(file.CopyTo(dir + "/copy.txt"));
             Assert.True(new AFileInfo(client, dir + "/copy.txt").MoveTo(dir + "/moved.txt"));

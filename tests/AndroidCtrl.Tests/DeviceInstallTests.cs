@@ -11,7 +11,7 @@ namespace AndroidCtrl.Tests
     public sealed class DeviceInstallTests(DeviceFixture f)
     {
         private string Apk(string package, string? split = null) =>
-            TestApk.Make(Path.Combine(f.Dir, $"{package}-{split}-{Guid.NewGuid():N}.apk"),
+            TestApk.Make(Path.Combine(f.Dir, $"{package}-{split}-{Guid.NewGuid():N}'s.apk"),
                 ("manifest", split is null ? [("package", package), ("versionCode", 1)] : [("package", package), ("versionCode", 1), ("split", split)]));
 
         private IADBClient Client(bool modern) => f.Client(BridgeMode.Binary, modern ? f.Modern : f.Legacy);

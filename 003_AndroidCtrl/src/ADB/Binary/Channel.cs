@@ -471,8 +471,8 @@ public sealed class Channel : IChannel
         if (args[0].StartsWith("exec:"))
         {
             // Every argument after the service and its command is wrapped in single quotes, and a
-            // quote inside becomes backslash-quote, so it's becomes 'it\'s'.
-            args = args.Take(1).Concat(args.Skip(1).Select(s => "'" + s.Replace("'", "\\'") + "'")).ToArray();
+            // quote inside becomes '\'', so it's becomes 'it'\''s'.
+            args = args.Take(1).Concat(args.Skip(1).Select(s => "'" + s.Replace("'", @"'\''") + "'")).ToArray();
         }
 
         return string.Join(" ", args);

@@ -63,7 +63,7 @@ namespace AndroidCtrl.ADB.Device.IO
 
             if (Exists)
             {
-                var cmd = $"echo {ToolBox.Quote(data.Replace("\r", "\\r", StringComparison.Ordinal).Replace("\n", "\\n", StringComparison.Ordinal))} >> {UPath.Quote(FullName, UPath.Caller.File)}";
+                var cmd = $"echo {ToolBox.Quote(data.Replace("\r", "\\r", StringComparison.Ordinal).Replace("\n", "\\n", StringComparison.Ordinal), noEscape: false)} >> {UPath.Quote(FullName, UPath.Caller.File)}";
 
                 return (Client.UseSu ? Client.Device.Su.ShellCmdHRes(cmd) : Client.ShellCmdHRes(cmd)) == 0x00;
             }
@@ -86,7 +86,7 @@ namespace AndroidCtrl.ADB.Device.IO
 
                 foreach (var line in data)
                 {
-                    sb.Add($"echo {ToolBox.Quote(line.Replace("\r", "\\r", StringComparison.Ordinal).Replace("\n", "\\n", StringComparison.Ordinal))} >> {UPath.Quote(FullName, UPath.Caller.File)}; r=$r$?");
+                    sb.Add($"echo {ToolBox.Quote(line.Replace("\r", "\\r", StringComparison.Ordinal).Replace("\n", "\\n", StringComparison.Ordinal), noEscape: false)} >> {UPath.Quote(FullName, UPath.Caller.File)}; r=$r$?");
                 }
 
                 sb.Add($"echo HRES#$r#");

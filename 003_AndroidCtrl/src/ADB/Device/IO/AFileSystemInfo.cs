@@ -324,7 +324,7 @@ namespace AndroidCtrl.ADB.Device.IO
                             return new Tuple<bool, IFileSystemCache?>(true, new FileSystemCache(datas[1], tDP, UPath.AdjustDirectory(datas[2]), FileType.SymlinkDirectory, inode, datas[0], datas[4], datas[5], datas[6], size, date));
                         else if (this.Client.UseBusyBox && datas[10] == "*")
                             return new Tuple<bool, IFileSystemCache?>(true, new FileSystemCache(datas[1], tFP, UPath.AdjustFile(datas[2]), FileType.SymlinkFile, inode, datas[0], datas[4], datas[5], datas[6], size, date));
-                        else if(!string.IsNullOrEmpty(datas[2]) && IsDirectory(datas[2]))
+                        else if(!string.IsNullOrEmpty(datas[2]) && IsDirectory(datas[2].StartsWith('/') ? datas[2] : UPath.Combine(directoryPath, datas[2])))
                             return new Tuple<bool, IFileSystemCache?>(true, new FileSystemCache(datas[1], tDP, UPath.AdjustDirectory(datas[2]), FileType.SymlinkDirectory, inode, datas[0], datas[4], datas[5], datas[6], size, date));
                         else 
                             return new Tuple<bool, IFileSystemCache?>(true, new FileSystemCache(datas[1], tFP, UPath.AdjustFile(datas[2]), FileType.SymlinkFile, inode, datas[0], datas[4], datas[5], datas[6], size, date));
@@ -410,7 +410,7 @@ namespace AndroidCtrl.ADB.Device.IO
                             return new Tuple<bool, IFileSystemCache?>(true, new FileSystemCache(datas[1], tDP, UPath.AdjustDirectory(datas[2]), FileType.SymlinkDirectory, iNode, datas[0], datas[4], datas[5], datas[6], size, date));
                         else if (this.Client.UseBusyBox && datas[10] == "*")
                             return new Tuple<bool, IFileSystemCache?>(true, new FileSystemCache(datas[1], tFP, UPath.AdjustFile(datas[2]), FileType.SymlinkFile, iNode, datas[0], datas[4], datas[5], datas[6], size, date));
-                        else if (!string.IsNullOrEmpty(datas[2]) && await this.IsDirectoryAsync(datas[2]).ConfigureAwait(false))
+                        else if (!string.IsNullOrEmpty(datas[2]) && await this.IsDirectoryAsync(datas[2].StartsWith('/') ? datas[2] : UPath.Combine(directoryPath, datas[2])).ConfigureAwait(false))
                             return new Tuple<bool, IFileSystemCache?>(true, new FileSystemCache(datas[1], tDP, UPath.AdjustDirectory(datas[2]), FileType.SymlinkDirectory, iNode, datas[0], datas[4], datas[5], datas[6], size, date));
                         else
                             return new Tuple<bool, IFileSystemCache?>(true, new FileSystemCache(datas[1], tFP, UPath.AdjustFile(datas[2]), FileType.SymlinkFile, iNode, datas[0], datas[4], datas[5], datas[6], size, date));
