@@ -36,6 +36,7 @@ namespace AndroidCtrl.Tests
         {
             var properties = f.Client(BridgeMode.Socket, f.Legacy).Device.BuildProperties;
             Assert.False(properties.Set("ro.product.name", "other"));
+            Assert.Equal("legacy", properties.Get("ro.product.name"));
             Assert.Equal("legacy", properties.Get("ro.product.name", false));
         }
 
@@ -163,9 +164,9 @@ namespace AndroidCtrl.Tests
         {
             var device = f.Client(BridgeMode.Socket, f.Modern).Device;
             Assert.Contains(device.Dmesg(), l => l.Contains("] Linux version"));
-            Assert.True(device.Dmesg("/data/local/tmp/dmesg.txt"));
-            Assert.True(device.Kmsg("/data/local/tmp/kmsg.txt"));
-            Assert.Equal(File.ReadAllText(f.Modern.Local("/data/local/tmp/dmesg.txt")), File.ReadAllText(f.Modern.Local("/data/local/tmp/kmsg.txt")));
+            Assert.True(device.Dmesg("/data/local/tmp/my dmesg.txt"));
+            Assert.True(device.Kmsg("/data/local/tmp/my kmsg.txt"));
+            Assert.Equal(File.ReadAllText(f.Modern.Local("/data/local/tmp/my dmesg.txt")), File.ReadAllText(f.Modern.Local("/data/local/tmp/my kmsg.txt")));
 
             var uptime = device.Uptime()!;
             Assert.Matches(@"^([0-9]{1,2}:[0-9]{2}|[0-9]{1,2} min)$", uptime.Time);

@@ -104,7 +104,7 @@ namespace AndroidCtrl.Tests
             Assert.True(input.Tap(10, 20));
             Assert.True(input.Swipe(1, 2, 3, 4, 150));
             Assert.True(input.KeyEvent(AKey.KeyHome, longPress: true));
-            Assert.True(input.Text("hello world"));
+            Assert.True(input.Text("it's pa$$ `x` world"));
             using (var shell = client.GetShell()!)
             {
                 Assert.True(shell.Start());
@@ -113,7 +113,7 @@ namespace AndroidCtrl.Tests
                 shell.WriteLine("exit");
                 DeviceFixture.WaitUntil(() => shell.HasExited);
             }
-            Assert.Equal(["default tap 10 20", "default swipe 1 2 3 4 150", "default keyevent --longpress 3", "default text hello world",
+            Assert.Equal(["default tap 10 20", "default swipe 1 2 3 4 150", "default keyevent --longpress 3", "default text it's pa$$ `x` world",
                 "touchscreen tap 5 6", "dpad keyevent 19"], File.ReadAllLines(log));
         }
 

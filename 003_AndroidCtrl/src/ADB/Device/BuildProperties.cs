@@ -152,11 +152,13 @@ namespace AndroidCtrl.ADB.Device
             if (val is null)
                 throw ExFactory.ArgumentNull(nameof(val), typeof(string));
 
-            _props.AddOrUpdate(property, val, (k, v) => val);
-
             string cmd = $"setprop {ToolBox.Quote(property, noEscape: false)} {ToolBox.Quote(val, noEscape: false)}";
 
-            return (_adb.UseSu ? _adb.Device.Su.ShellCmdHRes(cmd) : _adb.ShellCmdHRes(cmd)) == 0;
+            if ((_adb.UseSu ? _adb.Device.Su.ShellCmdHRes(cmd) : _adb.ShellCmdHRes(cmd)) != 0)
+                return false;
+
+            _props.AddOrUpdate(property, val, (k, v) => val);
+            return true;
 
         }
 
@@ -174,11 +176,13 @@ namespace AndroidCtrl.ADB.Device
             if (val is null)
                 throw ExFactory.ArgumentNull(nameof(val), typeof(string));
 
-            _props.AddOrUpdate(property, val, (k, v) => val);
-
             string cmd = $"setprop {ToolBox.Quote(property, noEscape: false)} {ToolBox.Quote(val, noEscape: false)}";
 
-            return await (_adb.UseSu ? _adb.Device.Su.ShellCmdHResAsync(cmd) : _adb.ShellCmdHResAsync(cmd)).ConfigureAwait(false) == 0;
+            if (await (_adb.UseSu ? _adb.Device.Su.ShellCmdHResAsync(cmd) : _adb.ShellCmdHResAsync(cmd)).ConfigureAwait(false) != 0)
+                return false;
+
+            _props.AddOrUpdate(property, val, (k, v) => val);
+            return true;
         }
 
     }

@@ -280,7 +280,7 @@ namespace AndroidCtrl.ADB.Device
             if (string.IsNullOrEmpty(remoteFilePath))
                 throw ExFactory.ArgumentNullOrEmpty(nameof(remoteFilePath), typeof(string));
 
-            return _adb.ShellCmdHRes($"dmesg > {UPath.AdjustFile(remoteFilePath)}") == 0;
+            return _adb.ShellCmdHRes($"dmesg > {UPath.AdjustFile(remoteFilePath, UPath.Caller.File)}") == 0;
         }
 
         /// <summary>
@@ -405,9 +405,9 @@ namespace AndroidCtrl.ADB.Device
                 throw ExFactory.ArgumentNullOrEmpty(nameof(remoteFilePath), typeof(string));
 
             if (this.IO.FileInfo("/proc/kmsg").Exists)
-                return _adb.ShellCmdHRes($"cat /proc/kmsg > {UPath.AdjustFile(remoteFilePath)}") == 0;
+                return _adb.ShellCmdHRes($"cat /proc/kmsg > {UPath.AdjustFile(remoteFilePath, UPath.Caller.File)}") == 0;
             else if (this.IO.FileInfo("/proc/last_kmsg").Exists)
-                return _adb.ShellCmdHRes($"cat /proc/last_kmsg > {UPath.AdjustFile(remoteFilePath)}") == 0;
+                return _adb.ShellCmdHRes($"cat /proc/last_kmsg > {UPath.AdjustFile(remoteFilePath, UPath.Caller.File)}") == 0;
 
             return false;
         }

@@ -69,7 +69,7 @@ namespace AndroidCtrl.ADB.Device.Input
         public async Task<bool> TapAsync(int x, int y) => await _adb.ShellCmdHResAsync(FormattableString.Invariant($"input tap {x} {y}")).ConfigureAwait(false) == 0;
 
         /// <summary>
-        ///     Sends a text: <c>input text "text"</c>.
+        ///     Sends a text: <c>input text 'text'</c>.
         /// </summary>
         /// <param name="text">The text.</param>
         /// <returns><see langword="true"/> if the operation was successful; otherwise, <see langword="false"/>.</returns>
@@ -90,7 +90,7 @@ namespace AndroidCtrl.ADB.Device.Input
             FormattableString.Invariant($"input swipe {x1} {y1} {x2} {y2}{(duration > 0 ? FormattableString.Invariant($" {duration}") : string.Empty)}");
 
         private static string TextCmd(string text) =>
-            "input text " + ToolBox.Quote(text ?? throw ExFactory.ArgumentNull(nameof(text), typeof(string)), 2);
+            "input text " + ToolBox.Quote(text ?? throw ExFactory.ArgumentNull(nameof(text), typeof(string)), noEscape: false);
 
         #endregion Private methods
     }
