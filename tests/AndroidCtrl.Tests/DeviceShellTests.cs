@@ -21,7 +21,7 @@ namespace AndroidCtrl.Tests
             var client = Client(mode, modern);
             Assert.Equal(["uid=2000(shell) gid=2000(shell) groups=2000(shell)", "42"], client.ShellCmd("id; echo $((6*7))"));
             Assert.Equal(1, client.ShellCmdHRes("ls /no-such-file"));
-            Assert.Equal(0, client.ShellCmdHRes("true"));
+            Assert.Equal(0, client.ShellCmdHRes("printf no-newline"));
             Assert.False(client.IsRoot);
         }
 
@@ -41,11 +41,13 @@ namespace AndroidCtrl.Tests
             using var shell = Client(mode, modern).GetShell()!;
             var output = new StringBuilder();
             shell.OutputEventHandler += (s, e) => { lock (output) output.Append(e.Data); };
+            bool closed = false;
+            shell.ClosedEventHandler += (s, e) => closed = true;
             Assert.True(shell.Start());
             shell.WriteLine("echo $((6*7))");
-            shell.WriteLine("exit");
-            DeviceFixture.WaitUntil(() => shell.HasExited);
-            lock (output) Assert.Contains("42", output.ToString());
+            DeviceFixture.WaitUntil(() => { lock (output) return output.ToString().Contains("42"); });
+            shell.Kill();
+            DeviceFixture.WaitUntil(() => closed, 5000);
         }
 
         [Theory]

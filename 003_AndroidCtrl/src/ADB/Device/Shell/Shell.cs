@@ -565,9 +565,9 @@ public sealed class Shell : IShell, IDisposable
                 }
             }
         }
-        catch (ObjectDisposedException)
+        catch (Exception e) when (e is ObjectDisposedException or IOException)
         {
-            // A disposed channel during this check ends the session.
+            // A disposed or closed channel during this check ends the session.
             Close();
         }
     }
@@ -617,7 +617,7 @@ public sealed class Shell : IShell, IDisposable
                 Close();
             }
         }
-        catch (ObjectDisposedException)
+        catch (Exception e) when (e is ObjectDisposedException or IOException)
         {
             Close();
         }
@@ -678,9 +678,9 @@ public sealed class Shell : IShell, IDisposable
 
         if (_isHres && !string.IsNullOrEmpty(res))
         {
-            // Takes the text between 'HRES#' and the next '#', allowing leading spaces; if it is
-            // not an integer, ExitCode stays -1.
-            if (int.TryParse(Regex.Match(res, @"^\s{0,}HRES\#(?<HRES>.*?)\#.*").Groups["HRES"].Value, out var exitcode))
+            // Takes the text between 'HRES#' and the '#' ending the line, also after output without a
+            // final newline; if it is not an integer, ExitCode stays -1.
+            if (int.TryParse(Regex.Match(res, @"HRES\#(?<HRES>[^#]*)\#\s{0,}$").Groups["HRES"].Value, out var exitcode))
             {
                 ExitCode = exitcode;
             }
