@@ -247,7 +247,12 @@ namespace AndroidCtrl.Tests
             var client = f.Client(BridgeMode.Binary, f.Modern);
             string pid = client.ShellCmd("ps system_server").Last().Split(' ', StringSplitOptions.RemoveEmptyEntries)[1];
             Assert.Equal([pid], client.JDWP()!);
-            Assert.Equal(pid, client.JDWP(true)!.First());
+            using var cts = new CancellationTokenSource();
+            using var tracked = client.JDWP(true, cts.Token)!.GetEnumerator();
+            Assert.True(tracked.MoveNext());
+            Assert.Equal(pid, tracked.Current);
+            cts.CancelAfter(500);
+            Assert.True(Task.Run(tracked.MoveNext).Wait(5000));
         }
     }
 }

@@ -68,17 +68,21 @@ namespace AndroidCtrl.Tests
             using (var db = new SQLite3(client) { UseSu = true })
             {
                 Assert.True(db.Open("/data/data/com.android.providers.contacts/databases/contacts2.db"));
-                db.Execute("INSERT INTO raw_contacts (_id, account_id, contact_id, display_name) VALUES (1, 1, 1, 'Ada Lovelace');");
+                db.Execute("INSERT INTO raw_contacts (_id, account_id, contact_id, display_name) VALUES (1, 1, 1, 'Ada O''Brien');");
                 db.Execute("INSERT INTO contacts (_id, name_raw_contact_id, has_phone_number) VALUES (1, 1, 1);");
-                db.Execute("INSERT INTO data (raw_contact_id, mimetype_id, data1, data2, data3) SELECT 1, _id, 'Ada Lovelace', 'Ada', 'Lovelace' FROM mimetypes WHERE mimetype = 'vnd.android.cursor.item/name';");
+                db.Execute("INSERT INTO data (raw_contact_id, mimetype_id, data1, data2, data3) SELECT 1, _id, 'Ada O''Brien', 'Ada', 'O''Brien' FROM mimetypes WHERE mimetype = 'vnd.android.cursor.item/name';");
                 db.Execute("INSERT INTO data (raw_contact_id, mimetype_id, data1, data2) SELECT 1, _id, '+44 20 7946 0000', '2' FROM mimetypes WHERE mimetype = 'vnd.android.cursor.item/phone_v2';");
             }
             var contacts = client.Device.Provider.Contacts;
+            int Sessions() => Directory.GetDirectories($"/proc/{f.Modern.Process.Id}/task").Sum(t => File.ReadAllText(t + "/children").Split(' ', StringSplitOptions.RemoveEmptyEntries).Length);
+            int sessions = Sessions();
             Assert.True(contacts.LoadData());
+            DeviceFixture.WaitUntil(() => Sessions() <= sessions, 5000);
             Assert.Equal([1L], contacts.GetContactIDs());
-            Assert.Equal(("Ada Lovelace", "Ada", "Lovelace"), (contacts.GetName(1).DisplayName, contacts.GetName(1).GivenName, contacts.GetName(1).FamilyName));
+            Assert.Equal(("Ada O'Brien", "Ada", "O'Brien"), (contacts.GetName(1).DisplayName, contacts.GetName(1).GivenName, contacts.GetName(1).FamilyName));
             Assert.Equal("+44 20 7946 0000", Assert.Single(contacts.GetPhoneNumbers(1)).Phone);
-            Assert.Equal([1L], contacts.GetRawContactIDsByDisplayName("ada lovelace"));
+            Assert.Equal([1L], contacts.GetRawContactIDsByDisplayName("ada o'brien"));
+            Assert.Equal([1L], contacts.GetRawContactIDsByPhoneNumber("+44 20 7946 0000"));
         }
 
         [Fact]

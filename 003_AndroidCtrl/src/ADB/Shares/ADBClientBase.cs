@@ -1342,7 +1342,8 @@ public abstract class ADBClientBase : INotify, IADBClient
 			var res = string.Empty;
 			var buffer = new byte[DMAX];
 			int amount;
-			while (!cancellationToken.IsCancellationRequested && (amount = channel.Read(buffer, 0, DMAX)) > 0)
+			// track-jdwp sends each list as its length in four hex digits and the text; a list is read whole.
+			while (!cancellationToken.IsCancellationRequested && (amount = track ? (ReadAll(0, 4) && int.TryParse(Encoding.ASCII.GetString(buffer, 0, 4), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var length) && ReadAll(4, length) ? 4 + length : 0) : Read(0, DMAX)) > 0)
 			{
 				res += track ? channel.OutputEncoding.GetString(buffer, 4, amount - 4) : channel.OutputEncoding.GetString(buffer, 0, amount);
 				var lines = Helper.FixLine(res).Split('\n');
@@ -1359,6 +1360,30 @@ public abstract class ADBClientBase : INotify, IADBClient
 			if (!string.IsNullOrEmpty(res))
 			{
 				yield return res;
+			}
+
+			// A cancelled token ends a waiting read with 0.
+			int Read(int offset, int count)
+			{
+				try
+				{
+					return channel.ReadAsync(buffer, offset, count, cancellationToken).GetAwaiter().GetResult();
+				}
+				catch (OperationCanceledException)
+				{
+					return 0;
+				}
+			}
+
+			bool ReadAll(int offset, int count)
+			{
+				int read;
+				while (count > 0 && (read = Read(offset, count)) > 0)
+				{
+					offset += read;
+					count -= read;
+				}
+				return count == 0;
 			}
 		}
 	}

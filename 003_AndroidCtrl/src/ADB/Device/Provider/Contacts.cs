@@ -835,7 +835,7 @@ namespace AndroidCtrl.ADB.Device.Provider
 				foreach (var item in _data)
 				{
 					if (item["mimetype_id"] == phone
-						&& item["data1"].ToUpperInvariant() == contactNumber
+						&& item["data1"].Replace(" ", "", StringComparison.Ordinal).ToUpperInvariant() == contactNumber
 						&& long.TryParse(item["raw_contact_id"], out long rawContactID))
 					{
 						yield return rawContactID;

@@ -97,7 +97,6 @@ namespace AndroidCtrl.ADB.Device.SQLite
                         _sh.WaitForExit(250);
                 _response?.Clear();
                 _open = false;
-                _sh = null;
                 _done = true;
             }
 
@@ -120,7 +119,7 @@ namespace AndroidCtrl.ADB.Device.SQLite
                 var j = 0;
                 var kv = new Dictionary<string, string>();
                 foreach ( var value in rawLineArr ) {
-                    kv.Add( keyArr[j], ( unQuote && value.StartsWith("'", StringComparison.Ordinal) && value.EndsWith("'", StringComparison.Ordinal) ? value.Substring(1, value.Length - 1 - 1) : value ) );
+                    kv.Add( keyArr[j], ( unQuote && value.StartsWith("'", StringComparison.Ordinal) && value.EndsWith("'", StringComparison.Ordinal) ? value.Substring(1, value.Length - 1 - 1).Replace("''", "'", StringComparison.Ordinal) : value ) );
                     j++;
                 }
                 return kv;
