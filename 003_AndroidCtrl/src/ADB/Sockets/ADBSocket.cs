@@ -158,10 +158,11 @@ namespace AndroidCtrl.ADB.Sockets
         {
             if(!Connected)
             {
+                // The reader of the last connection must be gone, or its Disconnect ends this one;
+                // it is awaited outside the lock, which that Disconnect takes.
+                _reader?.ContinueWith(static t => { }).Wait();
                 lock(syncDisConnect)
                 {
-                    // The reader of the last connection must be gone, or its Disconnect ends this one.
-                    _reader?.ContinueWith(static t => { }).Wait();
                     try
                     {
                         _soc = new TcpClient(_ipEndPoint.AddressFamily)
