@@ -41,12 +41,17 @@ namespace AndroidCtrl.Tests
             using var shell = Client(mode, modern).GetShell()!;
             var output = new StringBuilder();
             shell.OutputEventHandler += (s, e) => { lock (output) output.Append(e.Data); };
-            bool closed = false;
-            shell.ClosedEventHandler += (s, e) => closed = true;
             Assert.True(shell.Start());
             shell.WriteLine("echo $((6*7))");
-            DeviceFixture.WaitUntil(() => { lock (output) return output.ToString().Contains("42"); });
-            shell.Kill();
+            shell.WriteLine("exit");
+            DeviceFixture.WaitUntil(() => shell.HasExited);
+            lock (output) Assert.Contains("42", output.ToString());
+
+            using var killed = Client(mode, modern).GetShell()!;
+            bool closed = false;
+            killed.ClosedEventHandler += (s, e) => closed = true;
+            Assert.True(killed.Start());
+            killed.Kill();
             DeviceFixture.WaitUntil(() => closed, 5000);
         }
 
