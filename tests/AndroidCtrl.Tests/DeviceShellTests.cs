@@ -21,7 +21,7 @@ namespace AndroidCtrl.Tests
             var client = Client(mode, modern);
             Assert.Equal(["uid=2000(shell) gid=2000(shell) groups=2000(shell)", "42"], client.ShellCmd("id; echo $((6*7))"));
             Assert.Equal(1, client.ShellCmdHRes("ls /no-such-file"));
-            Assert.Equal(0, client.ShellCmdHRes("true"));
+            Assert.Equal(0, client.ShellCmdHRes("printf no-newline"));
             Assert.False(client.IsRoot);
         }
 
@@ -46,6 +46,13 @@ namespace AndroidCtrl.Tests
             shell.WriteLine("exit");
             DeviceFixture.WaitUntil(() => shell.HasExited);
             lock (output) Assert.Contains("42", output.ToString());
+
+            using var killed = Client(mode, modern).GetShell()!;
+            bool closed = false;
+            killed.ClosedEventHandler += (s, e) => closed = true;
+            Assert.True(killed.Start());
+            killed.Kill();
+            DeviceFixture.WaitUntil(() => closed, 5000);
         }
 
         [Theory]
