@@ -149,7 +149,11 @@ namespace AndroidCtrl.Tests
         public void Reboot_IntoDownloadModeLeavesAdb()
         {
             var d = f.Start("download");
+            // The Socket bridge drops the device that went away, also while one of its channels is open.
+            using var shell = d.Back(BridgeMode.Socket).GetShell()!;
+            Assert.True(shell.Start());
             Assert.True(d.Back(BridgeMode.Binary).Reboot(BootMode.Download));
+            DeviceFixture.WaitUntil(() => !ADB.Sockets.ADB.Devices().Any(i => i.Serial == d.Serial));
             // Once adbd is down, a new connection waits for the boot; in download mode nothing answers it.
             DeviceFixture.WaitUntil(() => !f.Adb("devices").Contains($"{d.Serial}\tdevice"));
             Assert.False(ADB.Sockets.ADB.Connect(IPAddress.Parse(d.Address), d.Port));

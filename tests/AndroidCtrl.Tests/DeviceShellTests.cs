@@ -22,6 +22,8 @@ namespace AndroidCtrl.Tests
             Assert.Equal(["uid=2000(shell) gid=2000(shell) groups=2000(shell)", "42"], client.ShellCmd("id; echo $((6*7))"));
             Assert.Equal(1, client.ShellCmdHRes("ls /no-such-file"));
             Assert.Equal(0, client.ShellCmdHRes("printf no-newline"));
+            using var cts = new CancellationTokenSource(1500);
+            Assert.Empty(client.ShellCmd("echo start; sleep 6; echo end", cts.Token)!);
             Assert.False(client.IsRoot);
         }
 

@@ -1,7 +1,7 @@
 /*
  * Stands in for the outside AndroidCtrlUI library. Sideloads an OTA zip from the PC to a device in
  * sideload (recovery) mode through AndroidCtrl's Sideload (or the rescue install when constructed so);
- * a booted device is first rebooted into that mode. The transfer's progress is shown and can be cancelled.
+ * a booted device of the adb-server bridge is first rebooted into that mode. The transfer's progress is shown and can be cancelled.
  */
 using System;
 using System.Linq;
@@ -51,7 +51,8 @@ namespace AndroidCtrlUI.Sideload
         public ICommand IStart => _iStart ??= new UICommandSemiAsync(
             p => RunAsync(token =>
             {
-                if (_client.GetState() == DeviceState.Device)
+                // Only the adb-server bridge can wait for the sideload state; a device of another bridge is left as it is.
+                if (Device.Mode == DeviceMode.ADB && _client.GetState() == DeviceState.Device)
                 {
                     if (!_client.Reboot(_rescue ? BootMode.Rescue : BootMode.Sideload))
                         return false;

@@ -255,8 +255,8 @@ namespace AndroidCtrl.ADB.Sockets
             {
                 lock(syncDisConnect)
                 {
-                    lock(syncClosing) _closing?.Invoke(null, EventArgs.Empty);
                     _cts.Cancel();
+                    lock(syncClosing) _closing?.Invoke(null, EventArgs.Empty);
                     if(Connected)
                     {
                         if(_open) WritePacket(Cmd.CLSE, 0, 0);
@@ -535,7 +535,7 @@ namespace AndroidCtrl.ADB.Sockets
                 lock(syncPacket)
         {
                     int x = BuildPacket(_pT, cmd, arg1, arg2, buffer);
-                    try { _stream.Write(_pT.AsSpan(0, x)); } catch(ObjectDisposedException) { Disconnect(); return -1; }
+                    try { _stream.Write(_pT.AsSpan(0, x)); } catch(Exception e) when(e is ObjectDisposedException or IOException) { if(!_cts.IsCancellationRequested) Disconnect(); return -1; }
                     return x - H_LEN;
                 }
             }
@@ -579,7 +579,7 @@ namespace AndroidCtrl.ADB.Sockets
             if(buffer.IsEmpty) throw ExFactory.ArgumentNullOrEmpty($"{nameof(buffer)}", typeof(ReadOnlySpan<byte>));
             if(Connected)
             {
-                try { _stream.Write(buffer); } catch(ObjectDisposedException) { Disconnect(); }
+                try { _stream.Write(buffer); } catch(Exception e) when(e is ObjectDisposedException or IOException) { if(!_cts.IsCancellationRequested) Disconnect(); }
             }
         }
 
@@ -588,7 +588,7 @@ namespace AndroidCtrl.ADB.Sockets
             if(buffer.IsEmpty) throw ExFactory.ArgumentNullOrEmpty($"{nameof(buffer)}", typeof(ReadOnlyMemory<byte>));
             if(Connected)
             {
-                try { await _stream.WriteAsync(buffer, cancellationToken).ConfigureAwait(false); } catch(ObjectDisposedException) { Disconnect(); }
+                try { await _stream.WriteAsync(buffer, cancellationToken).ConfigureAwait(false); } catch(Exception e) when(e is ObjectDisposedException or IOException) { if(!_cts.IsCancellationRequested) Disconnect(); }
             }
         }
 

@@ -663,7 +663,7 @@ public sealed class Shell : IShell, IDisposable
                     break;
                 }
             }
-            catch (ObjectDisposedException)
+            catch (Exception e) when (e is ObjectDisposedException or IOException)
             {
                 Close();
             }
