@@ -85,6 +85,24 @@ namespace AndroidCtrl.Tests
             DeviceFixture.WaitUntil(() => { lock (removed) return removed.Contains(extra.Serial); });
         }
 
+        [Fact]
+        public void Monitor_KeepsUpWithABurstOfChanges()
+        {
+            var extra = f.StartDevice("burst", DeviceFixture.ModernFeatures);
+            using var bridge = new ADBridge(BridgeMode.Binary);
+            var removed = 0;
+            bridge.Monitor.Removed += (s, e) => Interlocked.Add(ref removed, e.Devices.Count(d => d.Serial == extra.Serial));
+            bridge.Monitor.Start();
+
+            // Another program's connects and disconnects: the server sends their lists faster than one an Interval.
+            for (int i = 0; i < 15; i++)
+            {
+                f.Adb($"connect {extra.Serial}");
+                f.Adb($"disconnect {extra.Serial}");
+            }
+            DeviceFixture.WaitUntil(() => Volatile.Read(ref removed) == 15, 10000);
+        }
+
         [Theory]
         [InlineData(BridgeMode.Binary)]
         public void DisconnectAll_ThenConnect_BringsTheDevicesBack(BridgeMode mode)

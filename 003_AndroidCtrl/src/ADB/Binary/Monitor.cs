@@ -3,10 +3,10 @@
  * difference into Added, Changed or Removed events. Start opens a host channel with
  * track-devices-l, and each loop pass reads a block of text, parses every line into a DeviceInfo,
  * compares the result with the _check cache keyed by serial, passes each change to ADB.Update and
- * raises the events. It then waits on _wait for Interval milliseconds or until ForceScan or Close
- * sets it. _check is shared by the loop, ForceScan and Close, and the loop guards it with
- * syncCheck. When the loop ends, devices still cached are reported removed as Offline, _ch is
- * cleared and Stopped is raised.
+ * raises the events. Unless the server has already sent the next list, it then waits on _wait for
+ * Interval milliseconds or until ForceScan or Close sets it. _check is shared by the loop,
+ * ForceScan and Close, and the loop guards it with syncCheck. When the loop ends, devices still
+ * cached are reported removed as Offline, _ch is cleared and Stopped is raised.
  */
 using System;
 using System.Collections.Generic;
@@ -287,13 +287,18 @@ public sealed class Monitor : IDisposable, IMonitor {
                                 }
                             }
 
-                            // Blocking - allow of forced scans
-                            _wait.WaitOne(Interval);
+                            // Blocking - allow of forced scans; a list the server has already
+                            // sent is read at once, so the monitor does not fall behind the server.
+                            if (!_ch.DataAvailable)
+                                _wait.WaitOne(Interval);
                         } catch (System.IO.IOException) {
                             // An IO or socket failure ends the loop and falls through to the final
                             // removal pass below.
                             break;
                         } catch (System.Net.Sockets.SocketException) {
+                            break;
+                        } catch (ObjectDisposedException) {
+                            // Close disposed the channel's stream before the loop asked it for data.
                             break;
                         }
                     }
