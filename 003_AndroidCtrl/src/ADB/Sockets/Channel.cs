@@ -46,6 +46,8 @@ namespace AndroidCtrl.ADB.Sockets
 		/// </summary>
 		bool _closed;
 		bool _isClosed;
+		/// <summary>Taken by the first Close, so a close that other threads start as well runs once.</summary>
+		int _closeTaken;
 		bool _disposed;
 		bool _opened;
 
@@ -121,9 +123,8 @@ namespace AndroidCtrl.ADB.Sockets
 
 			if (disposing)
 			{
+				// The events are left to the finalizer: a Close on another thread may still set them.
 				_timer?.Dispose();
-				_wRead.Dispose();
-				_wWrite.Dispose();
 				_closing = null;
 				_soc = null;
 			}
@@ -157,13 +158,15 @@ namespace AndroidCtrl.ADB.Sockets
 		/// <summary>
 		/// writeClosePaket is false when the device itself sent CLSE, so no CLSE is echoed back.
 		/// The order is: raise Closing under the lock, send CLSE, mark closed, detach from the
-		/// socket, then set both events so blocked readers and writers return.
+		/// socket, then set both events so blocked readers and writers return. Only the first call
+		/// runs it; the socket is read once, as a Dispose on another thread clears _soc.
 		/// </summary>
 		private void Close(bool writeClosePaket)
 		{
-			if (!_isClosed)
+			if (Interlocked.Exchange(ref _closeTaken, 1) == 0)
 			{
-				_soc!.Closing -= SocClosing;
+				var soc = _soc!;
+				soc.Closing -= SocClosing;
 
 				lock (syncClosing)
 					_closing?.Invoke(this, EventArgs.Empty);
@@ -172,7 +175,7 @@ namespace AndroidCtrl.ADB.Sockets
 					WriteCmd(Cmd.CLSE);
 
 				_isClosed = true;
-				_soc.RemoveChannel(ID);
+				soc.RemoveChannel(ID);
 				_wRead.Set();
 				_wWrite.Set();
 			}
