@@ -93,6 +93,7 @@ namespace AndroidCtrl.Tests
             var removed = 0;
             bridge.Monitor.Removed += (s, e) => Interlocked.Add(ref removed, e.Devices.Count(d => d.Serial == extra.Serial));
             bridge.Monitor.Start();
+            DeviceFixture.WaitUntil(() => bridge.Monitor.IsStarted);
 
             // Another program's connects and disconnects: the server sends their lists faster than one an Interval.
             for (int i = 0; i < 15; i++)
