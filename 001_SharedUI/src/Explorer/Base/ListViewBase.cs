@@ -135,7 +135,7 @@ public abstract class ListViewBase<TView, TItem> : ViewBase<TView, TItem> where 
             for (var i = 0; i < sortList.Count; i++)
             {
                 if (cancellationToken.IsCancellationRequested || !HasItems)
-                    return;
+                    break;
 
                 int curIndex;
                 lock (ElementsSyncObject)
