@@ -32,7 +32,11 @@ public abstract class TreeViewBase<TView, TItem> : ViewBase<TView, TItem>
                         if (string.Compare(path, item.Children[i].Path, comparisonType) == 0)
                             return item.Children[i];
                         if (path.StartsWith(item.Children[i].Path, comparisonType))
-                            return SearchItem(path, item.Children[i], deepSearch, comparisonType, cancellationToken);
+                        {
+                            var found = SearchItem(path, item.Children[i], deepSearch, comparisonType, cancellationToken);
+                            if (found != null)
+                                return found;
+                        }
                     }
                 }
         }
