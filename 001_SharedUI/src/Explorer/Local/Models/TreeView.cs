@@ -77,7 +77,12 @@ namespace SharedUI.Explorer.Local.Models
 		{
 			if (string.IsNullOrEmpty(path)) throw ExFactory.ArgumentNullOrEmpty(nameof(path), typeof(string));
 
-			if (IsBusy) _cts?.Cancel();
+			var cts = _cts;
+			if (IsBusy)
+			{
+				try { cts?.Cancel(); }
+				catch (ObjectDisposedException) { }
+			}
 
 			Task.Factory.StartNew(() =>
 			{
@@ -134,12 +139,14 @@ namespace SharedUI.Explorer.Local.Models
 							b = Directory.Exists(newPath);
 							break;
 						case CreationMode.Symlink:
+							BaseModel.StartFileSystemMonitor(SelectedItem.Path);
 							return;
 						case CreationMode.TXT:
-							using (File.Create(newPath = Helper.CheckFreeLocalPath(System.IO.Path.Combine(BaseModel.CurrentPath, Helper.GetString("explorer_pre_def_new_txt"))))) { }
+							using (File.Create(newPath = Helper.CheckFreeLocalPath(System.IO.Path.Combine(SelectedItem.Path, Helper.GetString("explorer_pre_def_new_txt"))))) { }
 							b = File.Exists(newPath);
 							break;
 						default:
+							BaseModel.StartFileSystemMonitor(SelectedItem.Path);
 							return;
 					}
 				}
@@ -219,7 +226,7 @@ namespace SharedUI.Explorer.Local.Models
 						path = System.IO.Path.GetDirectoryName(SelectedItem.Path);
 					else if (SelectedItem.Path == "Desktop")
 						path = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
-					else if (SelectedItem.Path == "Computer" || SelectedItem.Path == "Libraries")
+					else if (SelectedItem.Path == "Computer" || string.Equals(SelectedItem.Path, System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "AppData", "Roaming", "Microsoft", "Windows", "Libraries"), StringComparison.OrdinalIgnoreCase))
 						return;
 
 					if ((p.AllowedEffects & DragDropEffects.Copy) == DragDropEffects.Copy && (p.KeyStates & DragDropKeyStates.ControlKey) == DragDropKeyStates.ControlKey)
