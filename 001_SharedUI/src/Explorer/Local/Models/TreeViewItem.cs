@@ -351,6 +351,10 @@ public sealed class TreeViewItem : TreeViewItemBase<TreeViewItem, TreeView>
                     // shown to the user.
                     MessageBox.Show(unauthorizedAccessException.Message, Helper.GetString("error"), MessageBoxButton.OK, MessageBoxImage.Error);
                 }
+                catch (IOException ioException)
+                {
+                    MessageBox.Show(ioException.Message, Helper.GetString("error"), MessageBoxButton.OK, MessageBoxImage.Error);
+                }
             }
 
             // When cancelled, both the sort and the clearing of the busy flag are skipped, while
@@ -376,7 +380,7 @@ public sealed class TreeViewItem : TreeViewItemBase<TreeViewItem, TreeView>
             var isdryrun = ID switch
             {
                 ElementType.Directory        => _di.Name == _editName,
-                ElementType.SymlinkDirectory => _fi.Name == _editName,
+                ElementType.SymlinkDirectory => ManageLnk(_fi.Name, true) == _editName,
                 ElementType.Drive            => _mi.VolumeLabel == _editName,
                 _                            => false
             };
@@ -634,8 +638,11 @@ public sealed class TreeViewItem : TreeViewItemBase<TreeViewItem, TreeView>
         if (_fi != null && _fi.FullName != newPath)
         {
             var fi = new FileInfo(newPath);
+            var symPath = SymPath;
             // A renamed file is adopted only if it is still a .lnk to an existing directory.
-            if (CheckLnk(fi))
+            if (!CheckLnk(fi))
+                SymPath = symPath;
+            else
             {
                 _fi = fi;
                 NotifyUI();
