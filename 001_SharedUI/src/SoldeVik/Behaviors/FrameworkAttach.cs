@@ -14,6 +14,7 @@ namespace SharedUI.SoldeVik.Behaviors
 			{
 				if (e.NewValue != null)
 				{
+					frameworkElement.ContextMenuClosing -= ContextMenuClosing;
 					frameworkElement.ContextMenuClosing += ContextMenuClosing;
 					return;
 				}
@@ -40,6 +41,7 @@ namespace SharedUI.SoldeVik.Behaviors
 			{
 				if (e.NewValue != null)
 				{
+					frameworkElement.DataContextChanged -= DataContextChanged;
 					frameworkElement.DataContextChanged += DataContextChanged;
 					return;
 				}
@@ -66,6 +68,7 @@ namespace SharedUI.SoldeVik.Behaviors
 			{
 				if (e.NewValue != null)
 				{
+					frameworkElement.Loaded -= Loaded;
 					frameworkElement.Loaded += Loaded;
 					return;
 				}
@@ -92,6 +95,7 @@ namespace SharedUI.SoldeVik.Behaviors
 			{
 				if (e.NewValue != null)
 				{
+					frameworkElement.SizeChanged -= SizeChanged;
 					frameworkElement.SizeChanged += SizeChanged;
 					return;
 				}
