@@ -13,6 +13,10 @@ public sealed class ProgressBarAttach
 			if (e.NewValue is true)
 			{
 				target.Loaded += Loaded;
+				if (target.IsLoaded)
+				{
+					Loaded(target, new RoutedEventArgs(FrameworkElement.LoadedEvent, target));
+				}
 				return;
 			}
 			if (target.IsLoaded)
