@@ -13,6 +13,7 @@ public sealed class ScrollAttach
 		{
 			if (e.NewValue != null)
 			{
+				scrollViewer.ScrollChanged -= ScrollChanged;
 				scrollViewer.ScrollChanged += ScrollChanged;
 			}
 			else
