@@ -27,7 +27,10 @@ public sealed class SelectorAttach
                     selector.Unloaded -= Selector_Unloaded;
                     System.ComponentModel.TypeDescriptor.GetProperties(selector)["ItemsSource"].RemoveValueChanged(selector, Selector_ItemsSourceChanged);
                     if (ObservedSelectors.ContainsKey(selector))
+                    {
                         ObservedSelectors[selector].Dispose();
+                        ObservedSelectors.Remove(selector);
+                    }
                 }
             }
         }
@@ -37,23 +40,36 @@ public sealed class SelectorAttach
         if (sender is Selector selector)
         {
             if (ObservedSelectors.ContainsKey(selector))
+            {
                 ObservedSelectors[selector].Dispose();
+                ObservedSelectors.Remove(selector);
+            }
 
-            var observer = new ObserveSelector(selector);
-            ObservedSelectors[selector] = observer;
+            if (selector.IsLoaded)
+            {
+                var observer = new ObserveSelector(selector);
+                ObservedSelectors[selector] = observer;
+            }
         }
     }
     private static void Selector_Unloaded(object? sender, RoutedEventArgs e)
     {
         if (sender is Selector selector)
             if (ObservedSelectors.ContainsKey(selector))
+            {
                 ObservedSelectors[selector].Dispose();
+                ObservedSelectors.Remove(selector);
+            }
     }
     private static void Selector_Loaded(object? sender, RoutedEventArgs e)
     {
         if (sender is Selector selector)
             if (selector.Items != null)
+            {
+                if (ObservedSelectors.ContainsKey(selector))
+                    ObservedSelectors[selector].Dispose();
                 ObservedSelectors[selector] = new(selector);
+            }
     }
 
     public static bool GetScrollOnNewItem(DependencyObject? target)
@@ -77,7 +93,10 @@ public sealed class SelectorAttach
         if (s is Selector selector)
         {
             if (e.NewValue is ICommand)
+            {
+                selector.SelectionChanged -= SelectionChanged;
                 selector.SelectionChanged += SelectionChanged;
+            }
             else
                 selector.SelectionChanged -= SelectionChanged;
         }
