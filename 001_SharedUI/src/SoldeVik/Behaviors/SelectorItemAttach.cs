@@ -61,24 +61,21 @@ public sealed class SelectorItemAttach
     {
         if (s is DataGridCell dataGridCell)
         {
+            dataGridCell.Selected -= Selected;
             if (e.NewValue is ICommand)
                 dataGridCell.Selected += Selected;
-            else
-                dataGridCell.Selected -= Selected;
         }
         else if (s is DataGridRow dataGridRow)
         {
+            dataGridRow.Selected -= Selected;
             if (e.NewValue is ICommand)
                 dataGridRow.Selected += Selected;
-            else
-                dataGridRow.Selected -= Selected;
         }
         else if (s is ListBoxItem listBoxItem)
         {
+            listBoxItem.Selected -= Selected;
             if (e.NewValue is ICommand)
                 listBoxItem.Selected += Selected;
-            else
-                listBoxItem.Selected -= Selected;
         }
     }));
     private static void Selected(object? sender, RoutedEventArgs e)
@@ -109,24 +106,21 @@ public sealed class SelectorItemAttach
     {
         if (s is DataGridCell dataGridCell)
         {
+            dataGridCell.Unselected -= Unselected;
             if (e.NewValue is ICommand)
                 dataGridCell.Unselected += Unselected;
-            else
-                dataGridCell.Unselected -= Unselected;
         }
         else if (s is DataGridRow dataGridRow)
         {
+            dataGridRow.Unselected -= Unselected;
             if (e.NewValue is ICommand)
                 dataGridRow.Unselected += Unselected;
-            else
-                dataGridRow.Unselected -= Unselected;
         }
         else if (s is ListBoxItem listBoxItem)
         {
+            listBoxItem.Unselected -= Unselected;
             if (e.NewValue is ICommand)
                 listBoxItem.Unselected += Unselected;
-            else
-                listBoxItem.Unselected -= Unselected;
         }
     }));
     private static void Unselected(object? sender, RoutedEventArgs e)
