@@ -67,7 +67,10 @@ public sealed partial class TextBoxAttach
         if (s is TextBoxBase textbox)
         {
             if (e.NewValue is ICommand)
+            {
+                textbox.SelectionChanged -= SelectionChanged;
                 textbox.SelectionChanged += SelectionChanged;
+            }
             else
                 textbox.SelectionChanged -= SelectionChanged;
         }
@@ -98,7 +101,10 @@ public sealed partial class TextBoxAttach
         if (s is TextBoxBase textbox)
         {
             if (e.NewValue is ICommand)
+            {
+                textbox.TextChanged -= TextChanged;
                 textbox.TextChanged += TextChanged;
+            }
             else
                 textbox.TextChanged -= TextChanged;
         }
