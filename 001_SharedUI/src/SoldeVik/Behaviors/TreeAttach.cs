@@ -11,7 +11,10 @@ public sealed class TreeAttach
         if (s is TreeView treeView)
         {
             if (e.NewValue is ICommand)
+            {
+                treeView.SelectedItemChanged -= SelectedItemChanged;
                 treeView.SelectedItemChanged += SelectedItemChanged;
+            }
             else
                 treeView.SelectedItemChanged -= SelectedItemChanged;
         }
