@@ -24,7 +24,7 @@ public class FSItemToBitmapSource: IMultiValueConverter
       return null;
     // The flag is parsed from its text, so both a bool and a "False" string work; without exactly
     // three values, or if parsing fails, the large icon is used.
-    if(values.Length != 3 || !bool.TryParse(values[2].ToString(), out bool large))
+    if(values.Length != 3 || !bool.TryParse(values[2]?.ToString(), out bool large))
       return Helper.GetIcon(el, _str, true);
     return Helper.GetIcon(el, _str, large);
   }
