@@ -154,7 +154,7 @@ namespace SharedUI.Tools
 
         public static ObjectDisposedException ObjectDisposed(string msg)
         {
-            return new ObjectDisposedException(msg);
+            return new ObjectDisposedException(null, msg);
         }
     }
 }
