@@ -757,13 +757,13 @@ namespace SharedUI.XControls
             {
                 var animationDelta = _offset - e.GetPosition(this);
 
-                // While emulated maximized, the window leaves that state when either delta equals
+                // While emulated maximized, the window leaves that state when either delta reaches
                 // the system drag distance. It then drops to its normal bounds and is moved in the
                 // same event.
                 if (WindowState is WindowState.Maximized)
                 {
-                    if (Math.Abs(animationDelta.X) == SystemParameters.MinimumHorizontalDragDistance ||
-                        Math.Abs(animationDelta.Y) == SystemParameters.MinimumVerticalDragDistance)
+                    if (Math.Abs(animationDelta.X) >= SystemParameters.MinimumHorizontalDragDistance ||
+                        Math.Abs(animationDelta.Y) >= SystemParameters.MinimumVerticalDragDistance)
                     {
                         WindowState = WindowState.Normal;
                     }
