@@ -157,7 +157,7 @@ namespace ADBOverlay.View.Update {
             // The window is closed on the UI thread only when the download reports success; on
             // failure or cancel it stays open.
             if (await DownloadUpdate(_cts.Token).ConfigureAwait(false)) {
-                Application.Current?.Dispatcher.Invoke(_window!.Close);
+                Application.Current?.Dispatcher.Invoke(CloseUpdateWindow);
             }
         }, (p) => _canUpdate && !IsDownloading);
 
