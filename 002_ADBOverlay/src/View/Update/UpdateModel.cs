@@ -322,6 +322,7 @@ namespace ADBOverlay.View.Update
                             FFileInfo fi = _client.IO.FileInfo($"/{Channel}/.version");
                             if (!fi.Exists)
                             {
+                                _client?.Disconnect();
                                 MessageBox.Show(string.Format(CultureInfo.InvariantCulture, Helper.GetString("update_no_version"), Channel),
                                     Helper.GetString("update"), MessageBoxButton.OK, MessageBoxImage.Error);
                                 return;
@@ -421,11 +422,13 @@ namespace ADBOverlay.View.Update
                 {
                     #region Download file
 
+                    IsDownloading = true;
+                    try
+                    {
                     if (!_client.IsConnected)
                     {
                         _client.Connect();
                     }
-                    IsDownloading = true;
 
                     // On télécharge le fichier
                     using (_cts = new CancellationTokenSource())
@@ -463,9 +466,13 @@ namespace ADBOverlay.View.Update
                             dfi.Delete();
                         }
                     }
-                    _cts = null;
-                    _client?.Disconnect();
-                    IsDownloading = false;
+                    }
+                    finally
+                    {
+                        _cts = null;
+                        _client?.Disconnect();
+                        IsDownloading = false;
+                    }
 
                     #endregion
                 }
