@@ -625,6 +625,9 @@ namespace AndroidCtrl.ADB.Binary
 
             _instances.Clear();
 
+            if (!keepAlive && IsProcessOwner)
+                Stop();
+
             lock (syncMonitor)
             {
                 if (_monitor != null)
@@ -637,9 +640,6 @@ namespace AndroidCtrl.ADB.Binary
 
             _removed = null;
             _selected = null;
-
-            if (!keepAlive && IsProcessOwner)
-                Stop();
 
             _started = null;
             _stopped = null;
@@ -655,10 +655,10 @@ namespace AndroidCtrl.ADB.Binary
             if (info?.DirectoryName == null || !info.Exists)
                 return false;
 
-            if (!File.Exists(Path.Combine(info.DirectoryName, "AdbWinApi.dll")))
+            if (PlatformDetector.IsWin32 && !File.Exists(Path.Combine(info.DirectoryName, "AdbWinApi.dll")))
                 return false;
 
-            if (!File.Exists(Path.Combine(info.DirectoryName, "AdbWinUsbApi.dll")))
+            if (PlatformDetector.IsWin32 && !File.Exists(Path.Combine(info.DirectoryName, "AdbWinUsbApi.dll")))
                 return false;
 
             return true;
