@@ -182,10 +182,17 @@ public static class ChannelExtensions
         }
 
         Span<byte> length = new byte[4];
-        // A single Read has to deliver all four characters; anything shorter returns -1. The
+        int read;
+        int totalRead = 0;
+        while (totalRead < 4 && (read = channel.Read(length[totalRead..4])) > 0)
+        {
+            totalRead += read;
+        }
+
+        // Reads repeat until all four characters are in; a stream that ends sooner returns -1. The
         // characters are converted with ToBytes and the first two resulting bytes are read
         // big-endian, so a successful result lies in 0..65535.
-        return channel.Read(length) is 4
+        return totalRead is 4
             ? Encoding.ASCII.GetString(length).ToBytes().GetUInt16BE(0)
             : -1;
     }
@@ -200,8 +207,15 @@ public static class ChannelExtensions
         }
 
         Memory<byte> length = new byte[4];
-        // Same rule as ReadHexLength: a short first read gives -1.
-        return await channel.ReadAsync(length).ConfigureAwait(false) is 4
+        int read;
+        var totalRead = 0;
+        while (totalRead < 4 && (read = await channel.ReadAsync(length[totalRead..4]).ConfigureAwait(false)) > 0)
+        {
+            totalRead += read;
+        }
+
+        // Same rule as ReadHexLength: a stream that ends before four characters gives -1.
+        return totalRead is 4
             ? Encoding.ASCII.GetString(length.Span).ToBytes().GetUInt16BE(0)
             : -1;
     }
