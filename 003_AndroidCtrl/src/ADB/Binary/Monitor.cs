@@ -346,7 +346,9 @@ public sealed class Monitor : IDisposable, IMonitor {
             // Closing the channel makes IsConnected false, so the loop condition fails on its next
             // check.
             _ch?.Close();
-            _check.Clear();
+            lock (syncCheck) {
+                _check.Clear();
+            }
             // Dropping the subscribers here includes Stopped, so handlers removed this way are not
             // called when the task finishes.
             if (resetEvents) {
