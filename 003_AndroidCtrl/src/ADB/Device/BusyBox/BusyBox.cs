@@ -151,7 +151,7 @@ namespace AndroidCtrl.ADB.Device.BusyBox
                     HashMode.MD5 => $"md5sum {IO.UPath.AdjustFile(fInfo.FullName, IO.QuoteMode.Double)}",
                     HashMode.SHA1 => $"sha1sum {IO.UPath.AdjustFile(fInfo.FullName, IO.QuoteMode.Double)}",
                     HashMode.SHA256 => $"sha256sum {IO.UPath.AdjustFile(fInfo.FullName, IO.QuoteMode.Double)}",
-                    HashMode.SHA384 => $"sha3sum {IO.UPath.AdjustFile(fInfo.FullName, IO.QuoteMode.Double)}",
+                    HashMode.SHA384 => $"sha384sum {IO.UPath.AdjustFile(fInfo.FullName, IO.QuoteMode.Double)}",
                     HashMode.SHA512 => $"sha512sum {IO.UPath.AdjustFile(fInfo.FullName, IO.QuoteMode.Double)}",
                     _ => null,
                 };
