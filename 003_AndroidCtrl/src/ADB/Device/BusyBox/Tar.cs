@@ -96,11 +96,12 @@ namespace AndroidCtrl.ADB.Device.BusyBox
 
             if (dir.Exists)
             {
+                var quoted = new string[paths.Count];
                 for (int i = 0; i < paths.Count; i++)
-                    paths[i] = UPath.Quote(paths[i]);
+                    quoted[i] = UPath.Quote(paths[i]);
 
                 return UnTar(true, UPath.Combine(dir.FullName, tarName), null, compression,
-                    dir.FullName, String.Join(' ', paths.ToArray()), cancellationToken);
+                    dir.FullName, String.Join(' ', quoted), cancellationToken);
             }
 
             return false;
@@ -231,10 +232,11 @@ namespace AndroidCtrl.ADB.Device.BusyBox
                     dir.Create();
                     dir.Refresh();
                 }
+                var quoted = new string[paths.Count];
                 for (int i = 0; i < paths.Count; i++)
-                    paths[i] = UPath.Quote(paths[i]);
+                    quoted[i] = UPath.Quote(paths[i]);
 
-                return UnTar(false, file.FullName, string.Join(' ', paths.ToArray()), compression, dir.FullName, null, cancellationToken);
+                return UnTar(false, file.FullName, string.Join(' ', quoted), compression, dir.FullName, null, cancellationToken);
             }
             return false;
         }
