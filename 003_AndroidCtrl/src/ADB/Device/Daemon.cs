@@ -45,7 +45,7 @@ public sealed class Daemon
     {
         if ((port >= 0 || port == -1) && _adb.Device.BuildProperties.Set("service.adb.tcp.port", port.ToString(NumberFormatInfo.InvariantInfo)))
         {
-            _adb.ShellCmd("stop adbd; sleep 5; start adbd");
+            _adb.ShellCmd("setprop ctl.restart adbd");
 
             return true;
         }
