@@ -825,6 +825,8 @@ namespace AndroidCtrl.ADB.Device.IO
         {
             if (source == null) { throw ExFactory.ArgumentNull(nameof(source), typeof(FileInfo)); }
 
+            var remoteOpened = false;
+
             var msg = new TransferMessage(TransferMode.Push, Client.ID, source.FullName, FullName, TransferState.Pending, source.Length, 0.0);
 
             transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, msg));
@@ -835,6 +837,8 @@ namespace AndroidCtrl.ADB.Device.IO
                 {
                     using (var dfs = OpenWrite())
                     {
+                        remoteOpened = true;
+
                         if (sfs.Length > 0L)
                         {
                             dfs.CopyFrom(sfs, msg, cancellationToken);
@@ -844,7 +848,7 @@ namespace AndroidCtrl.ADB.Device.IO
                             msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Done);
                         }
 
-                        dfs.Close(source.CreationTime);
+                        dfs.Close(source.LastWriteTime);
                     }
                 }
             }
@@ -879,7 +883,10 @@ namespace AndroidCtrl.ADB.Device.IO
                 return true;
             }
 
-            Delete();
+            if (remoteOpened)
+            {
+                Delete();
+            }
 
             transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, msg));
             return false;
@@ -909,6 +916,8 @@ namespace AndroidCtrl.ADB.Device.IO
         {
             if (source == null) { throw ExFactory.ArgumentNull(nameof(source), typeof(FileInfo)); }
 
+            var remoteOpened = false;
+
             var msg = new TransferMessage(TransferMode.Push, Client.ID, source.FullName, FullName, TransferState.Pending, source.Length, 0.0);
 
             transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, msg));
@@ -919,6 +928,8 @@ namespace AndroidCtrl.ADB.Device.IO
                 {
                     using (var dfs = OpenWrite())
                     {
+                        remoteOpened = true;
+
                         if (sfs.Length > 0L)
                         {
                             await dfs.CopyFromAsync(sfs, msg, cancellationToken).ConfigureAwait(false);
@@ -928,7 +939,7 @@ namespace AndroidCtrl.ADB.Device.IO
                             msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Done);
                         }
 
-                        dfs.Close(source.CreationTime);
+                        dfs.Close(source.LastWriteTime);
                     }
                 }
             }
@@ -963,7 +974,10 @@ namespace AndroidCtrl.ADB.Device.IO
                 return true;
             }
 
-            await DeleteAsync().ConfigureAwait(false);
+            if (remoteOpened)
+            {
+                await DeleteAsync().ConfigureAwait(false);
+            }
 
             transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, msg));
             return false;
