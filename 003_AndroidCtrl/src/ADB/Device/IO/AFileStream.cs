@@ -130,7 +130,7 @@ namespace AndroidCtrl.ADB.Device.IO
                 // Close comes before disposal so that, with Brotli, the outer stream writes its
                 // remaining data into _sStream before _sStream is closed; Close uses the current
                 // time as the file timestamp.
-                Close();
+                Close(DateTime.Now);
                 _disposed = true;
             }
 
@@ -179,6 +179,7 @@ namespace AndroidCtrl.ADB.Device.IO
             // Uses the local current time as the file timestamp; call Close(DateTime) to set a
             // different one.
             Close(DateTime.Now);
+            base.Close();
         }
 
         /// <summary>
