@@ -318,13 +318,15 @@ namespace AndroidCtrl.ADB.Device.IO
                         else
                             return new Tuple<bool, IFileSystemCache?>(true, new FileSystemCache(datas[1], tDP, null, FileType.Directory, inode, datas[0], datas[4], datas[5], datas[6], -1, date));
                     case "l": // symbolic link
+                        if (!string.IsNullOrEmpty(datas[2]) && !datas[2].StartsWith('/'))
+                            datas[2] = UPath.Combine(directoryPath, datas[2]);
                         if (Regex.IsMatch(tDP, @"^(/(mnt(/media_rw)?|storage))?/(ext)?(_)?sd(card)?(-)?(ext)?[0-9]{0,}/$", RegexOptions.IgnoreCase))
                             return new Tuple<bool, IFileSystemCache?>(true, new FileSystemCache(datas[1], tDP, UPath.AdjustDirectory(datas[2]), FileType.SDCard, inode, $"{FileType.SDCard}", datas[4], datas[5], datas[6], -1, date));
                         else if (this.Client.UseBusyBox && datas[10] == "/")
                             return new Tuple<bool, IFileSystemCache?>(true, new FileSystemCache(datas[1], tDP, UPath.AdjustDirectory(datas[2]), FileType.SymlinkDirectory, inode, datas[0], datas[4], datas[5], datas[6], size, date));
                         else if (this.Client.UseBusyBox && datas[10] == "*")
                             return new Tuple<bool, IFileSystemCache?>(true, new FileSystemCache(datas[1], tFP, UPath.AdjustFile(datas[2]), FileType.SymlinkFile, inode, datas[0], datas[4], datas[5], datas[6], size, date));
-                        else if(!string.IsNullOrEmpty(datas[2]) && IsDirectory(datas[2].StartsWith('/') ? datas[2] : UPath.Combine(directoryPath, datas[2])))
+                        else if(!string.IsNullOrEmpty(datas[2]) && IsDirectory(datas[2]))
                             return new Tuple<bool, IFileSystemCache?>(true, new FileSystemCache(datas[1], tDP, UPath.AdjustDirectory(datas[2]), FileType.SymlinkDirectory, inode, datas[0], datas[4], datas[5], datas[6], size, date));
                         else 
                             return new Tuple<bool, IFileSystemCache?>(true, new FileSystemCache(datas[1], tFP, UPath.AdjustFile(datas[2]), FileType.SymlinkFile, inode, datas[0], datas[4], datas[5], datas[6], size, date));
@@ -404,13 +406,15 @@ namespace AndroidCtrl.ADB.Device.IO
                         else
                             return new Tuple<bool, IFileSystemCache?>(true, new FileSystemCache(datas[1], tDP, null, FileType.Directory, iNode, datas[0], datas[4], datas[5], datas[6], -1, date));
                     case "l": // symbolic link
+                        if (!string.IsNullOrEmpty(datas[2]) && !datas[2].StartsWith('/'))
+                            datas[2] = UPath.Combine(directoryPath, datas[2]);
                         if (Regex.IsMatch(tDP, @"^(/(mnt(/media_rw)?|storage))?/(ext)?(_)?sd(card)?(-)?(ext)?[0-9]{0,}/$", RegexOptions.IgnoreCase))
                             return new Tuple<bool, IFileSystemCache?>(true, new FileSystemCache(datas[1], tDP, UPath.AdjustDirectory(datas[2]), FileType.SDCard, iNode, $"{FileType.SDCard}", datas[4], datas[5], datas[6], -1, date));
                         else if (this.Client.UseBusyBox && datas[10] == "/")
                             return new Tuple<bool, IFileSystemCache?>(true, new FileSystemCache(datas[1], tDP, UPath.AdjustDirectory(datas[2]), FileType.SymlinkDirectory, iNode, datas[0], datas[4], datas[5], datas[6], size, date));
                         else if (this.Client.UseBusyBox && datas[10] == "*")
                             return new Tuple<bool, IFileSystemCache?>(true, new FileSystemCache(datas[1], tFP, UPath.AdjustFile(datas[2]), FileType.SymlinkFile, iNode, datas[0], datas[4], datas[5], datas[6], size, date));
-                        else if (!string.IsNullOrEmpty(datas[2]) && await this.IsDirectoryAsync(datas[2].StartsWith('/') ? datas[2] : UPath.Combine(directoryPath, datas[2])).ConfigureAwait(false))
+                        else if (!string.IsNullOrEmpty(datas[2]) && await this.IsDirectoryAsync(datas[2]).ConfigureAwait(false))
                             return new Tuple<bool, IFileSystemCache?>(true, new FileSystemCache(datas[1], tDP, UPath.AdjustDirectory(datas[2]), FileType.SymlinkDirectory, iNode, datas[0], datas[4], datas[5], datas[6], size, date));
                         else
                             return new Tuple<bool, IFileSystemCache?>(true, new FileSystemCache(datas[1], tFP, UPath.AdjustFile(datas[2]), FileType.SymlinkFile, iNode, datas[0], datas[4], datas[5], datas[6], size, date));
