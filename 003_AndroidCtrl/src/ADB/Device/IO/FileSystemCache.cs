@@ -122,14 +122,14 @@ public sealed class FileSystemCache : IFileSystemCache, ISerializable, IEquatabl
     {
         unchecked
         {
-            var hash = (6263 * 103) + Group?.GetHashCode(StringComparison.Ordinal) ?? 0;
+            var hash = (6263 * 103) + (Group?.GetHashCode(StringComparison.Ordinal) ?? 0);
             hash = ((((hash * 103) + ID.GetHashCode()) * 103) + INode.GetHashCode()) * 103;
-            hash = (hash + Name?.GetHashCode(StringComparison.Ordinal) ?? 0) * 103;
-            hash = (hash + Owner?.GetHashCode(StringComparison.Ordinal) ?? 0) * 103;
-            hash = (hash + Path?.GetHashCode(StringComparison.Ordinal) ?? 0) * 103;
-            hash = (hash + Permission?.GetHashCode(StringComparison.Ordinal) ?? 0) * 103;
-            hash = ((hash + Size.GetHashCode()) * 103) + SymPath?.GetHashCode(StringComparison.Ordinal) ?? 0;
-            return ((((((hash * 103) + ATime.GetHashCode()) * 103) + CTime.GetHashCode()) * 103) + MTime.GetHashCode()) * 103 + Type?.GetHashCode(StringComparison.Ordinal) ?? 0;
+            hash = (hash + (Name?.GetHashCode(StringComparison.Ordinal) ?? 0)) * 103;
+            hash = (hash + (Owner?.GetHashCode(StringComparison.Ordinal) ?? 0)) * 103;
+            hash = (hash + (Path?.GetHashCode(StringComparison.Ordinal) ?? 0)) * 103;
+            hash = (hash + (Permission?.GetHashCode(StringComparison.Ordinal) ?? 0)) * 103;
+            hash = ((hash + Size.GetHashCode()) * 103) + (SymPath?.GetHashCode(StringComparison.Ordinal) ?? 0);
+            return ((((((hash * 103) + ATime.GetHashCode()) * 103) + CTime.GetHashCode()) * 103) + MTime.GetHashCode()) * 103 + (Type?.GetHashCode(StringComparison.Ordinal) ?? 0);
         }
     }
 
