@@ -1587,7 +1587,7 @@ namespace AndroidCtrl.ADB.Device.Input
                                                                                                     new MKey(AKey.KeySemicolon, ":")
                                                                                                 },
                                                                                                 {
-                                                                                                    AKey.KeyPlus, new MKey(AKey.KeyPlus, "=")
+                                                                                                    AKey.KeyPlus, new MKey(AKey.KeyEquals, "+")
                                                                                                 },
                                                                                                 {
                                                                                                     AKey.KeyComma, new MKey(AKey.KeyComma, "<")
