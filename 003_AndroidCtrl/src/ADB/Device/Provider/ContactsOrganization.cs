@@ -68,8 +68,8 @@ public class ContactsOrganization : ContactsDataField
     {
         return int.TryParse(typeID, out int parsedInt) ? parsedInt switch
         {
-            1 => ContactOrganizationType.Other,
-            2 => ContactOrganizationType.Work,
+            1 => ContactOrganizationType.Work,
+            2 => ContactOrganizationType.Other,
             _ => ContactOrganizationType.Custom,
         } : ContactOrganizationType.Custom;
     }
