@@ -9,7 +9,7 @@ namespace AndroidCtrl.ADB.Device.SQLite
 
         public static string Replace(string field, string s, string r, bool quoteSR = true)
         {
-            return ( quoteSR ? $"replace({field}, '{s}', '{r}')" : $"replace({field}, {s}, {r})" );
+            return ( quoteSR ? $"replace({field}, '{s?.Replace("'", "''")}', '{r?.Replace("'", "''")}')" : $"replace({field}, {s}, {r})" );
         }
 
         public static string ReplaceNL(string field)
@@ -19,7 +19,7 @@ namespace AndroidCtrl.ADB.Device.SQLite
 
         public static string ReplaceNL(string field, string r, string n)
         {
-            return Replace(Replace(field, "X'0D'", "'" + r + "'", false), "X'0A'", "'" + n + "'", false);
+            return Replace(Replace(field, "X'0D'", "'" + r?.Replace("'", "''") + "'", false), "X'0A'", "'" + n?.Replace("'", "''") + "'", false);
         }
     }
 }
