@@ -268,6 +268,7 @@ namespace AndroidCtrl.ADB.Device.Screen
     {
       // Creates the FPS timer if it is absent. Its first tick comes after one second, then every
       // second, and each tick publishes and resets the count.
+      bool created = _cfps is null;
       _cfps ??= new Timer(_ =>
       {
         FPS = _fpsc;
@@ -298,8 +299,11 @@ namespace AndroidCtrl.ADB.Device.Screen
       else
       {
         // Already running and not paused, so Start returns false.
-        _cfps?.Dispose();
-        _cfps = null;
+        if (created)
+        {
+          _cfps?.Dispose();
+          _cfps = null;
+        }
         return false;
       }
     }
