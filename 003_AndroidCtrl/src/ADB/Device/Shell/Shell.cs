@@ -197,6 +197,7 @@ public sealed class Shell : IShell, IDisposable
             if ((_ch = _adb.GetChannel(-1)) is not null)
             {
                 ExitTime = ET;
+                ExitCode = -1;
                 // v2 with a pty is tried first; if the feature is missing or the open fails, the
                 // same channel is tried with the plain v1 'shell:' service.
                 if (_ch.Features.Contains("shell_v2") && _ch.Open("shell,v2,pty:"))
@@ -244,10 +245,13 @@ public sealed class Shell : IShell, IDisposable
         {
             if ((_ch = _adb.GetChannel(-1)) is not null)
             {
+                ExitTime = ET;
+                ExitCode = -1;
                 if (_ch.Features.Contains("shell_v2") && _ch.Open("shell,v2,raw:" + cmd))
                 {
                     ID = (int)_ch.ID;
                     Mode = ShellMode.CMD;
+                    StartTime = DateTime.Now;
                     Version = ShellVersion.V2;
                     _reader = ShellV2CmdAsync();
                     return true;
@@ -257,6 +261,7 @@ public sealed class Shell : IShell, IDisposable
                     _isHres = hres;
                     ID = (int)_ch.ID;
                     Mode = ShellMode.CMD;
+                    StartTime = DateTime.Now;
                     Version = ShellVersion.V1;
                     _reader = ShellV1CmdAsync();
                     return true;
@@ -537,11 +542,11 @@ public sealed class Shell : IShell, IDisposable
                 // later. The byte before the last is checked because a prompt ends in '#' or '$'
                 // followed by a space; anything else means no prompt yet, so a space is sent to
                 // get a new one.
-                if ((len = await _ch!.ReadAsync(_data[..DMAX]).ConfigureAwait(false)) > 2)
+                if ((len = await _ch!.ReadAsync(_data[..DMAX]).ConfigureAwait(false)) > 0)
                 {
                     _lOutput += _ch.OutputEncoding.GetString(_data[..len].Span);
-                    var lastByte = _data.Span[len - 2];
-                    if (lastByte != 0x23 && lastByte != 0x24)
+                    var lastByte = _data.Span[Math.Max(len - 2, 0)];
+                    if (len > 2 && lastByte != 0x23 && lastByte != 0x24)
                     {
                         await WriteAsync(B_SP).ConfigureAwait(false);
                     }
@@ -551,16 +556,29 @@ public sealed class Shell : IShell, IDisposable
             {
                 if (await ReadPacketAsync().ConfigureAwait(false))
                 {
-                    // Only a stdout packet longer than 2 bytes is checked; a packet of any other
-                    // type read here is not processed.
-                    if (_head.Span[0] == 0x01 && _len > 2)
+                    // Only a stdout packet longer than 2 bytes is checked for a prompt; stderr and
+                    // exit packets read here are kept for the reader loop.
+                    if (_head.Span[0] == 0x01)
                     {
                         _lOutput += _ch!.OutputEncoding.GetString(_data[.._len].Span);
-                        var lastByte = _data.Span[_len - 2];
-                        if (lastByte != 0x23 && lastByte != 0x24)
+                        var lastByte = _data.Span[Math.Max(_len - 2, 0)];
+                        if (_len > 2 && lastByte != 0x23 && lastByte != 0x24)
                         {
                             await WriteAsync(B_SP).ConfigureAwait(false);
                         }
+                    }
+                    else if (_head.Span[0] == 0x02)
+                    {
+                        _lError += _ch!.OutputEncoding.GetString(_data[.._len].Span);
+                    }
+                    else if (_head.Span[0] == 0x03)
+                    {
+                        if (ExitTime == ET)
+                        {
+                            ExitTime = DateTime.Now;
+                        }
+                        ExitCode = _data.Span[0];
+                        _exit = true;
                     }
                 }
             }
@@ -871,6 +889,9 @@ public sealed class Shell : IShell, IDisposable
             ExitTime = DateTime.Now;
         }
         _exit = true;
+        _lOutput = string.Empty;
+        _lError = string.Empty;
+        _isHres = false;
 
         _ch?.Dispose();
         _exited?.Dispose();
