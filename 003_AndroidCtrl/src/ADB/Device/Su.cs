@@ -65,10 +65,9 @@ namespace AndroidCtrl.ADB.Device
             get { return _singleArgument; }
             set {
                 if ( _singleArgument != value ) {
+                    _cUID = null;
+                    _cVersion = null;
                     if ( !(_singleArgument = value) ) {
-                        _cUID = null;
-                        _cVersion = null;
-
                         _adb.UseSu = false;
                     }
                     OnPropertyChanged();
@@ -200,7 +199,7 @@ namespace AndroidCtrl.ADB.Device
                 if ( stack.Any() ) {
                     if ( stack[0].EndsWith("su", StringComparison.Ordinal) )
                         stack.RemoveAt(0);
-                    if ( stack[stack.Count - 1].EndsWith("exit", StringComparison.Ordinal) )
+                    if ( stack.Count > 0 && stack[stack.Count - 1].EndsWith("exit", StringComparison.Ordinal) )
                         stack.RemoveAt(stack.Count - 1);
                     return stack;
                 }
@@ -237,7 +236,7 @@ namespace AndroidCtrl.ADB.Device
                 if ( stack.Any() ) {
                     if ( stack[0].EndsWith("su", StringComparison.Ordinal) )
                         stack.RemoveAt(0);
-                    if ( stack[stack.Count - 1].EndsWith("exit", StringComparison.Ordinal) )
+                    if ( stack.Count > 0 && stack[stack.Count - 1].EndsWith("exit", StringComparison.Ordinal) )
                         stack.RemoveAt(stack.Count - 1);
                     return stack;
                 }
