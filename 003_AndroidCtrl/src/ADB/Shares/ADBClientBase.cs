@@ -2039,7 +2039,7 @@ public abstract class ADBClientBase : INotify, IADBClient
 
 					if (sh.WaitForExit(timeout == 0 ? CmdTimeout : timeout) && !cancellationToken.IsCancellationRequested)
 					{
-						if(res[^1].EndsWith("exit", StringComparison.Ordinal))
+						if(res.Count > 0 && res[^1].EndsWith("exit", StringComparison.Ordinal))
 						{
 							res.RemoveAt(res.Count - 1);
 						}
