@@ -103,7 +103,7 @@ namespace AndroidCtrl.ADB.Sockets
 
                     if (device.Mode == DeviceMode.Unknown || device.Mode == DeviceMode.ADBSocket)
                     {
-                        if (device.Port > 0 && Connect(device.IP, device.Port))
+                        if (device.Port > 0 && device.IP?.IsValid() == true && Connect(device.IP, device.Port))
                         { return _instances[device.Serial]; }
                     }
                 }
@@ -413,6 +413,7 @@ namespace AndroidCtrl.ADB.Sockets
             }
 
             _instances.Clear();
+            Stop();
 
             lock (syncMonitor)
             {
@@ -425,7 +426,6 @@ namespace AndroidCtrl.ADB.Sockets
             }
             _removed = null;
             _selected = null;
-            Stop();
             _started = null;
             _stopped = null;
         }
