@@ -141,6 +141,7 @@ namespace AndroidCtrl.ADB.Sockets
                     using (cancellationToken.Register(cts_Canceled))
                     {
                         _waitRegister += new EventHandler(ADBClient__WaitRegister);
+                        ADBClient__WaitRegister(this, EventArgs.Empty);
 
                         re.WaitOne();
 
