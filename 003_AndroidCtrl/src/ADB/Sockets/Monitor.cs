@@ -86,7 +86,12 @@ namespace AndroidCtrl.ADB.Sockets
 			}
 
 			if (disposing)
-				_wait.Dispose();
+			{
+				if (_monitorTask is null)
+					_wait.Dispose();
+				else
+					_monitorTask.ContinueWith(_ => _wait.Dispose(), TaskScheduler.Default);
+			}
 		}
 
 		/// <inheritdoc />
@@ -123,6 +128,10 @@ namespace AndroidCtrl.ADB.Sockets
 		{
 			if (_exit)
 			{
+				// Lets a loop that Close has ended finish before the new one clears _exit.
+				if (_monitorTask is not null && Task.CurrentId != _monitorTask.Id)
+					((IAsyncResult)_monitorTask).AsyncWaitHandle.WaitOne();
+
 				_monitorTask = Task.Factory.StartNew(() =>
 				{
 					int x = 0;
@@ -238,7 +247,8 @@ namespace AndroidCtrl.ADB.Sockets
 				// Stopped. Close doesn't wait for the task.
 				_exit = true;
 
-				_check.Clear();
+				lock (syncCheck)
+					_check.Clear();
 				_wait.Set();
 
 				// With resetEvents, the handlers are dropped before the loop ends, so they don't
