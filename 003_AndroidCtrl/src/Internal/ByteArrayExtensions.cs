@@ -18,7 +18,7 @@ namespace AndroidCtrl.Internal
         public static int GetInt24BE(this byte[] b, int pos) =>
             (b[pos] << 16) | (b[pos + 1] << 8) | b[pos + 2];
         public static int GetInt24LE(this byte[] b, int pos) =>
-            (b[pos] << 8) | (b[pos + 1] << 16) | (b[pos + 2] << 24);
+            b[pos] | (b[pos + 1] << 8) | (b[pos + 2] << 16);
 
         public static int GetInt32BE(this byte[] b, int pos) =>
             (b[pos] << 24) | (b[pos + 1] << 16) | (b[pos + 2] << 8) | b[pos + 3];
@@ -40,7 +40,7 @@ namespace AndroidCtrl.Internal
         public static uint GetUInt24BE(this byte[] b, int pos) =>
             (uint) ((b[pos] << 16) | (b[pos + 1] << 8) | b[pos + 2]);
         public static uint GetUInt24LE(this byte[] b, int pos) =>
-            (uint) ((b[pos] << 8) | (b[pos + 1] << 16) | (b[pos + 2] << 24));
+            (uint) (b[pos] | (b[pos + 1] << 8) | (b[pos + 2] << 16));
 
         public static uint GetUInt32BE(this byte[] b, int pos) =>
             (uint) ((b[pos] << 24) | (b[pos + 1] << 16) | (b[pos + 2] << 8) | b[pos + 3]);
