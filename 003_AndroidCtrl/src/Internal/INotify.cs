@@ -30,9 +30,10 @@ namespace AndroidCtrl.Internal
         /// </summary>
         protected virtual async Task OnPropertyChangedAsync([CallerMemberName] string? propertyName = null)
         {
-            if (PropertyChanged != null && !string.IsNullOrEmpty(propertyName))
+            PropertyChangedEventHandler? handler = PropertyChanged;
+            if (handler != null && !string.IsNullOrEmpty(propertyName))
             {
-                await Task.Run(() => PropertyChanged.Invoke(this, new PropertyChangedEventArgs(propertyName))).ConfigureAwait(false);
+                await Task.Run(() => handler.Invoke(this, new PropertyChangedEventArgs(propertyName))).ConfigureAwait(false);
             }
         }
     }
