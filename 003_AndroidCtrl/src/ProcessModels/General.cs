@@ -74,14 +74,14 @@ namespace AndroidCtrl.ProcessModels
             {
                 switch (PlatformDetector.CurrentOS)
                 {
-                    case RuntimeOS.Linux:      Process.Start(@"xdg-open", link); break;
-                    case RuntimeOS.MacOSX:     Process.Start(@"open",     link); break;
+                    case RuntimeOS.Linux:      Process.Start(@"xdg-open", link)?.Dispose(); break;
+                    case RuntimeOS.MacOSX:     Process.Start(@"open",     link)?.Dispose(); break;
                     case RuntimeOS.Windows:
                         var psi = new ProcessStartInfo(link)
                         {
                             UseShellExecute = true
                         };
-                        Process.Start(psi);
+                        Process.Start(psi)?.Dispose();
                         break;
                 }
             }
@@ -100,9 +100,9 @@ namespace AndroidCtrl.ProcessModels
             {
                 switch (PlatformDetector.CurrentOS)
                 {
-                    case RuntimeOS.Linux:     Process.Start(@"xdg-open",    new[] { path }); break;
-                    case RuntimeOS.MacOSX:    Process.Start(@"open",        new[] { path }); break;
-                    case RuntimeOS.Windows:   Process.Start(@"explorer.exe",path); break; // notice no quote of path here!
+                    case RuntimeOS.Linux:     Process.Start(@"xdg-open",    new[] { path })?.Dispose(); break;
+                    case RuntimeOS.MacOSX:    Process.Start(@"open",        new[] { path })?.Dispose(); break;
+                    case RuntimeOS.Windows:   Process.Start(@"explorer.exe",path)?.Dispose(); break; // notice no quote of path here!
                 }
             }
             catch { }
