@@ -175,6 +175,7 @@ namespace AndroidCtrl.ProcessModels
 
                 lock (syncProcess)
                 {
+                    _proc?.Dispose(); _waitError?.Dispose(); _waitError = null; _waitOutput?.Dispose(); _waitOutput = null;
                     _proc = new Process() { EnableRaisingEvents = true, StartInfo = StartInfo };
 
                     _proc.Exited += (s, e) => { _exited = true; };
@@ -214,7 +215,12 @@ namespace AndroidCtrl.ProcessModels
         {
             if (_proc is not null)
             {
-                if      ((_waitError  is not null) && (_waitOutput is not null)) return _waitError.WaitOne(milliseconds) && _waitOutput.WaitOne(milliseconds);
+                if      ((_waitError  is not null) && (_waitOutput is not null))
+                {
+                    var sw = Stopwatch.StartNew();
+                    if (! _waitError.WaitOne(milliseconds)) return false;
+                    return _waitOutput.WaitOne(milliseconds < 0 ? milliseconds : Math.Max(0, milliseconds - (int)sw.ElapsedMilliseconds));
+                }
                 else if (_waitError   is not null)                               return _waitError.WaitOne(milliseconds);
                 else if (_waitOutput  is not null)                               return _waitOutput.WaitOne(milliseconds);
             }
@@ -278,6 +284,7 @@ namespace AndroidCtrl.ProcessModels
                 catch (ObjectDisposedException)
                 {
                     _errDone = true; _waitError?.Set();
+                    break;
                 }
             }
         }
@@ -314,6 +321,7 @@ namespace AndroidCtrl.ProcessModels
                 catch (ObjectDisposedException)
                 {
                     _outDone = true; _waitOutput?.Set();
+                    break;
                 }
             }
         }
