@@ -193,7 +193,7 @@ public abstract class SdkUpdater : INotify
             HttpWebRequest req = (HttpWebRequest)WebRequest.Create(new Uri(HOST, PATH + Filename));
             req.Method = "GET";
             req.MaximumAutomaticRedirections = 5;
-            HttpWebResponse rsp = (HttpWebResponse)req.GetResponse();
+            using HttpWebResponse rsp = GetResponseOrReset(req);
             if(req.HaveResponse && rsp.ResponseUri.Host == HOST.Host && rsp.StatusCode == HttpStatusCode.OK)
             {
                 int read;
@@ -204,7 +204,7 @@ public abstract class SdkUpdater : INotify
                 try
                 {
                     using Stream rstream = rsp.GetResponseStream();
-                    using FileStream wstream = new(path, FileMode.OpenOrCreate, FileAccess.Write);
+                    using FileStream wstream = new(path, FileMode.Create, FileAccess.Write);
                     while(!cancellationToken.IsCancellationRequested && dRead < tSize && (read = rstream.Read(buffer)) > 0)
                     {
                         wstream.Write(buffer[..read]);
@@ -256,7 +256,7 @@ public abstract class SdkUpdater : INotify
             HttpWebRequest req = (HttpWebRequest)WebRequest.Create(new Uri(HOST, PATH + Filename));
             req.Method = "GET";
             req.MaximumAutomaticRedirections = 5;
-            HttpWebResponse rsp = (HttpWebResponse)await req.GetResponseAsync().ConfigureAwait(false);
+            using HttpWebResponse rsp = await GetResponseOrResetAsync(req).ConfigureAwait(false);
             if(req.HaveResponse && rsp.ResponseUri.Host == HOST.Host && rsp.StatusCode == HttpStatusCode.OK)
             {
                 long dRead = 0L; // Download Read
@@ -266,7 +266,7 @@ public abstract class SdkUpdater : INotify
                 try
                 {
                     using Stream rstream = rsp.GetResponseStream();
-                    using FileStream wstream = new(path, FileMode.OpenOrCreate, FileAccess.Write);
+                    using FileStream wstream = new(path, FileMode.Create, FileAccess.Write);
                     int read;
                     while(dRead < tSize && (read = await rstream.ReadAsync(buffer, cancellationToken).ConfigureAwait(false)) > 0)
                     {
@@ -300,6 +300,32 @@ public abstract class SdkUpdater : INotify
         Progress = 0;
         IsDownloading = false;
         return false;
+    }
+
+    private HttpWebResponse GetResponseOrReset(HttpWebRequest req)
+    {
+        try
+        {
+            return (HttpWebResponse)req.GetResponse();
+        }
+        catch
+        {
+            IsDownloading = false;
+            throw;
+        }
+    }
+
+    private async Task<HttpWebResponse> GetResponseOrResetAsync(HttpWebRequest req)
+    {
+        try
+        {
+            return (HttpWebResponse)await req.GetResponseAsync().ConfigureAwait(false);
+        }
+        catch
+        {
+            IsDownloading = false;
+            throw;
+        }
     }
 
     /// <summary>Search for features in a remote repository.</summary>
