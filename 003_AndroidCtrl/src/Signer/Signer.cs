@@ -39,7 +39,7 @@ public sealed class Signer : INotify
 
     /// <summary>Full path to the <c>java.exe</c>.</summary>
     /// <returns>Gets the full path to the <c>java.exe</c> that is specified.</returns>
-    public static string PATH_JAVA => Path.Combine(PATH_DIRECTORY_JAVA, "java.exe");
+    public static string PATH_JAVA => Path.Combine(PATH_DIRECTORY_JAVA ?? string.Empty, "java.exe");
 
     /// <summary>Directory for storing Java files.</summary>
     public static string PATH_DIRECTORY_JAVA
