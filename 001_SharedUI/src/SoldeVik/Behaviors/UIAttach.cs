@@ -25,10 +25,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.DragEnter -= DragEnter;
 				if (e.NewValue is ICommand)
 					element.DragEnter += DragEnter;
-				else
-					element.DragEnter -= DragEnter;
 			}
 		}));
 		static void DragEnter(object sender, DragEventArgs e)
@@ -55,10 +54,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.DragLeave -= DragLeave;
 				if (e.NewValue is ICommand)
 					element.DragLeave += DragLeave;
-				else
-					element.DragLeave -= DragLeave;
 			}
 		}));
 		static void DragLeave(object sender, DragEventArgs e)
@@ -85,10 +83,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.DragOver -= DragOver;
 				if (e.NewValue is ICommand)
 					element.DragOver += DragOver;
-				else
-					element.DragOver -= DragOver;
 			}
 		}));
 		static void DragOver(object sender, DragEventArgs e)
@@ -115,10 +112,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.Drop -= Drop;
 				if (e.NewValue is ICommand)
 					element.Drop += Drop;
-				else
-					element.Drop -= Drop;
 			}
 		}));
 		static void Drop(object sender, DragEventArgs e)
@@ -145,10 +141,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.FocusableChanged -= FocusableChanged;
 				if (e.NewValue is ICommand)
 					element.FocusableChanged += FocusableChanged;
-				else
-					element.FocusableChanged -= FocusableChanged;
 			}
 		}));
 		static void FocusableChanged(object sender, DependencyPropertyChangedEventArgs e)
@@ -175,10 +170,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.GiveFeedback -= GiveFeedback;
 				if (e.NewValue is ICommand)
 					element.GiveFeedback += GiveFeedback;
-				else
-					element.GiveFeedback -= GiveFeedback;
 			}
 		}));
 		static void GiveFeedback(object sender, GiveFeedbackEventArgs e)
@@ -205,10 +199,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.GotFocus -= GotFocus;
 				if (e.NewValue is ICommand)
 					element.GotFocus += GotFocus;
-				else
-					element.GotFocus -= GotFocus;
 			}
 		}));
 		static void GotFocus(object sender, RoutedEventArgs e)
@@ -235,10 +228,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.GotKeyboardFocus -= GotKeyboardFocus;
 				if (e.NewValue is ICommand)
 					element.GotKeyboardFocus += GotKeyboardFocus;
-				else
-					element.GotKeyboardFocus -= GotKeyboardFocus;
 			}
 		}));
 		static void GotKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
@@ -265,10 +257,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.GotMouseCapture -= GotMouseCapture;
 				if (e.NewValue is ICommand)
 					element.GotMouseCapture += GotMouseCapture;
-				else
-					element.GotMouseCapture -= GotMouseCapture;
 			}
 		}));
 		static void GotMouseCapture(object sender, MouseEventArgs e)
@@ -295,10 +286,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.GotStylusCapture -= GotStylusCapture;
 				if (e.NewValue is ICommand)
 					element.GotStylusCapture += GotStylusCapture;
-				else
-					element.GotStylusCapture -= GotStylusCapture;
 			}
 		}));
 		static void GotStylusCapture(object sender, StylusEventArgs e)
@@ -325,10 +315,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.GotTouchCapture -= GotTouchCapture;
 				if (e.NewValue is ICommand)
 					element.GotTouchCapture += GotTouchCapture;
-				else
-					element.GotTouchCapture -= GotTouchCapture;
 			}
 		}));
 		static void GotTouchCapture(object sender, TouchEventArgs e)
@@ -355,10 +344,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.IsEnabledChanged -= IsEnabledChanged;
 				if (e.NewValue is ICommand)
 					element.IsEnabledChanged += IsEnabledChanged;
-				else
-					element.IsEnabledChanged -= IsEnabledChanged;
 			}
 		}));
 		static void IsEnabledChanged(object sender, DependencyPropertyChangedEventArgs e)
@@ -385,10 +373,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.IsHitTestVisibleChanged -= IsHitTestVisibleChanged;
 				if (e.NewValue is ICommand)
 					element.IsHitTestVisibleChanged += IsHitTestVisibleChanged;
-				else
-					element.IsHitTestVisibleChanged -= IsHitTestVisibleChanged;
 			}
 		}));
 		static void IsHitTestVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
@@ -415,10 +402,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.IsKeyboardFocusedChanged -= IsKeyboardFocusedChanged;
 				if (e.NewValue is ICommand)
 					element.IsKeyboardFocusedChanged += IsKeyboardFocusedChanged;
-				else
-					element.IsKeyboardFocusedChanged -= IsKeyboardFocusedChanged;
 			}
 		}));
 		static void IsKeyboardFocusedChanged(object sender, DependencyPropertyChangedEventArgs e)
@@ -445,10 +431,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.IsKeyboardFocusWithinChanged -= IsKeyboardFocusWithinChanged;
 				if (e.NewValue is ICommand)
 					element.IsKeyboardFocusWithinChanged += IsKeyboardFocusWithinChanged;
-				else
-					element.IsKeyboardFocusWithinChanged -= IsKeyboardFocusWithinChanged;
 			}
 		}));
 		static void IsKeyboardFocusWithinChanged(object sender, DependencyPropertyChangedEventArgs e)
@@ -475,10 +460,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.IsMouseCapturedChanged -= IsMouseCapturedChanged;
 				if (e.NewValue is ICommand)
 					element.IsMouseCapturedChanged += IsMouseCapturedChanged;
-				else
-					element.IsMouseCapturedChanged -= IsMouseCapturedChanged;
 			}
 		}));
 		static void IsMouseCapturedChanged(object sender, DependencyPropertyChangedEventArgs e)
@@ -505,10 +489,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.IsMouseCaptureWithinChanged -= IsMouseCaptureWithinChanged;
 				if (e.NewValue is ICommand)
 					element.IsMouseCaptureWithinChanged += IsMouseCaptureWithinChanged;
-				else
-					element.IsMouseCaptureWithinChanged -= IsMouseCaptureWithinChanged;
 			}
 		}));
 		static void IsMouseCaptureWithinChanged(object sender, DependencyPropertyChangedEventArgs e)
@@ -535,10 +518,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.IsMouseDirectlyOverChanged -= IsMouseDirectlyOverChanged;
 				if (e.NewValue is ICommand)
 					element.IsMouseDirectlyOverChanged += IsMouseDirectlyOverChanged;
-				else
-					element.IsMouseDirectlyOverChanged -= IsMouseDirectlyOverChanged;
 			}
 		}));
 		static void IsMouseDirectlyOverChanged(object sender, DependencyPropertyChangedEventArgs e)
@@ -565,10 +547,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.IsStylusCapturedChanged -= IsStylusCapturedChanged;
 				if (e.NewValue is ICommand)
 					element.IsStylusCapturedChanged += IsStylusCapturedChanged;
-				else
-					element.IsStylusCapturedChanged -= IsStylusCapturedChanged;
 			}
 		}));
 		static void IsStylusCapturedChanged(object sender, DependencyPropertyChangedEventArgs e)
@@ -595,10 +576,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.IsStylusCaptureWithinChanged -= IsStylusCaptureWithinChanged;
 				if (e.NewValue is ICommand)
 					element.IsStylusCaptureWithinChanged += IsStylusCaptureWithinChanged;
-				else
-					element.IsStylusCaptureWithinChanged -= IsStylusCaptureWithinChanged;
 			}
 		}));
 		static void IsStylusCaptureWithinChanged(object sender, DependencyPropertyChangedEventArgs e)
@@ -625,10 +605,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.IsStylusDirectlyOverChanged -= IsStylusDirectlyOverChanged;
 				if (e.NewValue is ICommand)
 					element.IsStylusDirectlyOverChanged += IsStylusDirectlyOverChanged;
-				else
-					element.IsStylusDirectlyOverChanged -= IsStylusDirectlyOverChanged;
 			}
 		}));
 		static void IsStylusDirectlyOverChanged(object sender, DependencyPropertyChangedEventArgs e)
@@ -655,10 +634,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.IsVisibleChanged -= IsVisibleChanged;
 				if (e.NewValue is ICommand)
 					element.IsVisibleChanged += IsVisibleChanged;
-				else
-					element.IsVisibleChanged -= IsVisibleChanged;
 			}
 		}));
 		static void IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
@@ -685,10 +663,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.KeyDown -= KeyDown;
 				if (e.NewValue is ICommand)
 					element.KeyDown += KeyDown;
-				else
-					element.KeyDown -= KeyDown;
 			}
 		}));
 		static void KeyDown(object sender, KeyEventArgs e)
@@ -715,10 +692,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.KeyUp -= KeyUp;
 				if (e.NewValue is ICommand)
 					element.KeyUp += KeyUp;
-				else
-					element.KeyUp -= KeyUp;
 			}
 		}));
 		static void KeyUp(object sender, KeyEventArgs e)
@@ -745,10 +721,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.LayoutUpdated -= LayoutUpdated;
 				if (e.NewValue is ICommand)
 					element.LayoutUpdated += LayoutUpdated;
-				else
-					element.LayoutUpdated -= LayoutUpdated;
 			}
 		}));
 		static void LayoutUpdated(object sender, EventArgs e)
@@ -775,10 +750,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.LostFocus -= LostFocus;
 				if (e.NewValue is ICommand)
 					element.LostFocus += LostFocus;
-				else
-					element.LostFocus -= LostFocus;
 			}
 		}));
 		static void LostFocus(object sender, RoutedEventArgs e)
@@ -805,10 +779,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.LostKeyboardFocus -= LostKeyboardFocus;
 				if (e.NewValue is ICommand)
 					element.LostKeyboardFocus += LostKeyboardFocus;
-				else
-					element.LostKeyboardFocus -= LostKeyboardFocus;
 			}
 		}));
 		static void LostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
@@ -835,10 +808,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.LostMouseCapture -= LostMouseCapture;
 				if (e.NewValue is ICommand)
 					element.LostMouseCapture += LostMouseCapture;
-				else
-					element.LostMouseCapture -= LostMouseCapture;
 			}
 		}));
 		static void LostMouseCapture(object sender, MouseEventArgs e)
@@ -865,10 +837,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.LostStylusCapture -= LostStylusCapture;
 				if (e.NewValue is ICommand)
 					element.LostStylusCapture += LostStylusCapture;
-				else
-					element.LostStylusCapture -= LostStylusCapture;
 			}
 		}));
 		static void LostStylusCapture(object sender, StylusEventArgs e)
@@ -895,10 +866,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.LostTouchCapture -= LostTouchCapture;
 				if (e.NewValue is ICommand)
 					element.LostTouchCapture += LostTouchCapture;
-				else
-					element.LostTouchCapture -= LostTouchCapture;
 			}
 		}));
 		static void LostTouchCapture(object sender, TouchEventArgs e)
@@ -925,10 +895,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.MouseDown -= MouseDown;
 				if (e.NewValue is ICommand)
 					element.MouseDown += MouseDown;
-				else
-					element.MouseDown -= MouseDown;
 			}
 		}));
 		static void MouseDown(object sender, MouseButtonEventArgs e)
@@ -955,10 +924,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.MouseEnter -= MouseEnter;
 				if (e.NewValue is ICommand)
 					element.MouseEnter += MouseEnter;
-				else
-					element.MouseEnter -= MouseEnter;
 			}
 		}));
 		static void MouseEnter(object sender, MouseEventArgs e)
@@ -985,10 +953,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.MouseLeave -= MouseLeave;
 				if (e.NewValue is ICommand)
 					element.MouseLeave += MouseLeave;
-				else
-					element.MouseLeave -= MouseLeave;
 			}
 		}));
 		static void MouseLeave(object sender, MouseEventArgs e)
@@ -1015,10 +982,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.MouseLeftButtonDown -= MouseLeftButtonDown;
 				if (e.NewValue is ICommand)
 					element.MouseLeftButtonDown += MouseLeftButtonDown;
-				else
-					element.MouseLeftButtonDown -= MouseLeftButtonDown;
 			}
 		}));
 		static void MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -1045,10 +1011,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.MouseLeftButtonUp -= MouseLeftButtonUp;
 				if (e.NewValue is ICommand)
 					element.MouseLeftButtonUp += MouseLeftButtonUp;
-				else
-					element.MouseLeftButtonUp -= MouseLeftButtonUp;
 			}
 		}));
 		static void MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
@@ -1075,10 +1040,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.MouseMove -= MouseMove;
 				if (e.NewValue is ICommand)
 					element.MouseMove += MouseMove;
-				else
-					element.MouseMove -= MouseMove;
 			}
 		}));
 		static void MouseMove(object sender, MouseEventArgs e)
@@ -1105,10 +1069,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.MouseRightButtonDown -= MouseRightButtonDown;
 				if (e.NewValue is ICommand)
 					element.MouseRightButtonDown += MouseRightButtonDown;
-				else
-					element.MouseRightButtonDown -= MouseRightButtonDown;
 			}
 		}));
 		static void MouseRightButtonDown(object sender, MouseButtonEventArgs e)
@@ -1135,10 +1098,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.MouseRightButtonUp -= MouseRightButtonUp;
 				if (e.NewValue is ICommand)
 					element.MouseRightButtonUp += MouseRightButtonUp;
-				else
-					element.MouseRightButtonUp -= MouseRightButtonUp;
 			}
 		}));
 		static void MouseRightButtonUp(object sender, MouseButtonEventArgs e)
@@ -1165,10 +1127,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.MouseUp -= MouseUp;
 				if (e.NewValue is ICommand)
 					element.MouseUp += MouseUp;
-				else
-					element.MouseUp -= MouseUp;
 			}
 		}));
 		static void MouseUp(object sender, MouseButtonEventArgs e)
@@ -1195,10 +1156,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.MouseWheel -= MouseWheel;
 				if (e.NewValue is ICommand)
 					element.MouseWheel += MouseWheel;
-				else
-					element.MouseWheel -= MouseWheel;
 			}
 		}));
 		static void MouseWheel(object sender, MouseWheelEventArgs e)
@@ -1225,10 +1185,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.PreviewDragEnter -= PreviewDragEnter;
 				if (e.NewValue is ICommand)
 					element.PreviewDragEnter += PreviewDragEnter;
-				else
-					element.PreviewDragEnter -= PreviewDragEnter;
 			}
 		}));
 		static void PreviewDragEnter(object sender, DragEventArgs e)
@@ -1255,10 +1214,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.PreviewDragLeave -= PreviewDragLeave;
 				if (e.NewValue is ICommand)
 					element.PreviewDragLeave += PreviewDragLeave;
-				else
-					element.PreviewDragLeave -= PreviewDragLeave;
 			}
 		}));
 		static void PreviewDragLeave(object sender, DragEventArgs e)
@@ -1285,10 +1243,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.PreviewDragOver -= PreviewDragOver;
 				if (e.NewValue is ICommand)
 					element.PreviewDragOver += PreviewDragOver;
-				else
-					element.PreviewDragOver -= PreviewDragOver;
 			}
 		}));
 		static void PreviewDragOver(object sender, DragEventArgs e)
@@ -1315,10 +1272,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.PreviewDrop -= PreviewDrop;
 				if (e.NewValue is ICommand)
 					element.PreviewDrop += PreviewDrop;
-				else
-					element.PreviewDrop -= PreviewDrop;
 			}
 		}));
 		static void PreviewDrop(object sender, DragEventArgs e)
@@ -1345,10 +1301,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.PreviewGotKeyboardFocus -= PreviewGotKeyboardFocus;
 				if (e.NewValue is ICommand)
 					element.PreviewGotKeyboardFocus += PreviewGotKeyboardFocus;
-				else
-					element.PreviewGotKeyboardFocus -= PreviewGotKeyboardFocus;
 			}
 		}));
 		static void PreviewGotKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
@@ -1375,10 +1330,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.PreviewGiveFeedback -= PreviewGiveFeedback;
 				if (e.NewValue is ICommand)
 					element.PreviewGiveFeedback += PreviewGiveFeedback;
-				else
-					element.PreviewGiveFeedback -= PreviewGiveFeedback;
 			}
 		}));
 		static void PreviewGiveFeedback(object sender, GiveFeedbackEventArgs e)
@@ -1405,10 +1359,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.PreviewKeyDown -= PreviewKeyDown;
 				if (e.NewValue is ICommand)
 					element.PreviewKeyDown += PreviewKeyDown;
-				else
-					element.PreviewKeyDown -= PreviewKeyDown;
 			}
 		}));
 		static void PreviewKeyDown(object sender, KeyEventArgs e)
@@ -1435,10 +1388,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.PreviewKeyUp -= PreviewKeyUp;
 				if (e.NewValue is ICommand)
 					element.PreviewKeyUp += PreviewKeyUp;
-				else
-					element.PreviewKeyUp -= PreviewKeyUp;
 			}
 		}));
 		static void PreviewKeyUp(object sender, KeyEventArgs e)
@@ -1465,10 +1417,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.PreviewLostKeyboardFocus -= PreviewLostKeyboardFocus;
 				if (e.NewValue is ICommand)
 					element.PreviewLostKeyboardFocus += PreviewLostKeyboardFocus;
-				else
-					element.PreviewLostKeyboardFocus -= PreviewLostKeyboardFocus;
 			}
 		}));
 		static void PreviewLostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
@@ -1495,10 +1446,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.PreviewMouseDown -= PreviewMouseDown;
 				if (e.NewValue is ICommand)
 					element.PreviewMouseDown += PreviewMouseDown;
-				else
-					element.PreviewMouseDown -= PreviewMouseDown;
 			}
 		}));
 		static void PreviewMouseDown(object sender, MouseButtonEventArgs e)
@@ -1525,10 +1475,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.PreviewMouseLeftButtonDown -= PreviewMouseLeftButtonDown;
 				if (e.NewValue is ICommand)
 					element.PreviewMouseLeftButtonDown += PreviewMouseLeftButtonDown;
-				else
-					element.PreviewMouseLeftButtonDown -= PreviewMouseLeftButtonDown;
 			}
 		}));
 		static void PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -1555,10 +1504,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.PreviewMouseLeftButtonUp -= PreviewMouseLeftButtonUp;
 				if (e.NewValue is ICommand)
 					element.PreviewMouseLeftButtonUp += PreviewMouseLeftButtonUp;
-				else
-					element.PreviewMouseLeftButtonUp -= PreviewMouseLeftButtonUp;
 			}
 		}));
 		static void PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
@@ -1585,10 +1533,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.PreviewMouseMove -= PreviewMouseMove;
 				if (e.NewValue is ICommand)
 					element.PreviewMouseMove += PreviewMouseMove;
-				else
-					element.PreviewMouseMove -= PreviewMouseMove;
 			}
 		}));
 		static void PreviewMouseMove(object sender, MouseEventArgs e)
@@ -1615,10 +1562,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.PreviewMouseRightButtonDown -= PreviewMouseRightButtonDown;
 				if (e.NewValue is ICommand)
 					element.PreviewMouseRightButtonDown += PreviewMouseRightButtonDown;
-				else
-					element.PreviewMouseRightButtonDown -= PreviewMouseRightButtonDown;
 			}
 		}));
 		static void PreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e)
@@ -1645,10 +1591,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.PreviewMouseRightButtonUp -= PreviewMouseRightButtonUp;
 				if (e.NewValue is ICommand)
 					element.PreviewMouseRightButtonUp += PreviewMouseRightButtonUp;
-				else
-					element.PreviewMouseRightButtonUp -= PreviewMouseRightButtonUp;
 			}
 		}));
 		static void PreviewMouseRightButtonUp(object sender, MouseButtonEventArgs e)
@@ -1675,10 +1620,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.PreviewMouseUp -= PreviewMouseUp;
 				if (e.NewValue is ICommand)
 					element.PreviewMouseUp += PreviewMouseUp;
-				else
-					element.PreviewMouseUp -= PreviewMouseUp;
 			}
 		}));
 		static void PreviewMouseUp(object sender, MouseButtonEventArgs e)
@@ -1705,10 +1649,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.PreviewMouseWheel -= PreviewMouseWheel;
 				if (e.NewValue is ICommand)
 					element.PreviewMouseWheel += PreviewMouseWheel;
-				else
-					element.PreviewMouseWheel -= PreviewMouseWheel;
 			}
 		}));
 		static void PreviewMouseWheel(object sender, MouseWheelEventArgs e)
@@ -1735,10 +1678,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.PreviewQueryContinueDrag -= PreviewQueryContinueDrag;
 				if (e.NewValue is ICommand)
 					element.PreviewQueryContinueDrag += PreviewQueryContinueDrag;
-				else
-					element.PreviewQueryContinueDrag -= PreviewQueryContinueDrag;
 			}
 		}));
 		static void PreviewQueryContinueDrag(object sender, QueryContinueDragEventArgs e)
@@ -1765,10 +1707,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.PreviewTextInput -= PreviewTextInput;
 				if (e.NewValue is ICommand)
 					element.PreviewTextInput += PreviewTextInput;
-				else
-					element.PreviewTextInput -= PreviewTextInput;
 			}
 		}));
 		static void PreviewTextInput(object sender, TextCompositionEventArgs e)
@@ -1795,10 +1736,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.QueryContinueDrag -= QueryContinueDrag;
 				if (e.NewValue is ICommand)
 					element.QueryContinueDrag += QueryContinueDrag;
-				else
-					element.QueryContinueDrag -= QueryContinueDrag;
 			}
 		}));
 		static void QueryContinueDrag(object sender, QueryContinueDragEventArgs e)
@@ -1825,10 +1765,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.QueryCursor -= QueryCursor;
 				if (e.NewValue is ICommand)
 					element.QueryCursor += QueryCursor;
-				else
-					element.QueryCursor -= QueryCursor;
 			}
 		}));
 		static void QueryCursor(object sender, QueryCursorEventArgs e)
@@ -1855,10 +1794,9 @@ namespace SharedUI.SoldeVik.Behaviors
 		{
 			if (s is UIElement element)
 			{
+				element.TextInput -= TextInput;
 				if (e.NewValue is ICommand)
 					element.TextInput += TextInput;
-				else
-					element.TextInput -= TextInput;
 			}
 		}));
 		static void TextInput(object sender, TextCompositionEventArgs e)
