@@ -59,7 +59,7 @@ namespace AndroidCtrl.Internal
         public static System.NullReferenceException NullReferenceADBridgeNoClient()
             => NullReference($"Couldn't fetch the {typeof(AndroidCtrl.ADB.IADBClient)}, which is assigned to the provided {typeof(IDeviceInfo)}.");
         public static System.ObjectDisposedException ObjectDisposed(string msg)
-            => new System.ObjectDisposedException(msg);
+            => new System.ObjectDisposedException(null, msg);
 
         #endregion Methods
     }
