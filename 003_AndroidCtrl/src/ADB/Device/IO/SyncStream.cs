@@ -217,7 +217,7 @@ public sealed class SyncStream : Stream
       // is released.
       if (_disposed == false)
       {
-         Close();
+         Close(DateTime.Now);
          _disposed = true;
       }
 
@@ -234,7 +234,11 @@ public sealed class SyncStream : Stream
    /// <summary>
    /// Stamps the file with the current local time, converted by UPath.ToUnixTime.
    /// </summary>
-   public override void Close() => Close(DateTime.Now);
+   public override void Close()
+   {
+      Close(DateTime.Now);
+      base.Close();
+   }
 
    /// <summary>
    /// Only a write stream sends anything here: a DONE frame whose second word is the timestamp,
