@@ -19,9 +19,10 @@ namespace SharedUI.Base
 
         protected virtual async Task OnPropertyChangedAsync([CallerMemberName] string? propertyName = null)
         {
-            if (PropertyChanged != null && !string.IsNullOrEmpty(propertyName))
+            PropertyChangedEventHandler? handler = PropertyChanged;
+            if (handler != null && !string.IsNullOrEmpty(propertyName))
             {
-                await Task.Run(() => PropertyChanged(this, new PropertyChangedEventArgs(propertyName))).ConfigureAwait(false);
+                await Task.Run(() => handler(this, new PropertyChangedEventArgs(propertyName))).ConfigureAwait(false);
             }
         }
     }
