@@ -153,11 +153,11 @@ public abstract class ItemBase<TItem, TView> : INotify, IComparable<ItemBase<TIt
     {
         unchecked
         {
-            int hash = (4861 * 263 + DragStartPoint.GetHashCode()) * 263 + RootModel?.GetHashCode() ?? 0;
+            int hash = (4861 * 263 + DragStartPoint.GetHashCode()) * 263 + (RootModel?.GetHashCode() ?? 0);
             hash = (((hash * 263 + IsRename.GetHashCode()) * 263 + IsSelected.GetHashCode()) * 263 + ID.GetHashCode()) * 263
-                   + Name?.GetHashCode(StringComparison.Ordinal) ?? 0;
-            hash = hash * 263 + Path?.GetHashCode(StringComparison.Ordinal) ?? 0;
-            return hash * 263 + SymPath?.GetHashCode(StringComparison.Ordinal) ?? 0;
+                   + (Name?.GetHashCode(StringComparison.Ordinal) ?? 0);
+            hash = hash * 263 + (Path?.GetHashCode(StringComparison.Ordinal) ?? 0);
+            return hash * 263 + (SymPath?.GetHashCode(StringComparison.Ordinal) ?? 0);
         }
     }
 

@@ -155,7 +155,7 @@ public abstract class ListViewItemBase<TItem, TView> : ItemBase<TItem, TView>
         {
             int hash = ((((base.GetHashCode() * 263 + CreationTime.GetHashCode()) * 263 + LastAccessTime.GetHashCode()) * 263
                          + LastWriteTime.GetHashCode()) * 263 + Size.GetHashCode()) * 263
-                       + Type?.GetHashCode(StringComparison.Ordinal) ?? 0;
+                       + (Type?.GetHashCode(StringComparison.Ordinal) ?? 0);
             return (hash * 263 + SizeFree.GetHashCode()) * 263 + SizeUse.GetHashCode();
         }
     }

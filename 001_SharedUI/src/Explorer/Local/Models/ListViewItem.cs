@@ -497,7 +497,7 @@ namespace SharedUI.Explorer.Local.Models
 		{
 			try
 			{
-				return base.GetHashCode() * 263 + DriveName?.GetHashCode(StringComparison.Ordinal) ?? 0;
+				return base.GetHashCode() * 263 + (DriveName?.GetHashCode(StringComparison.Ordinal) ?? 0);
 			}
 			catch (DriveNotFoundException) { return -1; }
 		}

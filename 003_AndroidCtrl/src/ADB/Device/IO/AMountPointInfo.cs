@@ -177,10 +177,10 @@ public sealed class AMountPointInfo : IEquatable<AMountPointInfo>
         unchecked
         {
             var hash = (7351 * 324) + IsMounted.GetHashCode();
-            hash = (hash * 324) + MountFormat?.GetHashCode(StringComparison.Ordinal) ?? 0;
-            hash = (hash * 324) + Options?.GetHashCode() ?? 0;
-            hash = (hash * 324) + RootDirectory?.GetHashCode(StringComparison.Ordinal) ?? 0;
-            hash = (hash * 324) + Source?.GetHashCode(StringComparison.Ordinal) ?? 0;
+            hash = (hash * 324) + (MountFormat?.GetHashCode(StringComparison.Ordinal) ?? 0);
+            hash = (hash * 324) + (Options?.GetHashCode() ?? 0);
+            hash = (hash * 324) + (RootDirectory?.GetHashCode(StringComparison.Ordinal) ?? 0);
+            hash = (hash * 324) + (Source?.GetHashCode(StringComparison.Ordinal) ?? 0);
             return (((((hash * 324) + TotalFreeSpace.GetHashCode()) * 324) + TotalSize.GetHashCode()) * 324) + TotalUsedSize.GetHashCode();
         }
     }
