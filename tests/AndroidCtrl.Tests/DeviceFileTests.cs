@@ -35,6 +35,11 @@ namespace AndroidCtrl.Tests
 
             Assert.True(client.Pull(dir + "/file.bin", local + ".back"));
             Assert.Equal(data, File.ReadAllBytes(local + ".back"));
+
+            var remote = new AFileInfo(client, dir + "/file.bin");
+            using (new FileStream(local, FileMode.Open, FileAccess.Read, FileShare.None))
+                Assert.False(remote.PushFrom(new FileInfo(local)));
+            Assert.Equal(data, File.ReadAllBytes(device.Local(dir + "/file.bin")));
         }
 
         [Theory]
@@ -77,6 +82,7 @@ namespace AndroidCtrl.Tests
             Assert.True(folder.Exists);
             Assert.Equal(["a.txt"], folder.GetFiles().Select(x => x.Name));
             Assert.Equal(["lnkdir", "sub"], folder.GetDirectories().Select(x => x.Name));
+            Assert.Equal(dir + "/sub/", folder.GetDirectories().First().SymbolicPath);
 
             var file = new AFileInfo(client, dir + "/a.txt");
             Assert.True(file.Exists);

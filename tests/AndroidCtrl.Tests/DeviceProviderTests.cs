@@ -1,4 +1,5 @@
 using AndroidCtrl.ADB;
+using AndroidCtrl.ADB.Device.Provider;
 using AndroidCtrl.ADB.Device.Settings;
 using AndroidCtrl.ADB.Device.SQLite;
 
@@ -72,6 +73,7 @@ namespace AndroidCtrl.Tests
                 db.Execute("INSERT INTO contacts (_id, name_raw_contact_id, has_phone_number) VALUES (1, 1, 1);");
                 db.Execute("INSERT INTO data (raw_contact_id, mimetype_id, data1, data2, data3) SELECT 1, _id, 'Ada O''Brien', 'Ada', 'O''Brien' FROM mimetypes WHERE mimetype = 'vnd.android.cursor.item/name';");
                 db.Execute("INSERT INTO data (raw_contact_id, mimetype_id, data1, data2) SELECT 1, _id, '+44 20 7946 0000', '2' FROM mimetypes WHERE mimetype = 'vnd.android.cursor.item/phone_v2';");
+                db.Execute("INSERT INTO data (raw_contact_id, mimetype_id, data1, data2) SELECT 1, _id, 'Analytical Engines', '1' FROM mimetypes WHERE mimetype = 'vnd.android.cursor.item/organization';");
             }
             var contacts = client.Device.Provider.Contacts;
             int Sessions() => Directory.GetDirectories($"/proc/{f.Modern.Process.Id}/task").Sum(t => File.ReadAllText(t + "/children").Split(' ', StringSplitOptions.RemoveEmptyEntries).Length);
@@ -81,6 +83,7 @@ namespace AndroidCtrl.Tests
             Assert.Equal([1L], contacts.GetContactIDs());
             Assert.Equal(("Ada O'Brien", "Ada", "O'Brien"), (contacts.GetName(1).DisplayName, contacts.GetName(1).GivenName, contacts.GetName(1).FamilyName));
             Assert.Equal("+44 20 7946 0000", Assert.Single(contacts.GetPhoneNumbers(1)).Phone);
+            Assert.Equal(("Analytical Engines", ContactOrganizationType.Work), (contacts.GetOrganization(1).Organization, contacts.GetOrganization(1).Type));
             Assert.Equal([1L], contacts.GetRawContactIDsByDisplayName("ada o'brien"));
             Assert.Equal([1L], contacts.GetRawContactIDsByPhoneNumber("+44 20 7946 0000"));
         }

@@ -12,6 +12,7 @@ public sealed class LocalKeyMapTests
     [InlineData(6, KeyMap.WPF, "en", false, false, "input keyevent 66")]              // Key.Return
     [InlineData(65, KeyMap.Forms, "en", false, true, "input touchscreen text \"A\"")]
     [InlineData(50, KeyMap.Forms, "en", false, true, "input touchscreen text \"@\"")]  // Shift+2
+    [InlineData(187, KeyMap.Forms, "en", false, false, "input keyevent 70")]          // the =/+ key: =
     [InlineData(50, KeyMap.Forms, "de", false, true, "input touchscreen text \"\\\"\"")] // Shift+2 on a German layout
     [InlineData(81, KeyMap.Forms, "de", true, false, "input touchscreen text \"@\"")]  // AltGr+Q on a German layout
     [InlineData(81, KeyMap.Forms, "xx", true, false, "input keyevent 45")]            // unknown layout: en, no Alt sign

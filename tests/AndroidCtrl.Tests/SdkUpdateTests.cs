@@ -135,6 +135,8 @@ public sealed class SdkUpdateTests : IDisposable
         Assert.True(sdk.CheckForUpdates());
         string syncDir = Directory.CreateDirectory(Path.Combine(_dir, "sync")).FullName;
         string asyncDir = Directory.CreateDirectory(Path.Combine(_dir, "async")).FullName;
+        File.WriteAllBytes(Path.Combine(syncDir, sdk.Filename!), new byte[_archive.Length + 100]);
+        File.WriteAllBytes(Path.Combine(asyncDir, sdk.Filename!), new byte[_archive.Length + 100]);
 
         Assert.True(sdk.Download_(syncDir, CancellationToken.None));
         Assert.True(await sdk.DownloadAsync(asyncDir, CancellationToken.None));
