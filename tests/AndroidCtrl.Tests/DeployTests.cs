@@ -2,7 +2,7 @@ using AndroidCtrl.Tools;
 
 namespace AndroidCtrl.Tests;
 
-/// <summary>Job 48: the embedded Windows binaries, jar, test keys and licence texts are blank placeholders,
+/// <summary>The embedded Windows binaries, jar, test keys and licence texts are blank placeholders,
 /// so Deploy replaces each file already there with one, finds its MD5 unlike the original's and removes it again.</summary>
 public sealed class DeployTests : IDisposable
 {

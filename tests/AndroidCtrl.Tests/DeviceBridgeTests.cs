@@ -7,7 +7,7 @@ using BinaryADB = AndroidCtrl.ADB.Binary.ADB;
 
 namespace AndroidCtrl.Tests
 {
-    /// <summary>Jobs 1-12: bridges, the adb server, device list and monitor, connections and host services.</summary>
+    /// <summary>Bridges, the adb server, device list and monitor, connections and host services.</summary>
     [Collection("device")]
     public sealed class DeviceBridgeTests(DeviceFixture f)
     {

@@ -56,7 +56,7 @@ namespace AndroidCtrl.Tests
         }
     }
 
-    /// <summary>Jobs 27 and 38-43: framebuffer, adbd's mode switches, reboot, remount and verity, sideload and rescue, backup and restore, JDWP.</summary>
+    /// <summary>Framebuffer, adbd's mode switches, reboot, remount and verity, sideload and rescue, backup and restore, JDWP.</summary>
     [Collection("device")]
     public sealed class DeviceDaemonTests(DeviceFixture f)
     {

@@ -5,7 +5,7 @@ using BootMode = AndroidCtrl.Fastboot.BootMode;
 
 namespace AndroidCtrl.Tests
 {
-    /// <summary>Job 45: FastbootClient runs Debian's fastboot against a stand-in whose bootloader answers fastboot over TCP.</summary>
+    /// <summary>FastbootClient runs Debian's fastboot against a stand-in whose bootloader answers fastboot over TCP.</summary>
     [Collection("device")]
     public sealed class DeviceFastbootTests(DeviceFixture f)
     {

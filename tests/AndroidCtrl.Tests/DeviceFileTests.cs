@@ -4,7 +4,7 @@ using AndroidCtrl.ADB.Device.IO;
 
 namespace AndroidCtrl.Tests
 {
-    /// <summary>Jobs 16-19: push, pull and file streams, device-to-device copy, file info and listing, file operations.</summary>
+    /// <summary>Push, pull and file streams, device-to-device copy, file info and listing, file operations.</summary>
     [Collection("device")]
     public sealed class DeviceFileTests(DeviceFixture f)
     {

@@ -5,7 +5,7 @@ using AndroidCtrl.ADB.Device.IO;
 
 namespace AndroidCtrl.Tests
 {
-    /// <summary>Jobs 20-22, 35, 36 and 44: mounts, dd, media scan, BusyBox with tar and find, wipe.</summary>
+    /// <summary>Mounts, dd, media scan, BusyBox with tar and find, wipe.</summary>
     [Collection("device")]
     public sealed class DeviceIOTests(DeviceFixture f)
     {

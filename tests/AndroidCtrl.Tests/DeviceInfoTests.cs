@@ -7,7 +7,7 @@ using AndroidCtrl.ADB.Device.Dumpsys;
 
 namespace AndroidCtrl.Tests
 {
-    /// <summary>Jobs 32-34, 37 and 43: dumpsys, logcat, build properties and device info, adbd's shell side, diagnostics.</summary>
+    /// <summary>dumpsys, logcat, build properties and device info, adbd's shell side, diagnostics.</summary>
     [Collection("device")]
     public sealed class DeviceInfoTests(DeviceFixture f)
     {

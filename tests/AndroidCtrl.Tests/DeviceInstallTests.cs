@@ -4,7 +4,7 @@ using AndroidCtrl.ADB.Device.Manager;
 namespace AndroidCtrl.Tests
 {
     /// <summary>
-    /// Job 23: installs streamed to the package service, through abb_exec:package (modern, which
+    /// Installs streamed to the package service, through abb_exec:package (modern, which
     /// has abb_exec) or exec:cmd package (legacy), with the install-create/-write/-commit/-abandon sessions.
     /// </summary>
     [Collection("device")]

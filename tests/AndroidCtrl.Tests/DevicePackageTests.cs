@@ -24,7 +24,7 @@ namespace AndroidCtrl.Tests
         }
     }
 
-    /// <summary>Jobs 23 and 24: pm install of an APK on the device, the package manager's queries and actions.</summary>
+    /// <summary>pm install of an APK on the device, the package manager's queries and actions.</summary>
     [Collection("device")]
     public sealed class DevicePackageTests(DeviceFixture f)
     {

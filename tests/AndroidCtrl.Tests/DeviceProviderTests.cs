@@ -5,7 +5,7 @@ using AndroidCtrl.ADB.Device.SQLite;
 
 namespace AndroidCtrl.Tests
 {
-    /// <summary>Jobs 29-31: the settings provider and content insert, contacts, SQLite sessions.</summary>
+    /// <summary>The settings provider and content insert, contacts, SQLite sessions.</summary>
     [Collection("device")]
     public sealed class DeviceProviderTests(DeviceFixture f)
     {

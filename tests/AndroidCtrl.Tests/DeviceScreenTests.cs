@@ -6,7 +6,7 @@ using AndroidCtrl.ADB.Device.Screen;
 
 namespace AndroidCtrl.Tests
 {
-    /// <summary>Jobs 25, 26 and 28: screen state and display settings, screenshot and recording, input.</summary>
+    /// <summary>Screen state and display settings, screenshot and recording, input.</summary>
     [Collection("device")]
     public sealed class DeviceScreenTests(DeviceFixture f)
     {

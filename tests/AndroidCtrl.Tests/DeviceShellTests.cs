@@ -3,7 +3,7 @@ using AndroidCtrl.ADB;
 
 namespace AndroidCtrl.Tests
 {
-    /// <summary>Jobs 13-15: shell commands, the interactive shell and su, on shell v2 (modern) and v1 (legacy) devices.</summary>
+    /// <summary>Shell commands, the interactive shell and su, on shell v2 (modern) and v1 (legacy) devices.</summary>
     [Collection("device")]
     public sealed class DeviceShellTests(DeviceFixture f)
     {

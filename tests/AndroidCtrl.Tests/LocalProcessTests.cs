@@ -4,7 +4,7 @@ using AndroidCtrl.Tools;
 
 namespace AndroidCtrl.Tests;
 
-/// <summary>Job 50: running a binary in the background (General.ExecuteBGv2 over RealTimeBGExeV2) and forming
+/// <summary>Running a binary in the background (General.ExecuteBGv2 over RealTimeBGExeV2) and forming
 /// its arguments, with real processes (/bin/sh and a script that prints each argument it gets).</summary>
 public sealed class LocalProcessTests : IDisposable
 {

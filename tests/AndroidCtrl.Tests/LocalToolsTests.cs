@@ -2,7 +2,7 @@ using AndroidCtrl.Tools;
 
 namespace AndroidCtrl.Tests;
 
-/// <summary>Job 49 and the local parts of job 50: hashes, hex, IMEI, chmod notation, bool parsing.</summary>
+/// <summary>Hashes, hex, IMEI, chmod notation, bool parsing.</summary>
 public sealed class LocalToolsTests
 {
     [Theory]

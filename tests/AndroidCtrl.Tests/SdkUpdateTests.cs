@@ -7,7 +7,7 @@ using AndroidCtrl.SdkUpdate;
 
 namespace AndroidCtrl.Tests;
 
-/// <summary>Job 47: the updaters read a repository that the test serves itself from a local HTTP listener
+/// <summary>The updaters read a repository that the test serves itself from a local HTTP listener
 /// (<see cref="SdkUpdater.HOST"/> points at it), check the version, download and verify the SHA-1.</summary>
 public sealed class SdkUpdateTests : IDisposable
 {

@@ -5,7 +5,7 @@ namespace AndroidCtrl.Tests;
 
 using Signer = AndroidCtrl.Signer.Signer;
 
-/// <summary>Job 46: Debian's signapk and JRE sign an APK with keys made by openssl. The signer looks for
+/// <summary>Debian's signapk and JRE sign an APK with keys made by openssl. The signer looks for
 /// <c>java.exe</c> in <see cref="Signer.PATH_DIRECTORY_JAVA"/>: a link of that name points at the real java.</summary>
 public sealed class SignerTests : IDisposable
 {
