@@ -8,7 +8,7 @@ using AndroidCtrl.ADB.Device.Shell;
 
 namespace AndroidCtrl.ADB.Device.BusyBox
 {
-    using Exsce = Internal.ExFactory;
+    using ExFactory = Internal.ExFactory;
 
     /// <summary>
     /// BusyBox is a software application that provides several Unix utilities in a single executable file. It runs in a variety of POSIX environments such as Linux, Android, and macOS, although many of the tools it provides are designed to work with interfaces provided by the Linux or Android kernel. BusyBox provides a fairly complete environment for any small or embedded system.
@@ -142,7 +142,7 @@ namespace AndroidCtrl.ADB.Device.BusyBox
         /// <exception cref="ArgumentNullOrEmptyException">remotePath</exception>
         public string HashFile(string remotePath, HashMode hash = HashMode.MD5)
         {
-            if (string.IsNullOrEmpty(remotePath)) { throw Exsce.ArgumentNullOrEmpty(nameof(remotePath), typeof(string)); }
+            if (string.IsNullOrEmpty(remotePath)) { throw ExFactory.ArgumentNullOrEmpty(nameof(remotePath), typeof(string)); }
             IO.AFileInfo fInfo = _adb.Device.IO.FileInfo(remotePath);
             if (Exists && fInfo.Exists)
             {
@@ -181,7 +181,7 @@ namespace AndroidCtrl.ADB.Device.BusyBox
         /// <returns></returns>
         public IEnumerable<string> HexDump(string remotePath, CancellationToken cancellationToken = default)
         {
-            if (string.IsNullOrEmpty(remotePath)) { throw Exsce.ArgumentNullOrEmpty(nameof(remotePath), typeof(string)); }
+            if (string.IsNullOrEmpty(remotePath)) { throw ExFactory.ArgumentNullOrEmpty(nameof(remotePath), typeof(string)); }
             if (Exists)
             {
                 if (_adb.Device.IO.FileInfo(remotePath).Exists)
@@ -228,7 +228,7 @@ namespace AndroidCtrl.ADB.Device.BusyBox
         /// <returns></returns>
         public IEnumerable<string> ShellCmd(string cmd, ShellDataEventHandler shellDataEventHandler, CancellationToken cancellationToken, int timeout = 0)
         {
-            if (string.IsNullOrEmpty(cmd)) { throw Exsce.ArgumentNullOrEmpty(nameof(cmd), typeof(string)); }
+            if (string.IsNullOrEmpty(cmd)) { throw ExFactory.ArgumentNullOrEmpty(nameof(cmd), typeof(string)); }
             cmd = $"{IO.UPath.Quote(BinaryPath, IO.QuoteMode.Double, false)} {cmd}";
             if (!_adb.UseSu)
             {
@@ -273,7 +273,7 @@ namespace AndroidCtrl.ADB.Device.BusyBox
         /// <returns></returns>
         public async Task<IEnumerable<string>> ShellCmdAsync(string cmd, ShellDataEventHandler shellDataEventHandler, CancellationToken cancellationToken, int timeout = 0)
         {
-            if (string.IsNullOrEmpty(cmd)) { throw Exsce.ArgumentNullOrEmpty(nameof(cmd), typeof(string)); }
+            if (string.IsNullOrEmpty(cmd)) { throw ExFactory.ArgumentNullOrEmpty(nameof(cmd), typeof(string)); }
             cmd = $"{IO.UPath.Quote(BinaryPath, IO.QuoteMode.Double, false)} {cmd}";
             if (!_adb.UseSu)
             {
@@ -318,7 +318,7 @@ namespace AndroidCtrl.ADB.Device.BusyBox
         /// <returns></returns>
         public int ShellCmdHRes(string cmd, ShellDataEventHandler shellDataEventHandler, CancellationToken cancellationToken, int timeout = 0)
         {
-            if (string.IsNullOrEmpty(cmd)) { throw Exsce.ArgumentNullOrEmpty(nameof(cmd), typeof(string)); }
+            if (string.IsNullOrEmpty(cmd)) { throw ExFactory.ArgumentNullOrEmpty(nameof(cmd), typeof(string)); }
             cmd = $"{IO.UPath.Quote(BinaryPath, IO.QuoteMode.Double, false)} {cmd}";
             if (!_adb.UseSu)
             {
@@ -363,7 +363,7 @@ namespace AndroidCtrl.ADB.Device.BusyBox
         /// <returns></returns>
         public async Task<int> ShellCmdHResAsync(string cmd, ShellDataEventHandler shellDataEventHandler, CancellationToken cancellationToken, int timeout = 0)
         {
-            if (string.IsNullOrEmpty(cmd)) { throw Exsce.ArgumentNullOrEmpty(nameof(cmd), typeof(string)); }
+            if (string.IsNullOrEmpty(cmd)) { throw ExFactory.ArgumentNullOrEmpty(nameof(cmd), typeof(string)); }
             cmd = $"{IO.UPath.Quote(BinaryPath, IO.QuoteMode.Double, false)} {cmd}";
             if (!_adb.UseSu)
             {
