@@ -655,9 +655,7 @@ public sealed class Shell : IShell, IDisposable
         {
             try
             {
-                var ctsk = _ch!.ReadAsync(_data);
-                var conf = ctsk.ConfigureAwait(false);
-                var len = await conf;
+                var len = await _ch!.ReadAsync(_data).ConfigureAwait(false);
                 if (len > 0)
                 {
                     _lOutput += _ch.OutputEncoding.GetString(_data[..len].Span);
