@@ -78,7 +78,7 @@ namespace AndroidDevice
             for (uint i = 0, chunks = BinaryPrimitives.ReadUInt32LittleEndian(img[20..]); i < chunks; ++i)
             {
                 ushort type = BinaryPrimitives.ReadUInt16LittleEndian(img[at..]);
-                long bytes = (long)BinaryPrimitives.ReadUInt32LittleEndian(img[(at + 4)..]) * blockSize;
+                long bytes = BinaryPrimitives.ReadUInt32LittleEndian(img[(at + 4)..]) * blockSize;
                 var body = img.Slice(at + chunkHeader, (int)BinaryPrimitives.ReadUInt32LittleEndian(img[(at + 8)..]) - chunkHeader);
                 f.Position = pos;
                 if (type == 0xCAC1) f.Write(body[..(int)bytes]);

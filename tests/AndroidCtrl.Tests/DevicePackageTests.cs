@@ -46,7 +46,7 @@ namespace AndroidCtrl.Tests
             Assert.True(pm.Install("/data/local/tmp/sample.apk"));
 
             var package = Assert.Single(pm.ListPackages(Sample, PackageListArgs.ThirdParty | PackageListArgs.Installer));
-            Assert.Equal(($"/data/app/{Sample}-1/base.apk", Sample, (string?)null), (package.Path, package.Name, package.Installer));
+            Assert.Equal(($"/data/app/{Sample}-1/base.apk", Sample, null), (package.Path, package.Name, package.Installer));
             Assert.True(File.Exists(f.Modern.Local(package.Path)));
             Assert.Equal(package.Path, Assert.Single(pm.Path(Sample)).FullName);
             Assert.Equal(7, DumpsysExtensions.GetInstalledPackageVersionCode(pm.Dump(Sample)));

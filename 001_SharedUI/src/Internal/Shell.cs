@@ -86,7 +86,7 @@ namespace SharedUI.Internal
                 wFunc = func,
                 pFrom = ToMultiString(from),
                 pTo = ToMultiString(to),
-                fFlags = (ushort)(NativeMethods.FOF_MULTIDESTFILES | NativeMethods.FOF_ALLOWUNDO)
+                fFlags = NativeMethods.FOF_MULTIDESTFILES | NativeMethods.FOF_ALLOWUNDO
             };
             return NativeMethods.SHFileOperation(ref op) == 0 && !op.fAnyOperationsAborted;
         }

@@ -236,7 +236,7 @@ namespace AndroidCtrlUI.RemoteDesktop
                     if (Screen == null || Screen.PixelWidth != width || Screen.PixelHeight != height || Screen.Format != format)
                         Screen = new WriteableBitmap(width, height, 96, 96, format, null);
 
-                    int stride = (int)(pixels.Length / height);
+                    int stride = pixels.Length / height;
                     Screen.WritePixels(new Int32Rect(0, 0, width, height), pixels, stride, 0);
                     OnPropertyChanged(nameof(FPS));
                 }

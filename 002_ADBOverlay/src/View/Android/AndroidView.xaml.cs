@@ -89,7 +89,7 @@ namespace ADBOverlay.View.Android
                       Fastboot.Monitor.Start();
                   }
 
-                  ((SdkUpdater)MainModel.SdkUpdater).CheckLocalFeature();
+                  MainModel.SdkUpdater.CheckLocalFeature();
               });
 
             Explorer = new MultiExplorerModel(true, true, true)

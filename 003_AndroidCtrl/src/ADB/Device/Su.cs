@@ -80,7 +80,7 @@ namespace AndroidCtrl.ADB.Device
             if ( string.IsNullOrEmpty( cmd ) )
                 throw ExFactory.ArgumentNullOrEmpty(nameof(cmd), typeof(string));
 
-            return _adb.ShellCmd(CheckCmd(cmd), ( ShellDataEventHandler? )null, CancellationToken.None, timeout);
+            return _adb.ShellCmd(CheckCmd(cmd), null, CancellationToken.None, timeout);
         }
 
         public IEnumerable<string> ShellCmd(string cmd, CancellationToken cancellationToken, int timeout = 0)
@@ -88,7 +88,7 @@ namespace AndroidCtrl.ADB.Device
             if ( string.IsNullOrEmpty( cmd ) )
                 throw ExFactory.ArgumentNullOrEmpty(nameof(cmd), typeof(string));
 
-            return _adb.ShellCmd(CheckCmd(cmd), ( ShellDataEventHandler? )null, cancellationToken, timeout);
+            return _adb.ShellCmd(CheckCmd(cmd), null, cancellationToken, timeout);
         }
 
         public IEnumerable<string> ShellCmd(string cmd, ShellDataEventHandler? shellDataEventHandler, CancellationToken cancellationToken, int timeout = 0)
@@ -104,7 +104,7 @@ namespace AndroidCtrl.ADB.Device
             if ( string.IsNullOrEmpty( cmd ) )
                 throw ExFactory.ArgumentNullOrEmpty(nameof(cmd), typeof(string));
 
-            return await _adb.ShellCmdAsync(CheckCmd(cmd), ( ShellDataEventHandler? )null, CancellationToken.None, timeout).ConfigureAwait(false);
+            return await _adb.ShellCmdAsync(CheckCmd(cmd), null, CancellationToken.None, timeout).ConfigureAwait(false);
         }
 
         public async Task<IEnumerable<string>> ShellCmdAsync(string cmd, CancellationToken cancellationToken, int timeout = 0)
@@ -112,7 +112,7 @@ namespace AndroidCtrl.ADB.Device
             if ( string.IsNullOrEmpty( cmd ) )
                 throw ExFactory.ArgumentNullOrEmpty(nameof(cmd), typeof(string));
 
-            return await _adb.ShellCmdAsync(CheckCmd(cmd), ( ShellDataEventHandler? )null, cancellationToken, timeout).ConfigureAwait(false);
+            return await _adb.ShellCmdAsync(CheckCmd(cmd), null, cancellationToken, timeout).ConfigureAwait(false);
         }
 
         public async Task<IEnumerable<string>> ShellCmdAsync(string cmd, ShellDataEventHandler? shellDataEventHandler, CancellationToken cancellationToken, int timeout = 0)
@@ -128,7 +128,7 @@ namespace AndroidCtrl.ADB.Device
             if ( string.IsNullOrEmpty( cmd ) )
                 throw ExFactory.ArgumentNullOrEmpty(nameof(cmd), typeof(string));
 
-            return _adb.ShellCmdHRes(CheckCmd(cmd), ( ShellDataEventHandler? )null, CancellationToken.None, timeout);
+            return _adb.ShellCmdHRes(CheckCmd(cmd), null, CancellationToken.None, timeout);
         }
 
         public int ShellCmdHRes(string cmd, CancellationToken cancellationToken, int timeout = 0)
@@ -136,7 +136,7 @@ namespace AndroidCtrl.ADB.Device
             if ( string.IsNullOrEmpty( cmd ) )
                 throw ExFactory.ArgumentNullOrEmpty(nameof(cmd), typeof(string));
 
-            return _adb.ShellCmdHRes(CheckCmd(cmd), ( ShellDataEventHandler? )null, cancellationToken, timeout);
+            return _adb.ShellCmdHRes(CheckCmd(cmd), null, cancellationToken, timeout);
         }
 
         public int ShellCmdHRes(string cmd, ShellDataEventHandler? shellDataEventHandler, CancellationToken cancellationToken, int timeout = 0)
@@ -152,7 +152,7 @@ namespace AndroidCtrl.ADB.Device
             if ( string.IsNullOrEmpty( cmd ) )
                 throw ExFactory.ArgumentNullOrEmpty(nameof(cmd), typeof(string));
 
-            return await _adb.ShellCmdHResAsync(CheckCmd(cmd), ( ShellDataEventHandler? )null, CancellationToken.None, timeout).ConfigureAwait(false);
+            return await _adb.ShellCmdHResAsync(CheckCmd(cmd), null, CancellationToken.None, timeout).ConfigureAwait(false);
         }
 
         public async Task<int> ShellCmdHResAsync(string cmd, CancellationToken cancellationToken, int timeout = 0)
@@ -160,7 +160,7 @@ namespace AndroidCtrl.ADB.Device
             if ( string.IsNullOrEmpty( cmd ) )
                 throw ExFactory.ArgumentNullOrEmpty(nameof(cmd), typeof(string));
 
-            return await _adb.ShellCmdHResAsync(CheckCmd(cmd), ( ShellDataEventHandler? )null, cancellationToken, timeout).ConfigureAwait(false);
+            return await _adb.ShellCmdHResAsync(CheckCmd(cmd), null, cancellationToken, timeout).ConfigureAwait(false);
         }
 
         public async Task<int> ShellCmdHResAsync(string cmd, ShellDataEventHandler? shellDataEventHandler, CancellationToken cancellationToken, int timeout = 0)
@@ -173,12 +173,12 @@ namespace AndroidCtrl.ADB.Device
 
         public IEnumerable<string> ShellCmdStack(IEnumerable<string> cmdStack, int timeout = 0)
         {
-            return ShellCmdStack(cmdStack, ( ShellDataEventHandler? )null, CancellationToken.None, timeout);
+            return ShellCmdStack(cmdStack, null, CancellationToken.None, timeout);
         }
 
         public IEnumerable<string> ShellCmdStack(IEnumerable<string> cmdStack, CancellationToken cancellationToken, int timeout = 0)
         {
-            return ShellCmdStack(cmdStack, ( ShellDataEventHandler? )null, cancellationToken, timeout);
+            return ShellCmdStack(cmdStack, null, cancellationToken, timeout);
         }
 
         public IEnumerable<string> ShellCmdStack(IEnumerable<string> cmdStack, ShellDataEventHandler? shellDataEventHandler, CancellationToken cancellationToken, int timeout = 0)
@@ -210,12 +210,12 @@ namespace AndroidCtrl.ADB.Device
 
         public Task<IEnumerable<string>> ShellCmdStackAsync(IEnumerable<string> cmdStack, int timeout = 0)
         {
-            return ShellCmdStackAsync(cmdStack, ( ShellDataEventHandler? )null, CancellationToken.None, timeout);
+            return ShellCmdStackAsync(cmdStack, null, CancellationToken.None, timeout);
         }
 
         public Task<IEnumerable<string>> ShellCmdStackAsync(IEnumerable<string> cmdStack, CancellationToken cancellationToken, int timeout = 0)
         {
-            return ShellCmdStackAsync(cmdStack, ( ShellDataEventHandler? )null, cancellationToken, timeout);
+            return ShellCmdStackAsync(cmdStack, null, cancellationToken, timeout);
         }
 
         public async Task<IEnumerable<string>> ShellCmdStackAsync(IEnumerable<string> cmdStack, ShellDataEventHandler? shellDataEventHandler, CancellationToken cancellationToken, int timeout = 0)

@@ -343,7 +343,7 @@ namespace AndroidCtrl.ADB.Sockets
             pubKey.SetInt32LE(0, RSA_WRD_LEN);
             pubKey.SetUInt32LE(sizeof(int), (B_MASK - (uint)((n) & B_MASK)) + 1);
             pubKey.SetBytes(8, q.ToByteArray());
-            pubKey.SetBytes((int)(8 + RSA_MOD_LEN), r.ToByteArray());
+            pubKey.SetBytes(8 + RSA_MOD_LEN, r.ToByteArray());
             pubKey.SetUInt32LE((int)(8 + (uint)(RSA_MOD_LEN * 2)), (uint)(e & B_MASK));
             return pubKey;
         }

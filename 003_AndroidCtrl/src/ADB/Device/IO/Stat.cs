@@ -34,7 +34,7 @@ namespace AndroidCtrl.ADB.Device.IO
                 Mode = bytes.GetUInt32LE(4);
                 Size = bytes.GetUInt32LE(8);
                 ulong mt = bytes.GetUInt32LE(12);
-                CTime = ATime = (long)(MTime = (long)mt);
+                CTime = ATime = MTime = (long)mt;
             }
             else
                 throw ExFactory.Argument(nameof(bytes), $"The provided {typeof(ReadOnlySpan<byte>)} is no valid {SyncCmd.STAT} or {SyncCmd.STA2} response.");

@@ -420,7 +420,7 @@ namespace AndroidCtrl.ADB.Device.Screen
 
                 // The buffer is reallocated only when the frame size differs from the previous
                 // one.
-                if (_pixelBuffer.Length != (long)ifb.Size)
+                if (_pixelBuffer.Length != ifb.Size)
                   _pixelBuffer = new byte[(int)ifb.Size];
 
                 int position = 0;
