@@ -301,7 +301,7 @@ public sealed class Shell : IShell, IDisposable
 
             buf2[0] = 5;
             buf2.AsSpan().SetInt32LE(1, buf1.Length);
-            buf1.CopyTo(buf2.AsSpan()[5..]);
+            buf1.CopyTo(buf2.AsSpan()[HLEN..]);
 
             _ch.Write(buf2);
         }
@@ -319,7 +319,7 @@ public sealed class Shell : IShell, IDisposable
 
             buf2[0] = 5;
             buf2.AsSpan().SetInt32LE(1, buf1.Length);
-            buf1.CopyTo(buf2.AsMemory()[5..]);
+            buf1.CopyTo(buf2.AsMemory()[HLEN..]);
 
             await _ch.WriteAsync(buf2).ConfigureAwait(false);
         }
@@ -344,7 +344,7 @@ public sealed class Shell : IShell, IDisposable
 
                 buf[0] = 0;
                 buf.SetInt32LE(1, buffer.Length);
-                buffer.CopyTo(buf[5..]);
+                buffer.CopyTo(buf[HLEN..]);
                 _ch.Write(buf);
             }
         }
@@ -390,7 +390,7 @@ public sealed class Shell : IShell, IDisposable
                 buf.Span[0] = 0;
                 buf.Span.SetInt32LE(1, buffer.Length);
 
-                buffer.CopyTo(buf[5..]);
+                buffer.CopyTo(buf[HLEN..]);
                 await _ch.WriteAsync(buf, cancellationToken).ConfigureAwait(false);
             }
         }
