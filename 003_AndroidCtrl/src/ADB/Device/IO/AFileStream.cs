@@ -187,7 +187,7 @@ namespace AndroidCtrl.ADB.Device.IO
         /// compressed bytes into the still-open _sStream; _sStream is then closed with the given
         /// time. Calls after the first do nothing.
         /// </summary>
-        public void Close(DateTime fileCreationTime)
+        public void Close(DateTime lastWriteTime)
         {
             if (!_closed)
             {
@@ -195,7 +195,7 @@ namespace AndroidCtrl.ADB.Device.IO
                 {
                     _cStream?.Close();
                 }
-                _sStream?.Close(fileCreationTime);
+                _sStream?.Close(lastWriteTime);
                 _closed = true;
             }
         }

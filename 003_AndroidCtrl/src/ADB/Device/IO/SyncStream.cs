@@ -244,7 +244,7 @@ public sealed class SyncStream : Stream
    /// Only a write stream sends anything here: a DONE frame whose second word is the timestamp,
    /// which the device must answer with OKAY. A read stream just closes the channel.
    /// </summary>
-   public void Close(DateTime fileCreationTime)
+   public void Close(DateTime lastWriteTime)
    {
       if (_closed == false && _ch?.IsConnected == true)
       {
@@ -258,7 +258,7 @@ public sealed class SyncStream : Stream
             {
                var d = new Span<byte>(new byte[8]);
                d.SetUInt32LE(0, Message.DONE);
-               d.SetUInt32LE(4, (uint)UPath.ToUnixTime(fileCreationTime));
+               d.SetUInt32LE(4, (uint)UPath.ToUnixTime(lastWriteTime));
 
                _ch.Write(d);
                // A reply of 4 bytes or fewer, or any id other than OKAY, throws, and the finally
