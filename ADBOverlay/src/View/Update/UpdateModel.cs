@@ -425,47 +425,47 @@ namespace ADBOverlay.View.Update
                     IsDownloading = true;
                     try
                     {
-                    if (!_client.IsConnected)
-                    {
-                        _client.Connect();
-                    }
-
-                    // On télécharge le fichier
-                    using (_cts = new CancellationTokenSource())
-                    {
-                        bool ok = false;
-                        if (await _client.IO.FileInfo($"/{Channel}/{Filename}").PullToAsync(dfi, TransferEventHandler, _cts.Token).ConfigureAwait(false)
-                            && string.Compare(Sha1, Hash.FromFile(dfi.FullName, HashMode.Sha1), StringComparison.OrdinalIgnoreCase) == 0)
+                        if (!_client.IsConnected)
                         {
-                            ok = true;
-                            MessageBox.Show(string.Format(CultureInfo.InvariantCulture, Helper.GetString("update_success"), Filename, dfi.FullName),
-                                Helper.GetString("update"), MessageBoxButton.OK, MessageBoxImage.Information);
+                            _client.Connect();
+                        }
 
-                            // Ouvre le dossier racine et ferme la fenêtre
-                            try
+                        // On télécharge le fichier
+                        using (_cts = new CancellationTokenSource())
+                        {
+                            bool ok = false;
+                            if (await _client.IO.FileInfo($"/{Channel}/{Filename}").PullToAsync(dfi, TransferEventHandler, _cts.Token).ConfigureAwait(false)
+                                && string.Compare(Sha1, Hash.FromFile(dfi.FullName, HashMode.Sha1), StringComparison.OrdinalIgnoreCase) == 0)
                             {
-                                Process.Start(new ProcessStartInfo(Helper.BasePath) { UseShellExecute = true });
+                                ok = true;
+                                MessageBox.Show(string.Format(CultureInfo.InvariantCulture, Helper.GetString("update_success"), Filename, dfi.FullName),
+                                    Helper.GetString("update"), MessageBoxButton.OK, MessageBoxImage.Information);
+
+                                // Ouvre le dossier racine et ferme la fenêtre
+                                try
+                                {
+                                    Process.Start(new ProcessStartInfo(Helper.BasePath) { UseShellExecute = true });
+                                }
+                                catch (System.ComponentModel.Win32Exception) { }
+                                catch (FileNotFoundException) { }
+                                _window?.Dispatcher.Invoke(new Action(() => _window?.Close()));
                             }
-                            catch (System.ComponentModel.Win32Exception) { }
-                            catch (FileNotFoundException) { }
-                            _window?.Dispatcher.Invoke(new Action(() => _window?.Close()));
+                            else if (!_cts.IsCancellationRequested)
+                            {
+                                MessageBox.Show(string.Format(CultureInfo.InvariantCulture, Helper.GetString("update_fail"), Filename),
+                                    Helper.GetString("error"), MessageBoxButton.OK, MessageBoxImage.Error);
+                            }
+                            else
+                            {
+                                MessageBox.Show(string.Format(CultureInfo.InvariantCulture, Helper.GetString("update_cancel"), UpdateVersion),
+                                    Helper.GetString("update"), MessageBoxButton.OK, MessageBoxImage.Information);
+                            }
+                            dfi.Refresh();
+                            if (!ok && dfi.Exists)
+                            {
+                                dfi.Delete();
+                            }
                         }
-                        else if (!_cts.IsCancellationRequested)
-                        {
-                            MessageBox.Show(string.Format(CultureInfo.InvariantCulture, Helper.GetString("update_fail"), Filename),
-                                Helper.GetString("error"), MessageBoxButton.OK, MessageBoxImage.Error);
-                        }
-                        else
-                        {
-                            MessageBox.Show(string.Format(CultureInfo.InvariantCulture, Helper.GetString("update_cancel"), UpdateVersion),
-                                Helper.GetString("update"), MessageBoxButton.OK, MessageBoxImage.Information);
-                        }
-                        dfi.Refresh();
-                        if (!ok && dfi.Exists)
-                        {
-                            dfi.Delete();
-                        }
-                    }
                     }
                     finally
                     {
