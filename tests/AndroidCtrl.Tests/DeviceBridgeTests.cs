@@ -191,6 +191,69 @@ namespace AndroidCtrl.Tests
             Assert.Throws<SocketException>(() => new TcpClient(f.Modern.Address, deviceSide).Dispose());
         }
 
+        [Fact]
+        public async Task SocketConnect_SendsAnAndroidKey_ReadsSplitPackets_AndEndsOnTheDevicesClose()
+        {
+            // A device of its own: it asks for the key, then sends each packet header in two pieces.
+            using var listener = new TcpListener(IPAddress.Parse(f.Modern.Address), 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var sent = new SemaphoreSlim(0);
+            var checkedList = new SemaphoreSlim(0);
+            var device = Task.Run(async () =>
+            {
+                using var tcp = await listener.AcceptTcpClientAsync();
+                tcp.NoDelay = true;
+                var s = tcp.GetStream();
+                byte[] Receive()
+                {
+                    var head = new byte[24];
+                    s.ReadExactly(head);
+                    var data = new byte[BitConverter.ToInt32(head, 12)];
+                    s.ReadExactly(data);
+                    return data;
+                }
+                async Task Send(string cmd, uint arg0, uint arg1, byte[] data)
+                {
+                    uint c = BitConverter.ToUInt32(Encoding.ASCII.GetBytes(cmd));
+                    var packet = new[] { c, arg0, arg1, (uint)data.Length, 0u, ~c }.SelectMany(BitConverter.GetBytes).Concat(data).ToArray();
+                    await s.WriteAsync(packet.AsMemory(0, 10));
+                    await Task.Delay(200);
+                    await s.WriteAsync(packet.AsMemory(10));
+                }
+                Receive();
+                await Send("AUTH", 1, 0, new byte[20]);
+                Receive();
+                await Send("AUTH", 1, 0, new byte[20]);
+                var key = Receive();
+                await Send("CNXN", 0x01000001, 4096, Encoding.ASCII.GetBytes("device::ro.product.name=raw;"));
+                await Send("OKAY", 1, 5, []);
+                await Task.Delay(300);
+                sent.Release();
+                await checkedList.WaitAsync();
+                await Send("CLSE", 0, 0, []);
+                return Convert.FromBase64String(Encoding.ASCII.GetString(key).Split(' ')[0]);
+            });
+
+            string serial = $"{f.Modern.Address}:{port}";
+            try
+            {
+                Assert.True(AndroidCtrl.ADB.Sockets.ADB.Connect(f.Modern.Address, port));
+                await sent.WaitAsync();
+                Assert.Contains(AndroidCtrl.ADB.Sockets.ADB.Devices(), d => d.Serial == serial);
+                checkedList.Release();
+                DeviceFixture.WaitUntil(() => !AndroidCtrl.ADB.Sockets.ADB.Devices().Any(d => d.Serial == serial), 5000);
+
+                // The key is Android's RSAPublicKey: word count, n0inv, n, rr and the exponent at 520.
+                var key = await device;
+                Assert.Equal((524, 65537u), (key.Length, BitConverter.ToUInt32(key, 520)));
+            }
+            finally
+            {
+                AndroidCtrl.ADB.Sockets.ADB.Remove(serial);
+            }
+        }
+
         /// <summary>Listens on one end, sends text into the other and returns what arrived.</summary>
         private static async Task<string> Echo(IPAddress listenIP, int listenPort, IPAddress sendIP, int sendPort, string text)
         {

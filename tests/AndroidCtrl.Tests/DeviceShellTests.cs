@@ -1,3 +1,4 @@
+using System.Security.Cryptography;
 using System.Text;
 using AndroidCtrl.ADB;
 
@@ -84,6 +85,28 @@ namespace AndroidCtrl.Tests
         {
             using var channel = f.Client(mode, f.Modern).GetChannel(-1)!;
             Assert.False(channel.Open("no-such-service:"));
+        }
+
+        [Fact]
+        public async Task SocketChannel_SplitsLargeWritesIntoPackets_AndEndsWithTheRemote()
+        {
+            var client = f.Client(BridgeMode.Socket, f.Modern);
+            var data = RandomNumberGenerator.GetBytes(600 * 1024);
+            foreach (bool async in new[] { false, true })
+            {
+                using var channel = client.GetChannel(-1)!;
+                Assert.True(channel.Open($"exec:head -c {data.Length} | md5sum"));
+                if (async) await channel.WriteAsync(data); else channel.Write(data, 0, data.Length);
+                var output = new byte[64];
+                int read = 0, n;
+                while ((n = channel.Read(output.AsSpan(read))) > 0) read += n;
+                Assert.StartsWith(Convert.ToHexStringLower(MD5.HashData(data)), Encoding.ASCII.GetString(output, 0, read));
+            }
+
+            // A channel that the device closes with nothing left to read is no longer connected.
+            using var closed = client.GetChannel(-1)!;
+            Assert.True(closed.Open("exec:true"));
+            DeviceFixture.WaitUntil(() => !closed.IsConnected, 5000);
         }
     }
 }

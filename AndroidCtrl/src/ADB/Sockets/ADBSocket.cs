@@ -29,7 +29,7 @@ namespace AndroidCtrl.ADB.Sockets
         private const int RSA_LEN = 2048;
         private const int RSA_MOD_LEN = RSA_LEN / 8;
         private const int RSA_WRD_LEN = RSA_MOD_LEN / 4;
-        private const int PUB_KEY_LEN = RSA_WRD_LEN * 4 + 4 + RSA_MOD_LEN * 2 + 4;
+        private const int PUB_KEY_LEN = 4 + 4 + RSA_MOD_LEN * 2 + 4;
 
         #endregion PRIVATE CONSTANTS
 
@@ -419,14 +419,14 @@ namespace AndroidCtrl.ADB.Sockets
 
         private async Task ReaderAsync()
         {
-            while(await ReadPacketAsync().ConfigureAwait(false) && _pArg1 > 0 && _pArg1 < C_MAX)
+            while(await ReadPacketAsync().ConfigureAwait(false))
             {
                 if(_pCmd == (uint)Cmd.CLSE && _pArg0 == 0 && _pArg1 == 0)
                 {
                     Disconnect();
                     break;
                 }
-                else
+                else if(_pArg1 > 0 && _pArg1 < C_MAX)
                 {
                     lock(syncChannels) _chs[_pArg1]?.Received(_pArg0, _pCmd, _pD);
                 }
@@ -439,7 +439,7 @@ namespace AndroidCtrl.ADB.Sockets
         {
             try
             {
-                if(_stream.Read(_pH, 0, H_LEN) == H_LEN)
+                if(_stream.ReadAtLeast(_pH, H_LEN, false) == H_LEN)
                 {
                     int r;
                     uint crc = 0;
@@ -485,7 +485,7 @@ namespace AndroidCtrl.ADB.Sockets
         {
             try
             {
-                if(await _stream.ReadAsync(_pH, _cts.Token).ConfigureAwait(false) == H_LEN)
+                if(await _stream.ReadAtLeastAsync(_pH, H_LEN, false, _cts.Token).ConfigureAwait(false) == H_LEN)
                 {
                     int r;
                     uint read = 0;

@@ -175,6 +175,7 @@ namespace AndroidCtrl.ADB.Sockets
 					WriteCmd(Cmd.CLSE);
 
 				_isClosed = true;
+				_closed |= !DataAvailable;
 				soc.RemoveChannel(ID);
 				_wRead.Set();
 				_wWrite.Set();
@@ -397,7 +398,7 @@ namespace AndroidCtrl.ADB.Sockets
 				_wWrite.WaitOne();
 				_wWrite.Reset();
 
-				length = _soc!.BuildPacket(_pC.Span, cmd, ID, _rID, buffer);
+				length = _soc!.BuildPacket(_pC.Span, cmd, ID, _rID, buffer[offset..]);
 
 				_soc.Write(_pC[..length].Span);
 
@@ -451,7 +452,7 @@ namespace AndroidCtrl.ADB.Sockets
 				await _wWrite.WaitOneAsync(cancellationToken).ConfigureAwait(false);
 				_wWrite.Reset();
 
-				length = _soc!.BuildPacket(_pC.Span, cmd, ID, _rID, buffer.Span);
+				length = _soc!.BuildPacket(_pC.Span, cmd, ID, _rID, buffer.Span[offset..]);
 
 				await _soc.WriteAsync(_pC[..length], cancellationToken).ConfigureAwait(false);
 
