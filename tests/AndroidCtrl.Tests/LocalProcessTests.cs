@@ -95,6 +95,18 @@ public sealed class LocalProcessTests : IDisposable
             Assert.Equal(value, Shell("printf %s " + ToolBox.Quote(value)));
     }
 
+    [Fact]
+    public void ProcessAlive_FindsARunningProcessByPathAndPid()
+    {
+        // The running test host has no file extension on Linux.
+        Assert.True(ToolBox.ProcessAlive(Environment.ProcessPath!, true));
+        Assert.True(ToolBox.ProcessAlive(Environment.ProcessId));
+
+        using var ended = Process.Start("/bin/true")!;
+        ended.WaitForExit();
+        Assert.False(ToolBox.ProcessAlive(ended.Id));
+    }
+
     internal static string Shell(string cmd)
     {
         var psi = new ProcessStartInfo("/bin/sh") { RedirectStandardOutput = true, RedirectStandardError = true };

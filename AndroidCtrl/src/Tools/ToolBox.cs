@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Diagnostics;
 using System.Text.RegularExpressions;
 using AndroidCtrl.Internal;
@@ -140,7 +141,7 @@ public static class ToolBox
         FileInfo fileInfo = new(processName);
         if(!fileInfo.Exists)
             return false;
-        foreach(Process process in Process.GetProcessesByName(fileInfo.Name.Replace(fileInfo.Extension, string.Empty, StringComparison.Ordinal)))
+        foreach(Process process in Process.GetProcessesByName(Path.GetFileNameWithoutExtension(fileInfo.Name)))
         {
             if(process.MainModule?.FileName == fileInfo.FullName)
                 return true;
@@ -150,7 +151,17 @@ public static class ToolBox
 
     /// <summary>Check whether the process is running or not (based on PID).</summary>
     /// <returns><see langword="true"/> if process is exist; otherwise <see langword="false"/>.</returns>
-    public static bool ProcessAlive(int pid) => (Process.GetProcessById(pid)?.Id ?? -1) == pid;
+    public static bool ProcessAlive(int pid)
+    {
+        try
+        {
+            return Process.GetProcessById(pid).Id == pid;
+        }
+        catch(ArgumentException)
+        {
+            return false;
+        }
+    }
 
     /// <summary>Kill any process with the specified name.</summary>
     /// <remarks>Process filter is used by name.</remarks>
@@ -170,7 +181,7 @@ public static class ToolBox
             FileInfo fileInfo = new(processName);
             if(!fileInfo.Exists)
                 return false;
-            foreach(Process process in Process.GetProcessesByName(fileInfo.Name.Replace(fileInfo.Extension, string.Empty, StringComparison.Ordinal)))
+            foreach(Process process in Process.GetProcessesByName(Path.GetFileNameWithoutExtension(fileInfo.Name)))
             {
                 if(process.MainModule?.FileName != fileInfo.FullName)
                     continue;
@@ -237,6 +248,10 @@ public static class ToolBox
                 continue;
             }
             catch(InvalidOperationException)
+            {
+                continue;
+            }
+            catch(Win32Exception)
             {
                 continue;
             }
