@@ -18,7 +18,10 @@ namespace AndroidCtrl.Tests
             var drive = new DriveInfo(f.Modern.Local("/data"));
             Assert.InRange(data.TotalSize, drive.TotalSize * 0.99, drive.TotalSize * 1.01);
             Assert.InRange(data.TotalFreeSpace, drive.AvailableFreeSpace * 0.9, drive.AvailableFreeSpace * 1.1);
-            Assert.False(client.Device.IO.MountPointInfo("/system").IsReadWrite);
+            var system = client.Device.IO.MountPointInfo("/system");
+            Assert.False(system.IsReadWrite);
+            // Two readings of one mount point are equal once no other write moves its free space between them.
+            DeviceFixture.WaitUntil(() => client.Device.IO.MountPointInfo("/system") is var again && again.Equals(system) && again.GetHashCode() == system.GetHashCode(), 5000);
         }
 
         [Fact]

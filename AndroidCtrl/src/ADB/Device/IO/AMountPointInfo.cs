@@ -164,7 +164,7 @@ public sealed class AMountPointInfo : IEquatable<AMountPointInfo>
 
     public bool Equals(AMountPointInfo? obj)
     {
-        return obj is not null && IsMounted == obj.IsMounted && MountFormat == obj.MountFormat && ReferenceEquals(Options, obj.Options) && RootDirectory == obj.RootDirectory && Source == obj.Source && TotalFreeSpace == obj.TotalFreeSpace && TotalSize == obj.TotalSize && TotalUsedSize == obj.TotalUsedSize;
+        return obj is not null && IsMounted == obj.IsMounted && MountFormat == obj.MountFormat && Options.SequenceEqual(obj.Options) && RootDirectory == obj.RootDirectory && Source == obj.Source && TotalFreeSpace == obj.TotalFreeSpace && TotalSize == obj.TotalSize && TotalUsedSize == obj.TotalUsedSize;
     }
 
     public override bool Equals(object? obj)
@@ -178,7 +178,7 @@ public sealed class AMountPointInfo : IEquatable<AMountPointInfo>
         {
             var hash = (7351 * 324) + IsMounted.GetHashCode();
             hash = (hash * 324) + (MountFormat?.GetHashCode(StringComparison.Ordinal) ?? 0);
-            hash = (hash * 324) + (Options?.GetHashCode() ?? 0);
+            hash = (hash * 324) + string.Join(',', Options).GetHashCode(StringComparison.Ordinal);
             hash = (hash * 324) + (RootDirectory?.GetHashCode(StringComparison.Ordinal) ?? 0);
             hash = (hash * 324) + (Source?.GetHashCode(StringComparison.Ordinal) ?? 0);
             return (((((hash * 324) + TotalFreeSpace.GetHashCode()) * 324) + TotalSize.GetHashCode()) * 324) + TotalUsedSize.GetHashCode();
