@@ -824,7 +824,7 @@ namespace AndroidCtrl.ADB
         }
 
         /// <summary>
-        /// Gets the manufacturer of the currently targeted device, depending on
+        /// Opens the manufacturer's website in the default browser, depending on
         /// the current <see cref="BridgeMode"/>.
         /// </summary>
         public void Manufacturer()

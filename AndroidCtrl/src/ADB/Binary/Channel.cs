@@ -127,7 +127,7 @@ public sealed class Channel : IChannel
                 _closing = null;
             }
 
-            _soc.Close();
+            _soc?.Close();
             _stream?.Close();
         }
     }

@@ -360,7 +360,7 @@ namespace SharedUI.Explorer.Local
                                 ti = TreeView?.SearchItem(fi.DirectoryName, TreeView?.SearchRoot());
                                 SynchronizationContext.Send((x) =>
                                 {
-                                    ti.Children.Add(new TreeViewItem(fi, ti, TreeView));
+                                    ti?.Children?.Add(new TreeViewItem(fi, ti, TreeView));
                                 }, null);
                             }
                         }

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Input;
 
@@ -717,13 +718,16 @@ namespace SharedUI.SoldeVik.Behaviors
 				throw new ArgumentNullException(nameof(target));
 			target.SetValue(LayoutUpdatedProperty, value);
 		}
+		// LayoutUpdated is raised with a null sender, so each element gets a handler of its own that passes it on.
+		static readonly ConditionalWeakTable<UIElement, EventHandler> layoutUpdatedHandlers = new ConditionalWeakTable<UIElement, EventHandler>();
 		public static readonly DependencyProperty LayoutUpdatedProperty = DependencyProperty.RegisterAttached("LayoutUpdated", typeof(ICommand), typeof(UIAttach), new PropertyMetadata(null, (s, e) =>
 		{
 			if (s is UIElement element)
 			{
-				element.LayoutUpdated -= LayoutUpdated;
+				EventHandler handler = layoutUpdatedHandlers.GetValue(element, el => (sender, args) => LayoutUpdated(el, args));
+				element.LayoutUpdated -= handler;
 				if (e.NewValue is ICommand)
-					element.LayoutUpdated += LayoutUpdated;
+					element.LayoutUpdated += handler;
 			}
 		}));
 		static void LayoutUpdated(object sender, EventArgs e)

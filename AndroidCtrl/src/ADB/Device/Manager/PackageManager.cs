@@ -181,7 +181,7 @@ namespace AndroidCtrl.ADB.Device.Manager
 		/// <summary>
 		/// Installs the package.
 		/// </summary>
-		/// <param name="packagePath">The package path on host pc.</param>
+		/// <param name="packagePath">The package path on the device.</param>
 		/// <param name="args">Further install arguments.</param>
 		/// <returns></returns>
 		/// <exception cref="ArgumentNullOrEmptyException">Exception if the parameter is null or empty.</exception>
@@ -204,7 +204,7 @@ namespace AndroidCtrl.ADB.Device.Manager
 		/// <summary>
 		/// Asynchronously installs the package.
 		/// </summary>
-		/// <param name="packagePath">The package path on host pc.</param>
+		/// <param name="packagePath">The package path on the device.</param>
 		/// <param name="args">Further install arguments.</param>
 		/// <returns></returns>
 		/// <exception cref="ArgumentNullOrEmptyException">Exception if the parameter is null or empty.</exception>

@@ -245,8 +245,8 @@ namespace AndroidCtrl.ADB.Device.SQLite
                 if ( ( _sh = ( _su ? _adb.Device.Su.GetShell() : _adb.GetShell() ) ) is not null ) {
                     _response.Clear();
 
-                    _sh.ErrorEventHandler += ( s, e ) => { if ( !string.IsNullOrEmpty(e.Data) ) _response.Add(e.Data); };
-                    _sh.OutputEventHandler += ( s, e ) => { if ( !string.IsNullOrEmpty(e.Data) ) _response.Add(e.Data); };
+                    _sh.ErrorEventHandler += ( s, e ) => { if ( !string.IsNullOrEmpty(e.Data) ) lock ( _response ) _response.Add(e.Data); };
+                    _sh.OutputEventHandler += ( s, e ) => { if ( !string.IsNullOrEmpty(e.Data) ) lock ( _response ) _response.Add(e.Data); };
 
                     return _sh.Start();
                 }
@@ -259,7 +259,7 @@ namespace AndroidCtrl.ADB.Device.SQLite
             if ( IsDone && _sh is not null && !string.IsNullOrEmpty(cmd) ) {
                 var idx = -1;
                 IsDone = false;
-                _response.Clear();
+                lock ( _response ) _response.Clear();
                 _sh.WriteLine(cmd);
                 while ( !IsDone ) {
                     if ( idx == _response.Count )
